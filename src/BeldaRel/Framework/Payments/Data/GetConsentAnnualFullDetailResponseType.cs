@@ -1,0 +1,58 @@
+namespace BeldaRel.Framework.Payments.Data {
+    /// <remarks/>
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3761.0")]
+    [global::System.SerializableAttribute()]
+    [global::System.Diagnostics.DebuggerStepThroughAttribute()]
+    [global::System.ComponentModel.DesignerCategoryAttribute("code")]
+    [global::System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/ResponseSchema.xsd")]
+    public class GetConsentAnnualFullDetailResponseType {
+        
+        private ConsentAnnualResponseType consentAnnualField;
+        
+        private AccountHolderDetailResponseType accountHolderField;
+        
+        private CustomerDetailResponseType endCustomerField;
+        
+        private ConsentAnnualStatsResponseType consentAnnualStatsField;
+        
+        /// <remarks/>
+        public ConsentAnnualResponseType ConsentAnnual {
+            get {
+                return this.consentAnnualField;
+            }
+            set {
+                this.consentAnnualField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public AccountHolderDetailResponseType AccountHolder {
+            get {
+                return this.accountHolderField;
+            }
+            set {
+                this.accountHolderField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public CustomerDetailResponseType EndCustomer {
+            get {
+                return this.endCustomerField;
+            }
+            set {
+                this.endCustomerField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public ConsentAnnualStatsResponseType ConsentAnnualStats {
+            get {
+                return this.consentAnnualStatsField;
+            }
+            set {
+                this.consentAnnualStatsField = value;
+            }
+        }
+    }
+}

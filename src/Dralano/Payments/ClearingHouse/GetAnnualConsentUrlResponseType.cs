@@ -1,0 +1,25 @@
+using System.Xml.Serialization;
+
+namespace Dralano.Payments.ClearingHouse
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3761.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/ResponseSchema.xsd")]
+    public partial class GetAnnualConsentUrlResponseType {
+        
+        private string uRLField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(DataType="anyURI")]
+        public string URL {
+            get {
+                return this.uRLField;
+            }
+            set {
+                this.uRLField = value;
+            }
+        }
+    }
+}

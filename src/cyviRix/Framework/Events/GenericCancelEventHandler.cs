@@ -1,0 +1,10 @@
+namespace cyviRix.Framework.Events
+{
+    /// <summary>
+    /// Generic cancel event handler.
+    /// </summary>
+    /// <typeparam name="T">The type of object</typeparam>
+    /// <param name="sender">The <c>object</c> who is raising this method (that is: <c>this</c>)</param>
+    /// <param name="e">The <c>GenericCancelEventArgs&lt;T&gt;</c> containing the type of data.</param>
+    public delegate void GenericCancelEventHandler<T>(object sender, GenericCancelEventArgs<T> e);
+}

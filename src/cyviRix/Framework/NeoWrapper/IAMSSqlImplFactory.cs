@@ -1,0 +1,11 @@
+using Neo.Database;
+using cyviRix.Framework.Interfaces;
+
+namespace cyviRix.Framework.NeoWrapper
+{
+	public interface IAMSSqlImplFactory: ISqlImplementationFactory
+	{
+		cyviRix.Framework.Interfaces.IDataStoreContext Context { get; set; }
+
+	}
+}

@@ -1,0 +1,7 @@
+namespace cyviRix.Framework.Util
+{
+    public interface ICommand
+    {
+        void Execute();
+    }
+}

@@ -1,0 +1,7 @@
+namespace cyviRix.Framework.Util
+{
+    public interface ICommandReceiverNoRequestData<in T>
+    {
+        void Execute();
+    }
+}

@@ -1,0 +1,9 @@
+using cyviRix.Framework.Interfaces;
+
+namespace cyviRix.Framework.Util
+{
+    public interface ICommandWithActionResult
+    {
+        ActionResult Execute();
+    }
+}

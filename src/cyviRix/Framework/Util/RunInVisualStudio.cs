@@ -1,0 +1,45 @@
+using System.Diagnostics;
+
+namespace cyviRix.Framework.Util
+{
+    public class RunCommand
+    {
+        public static Process ExecuteCommand(params string [] cmd)
+        {
+            Process process = null;
+            switch (cmd.Length)
+            {
+                case 0: // nothing to do
+                    break;
+                case 1: // just the filename, no parameters
+                    process = Process.Start(cmd[0]);
+                    break;
+                default: // the file name plus parameters
+                    string paramsToFile = ""; 
+                    for (int i = 1; i < cmd.Length; ++i)
+                    {
+                        if (i == 1)
+                            paramsToFile = cmd[i];
+                        else
+                            paramsToFile = paramsToFile + " " + cmd[i];
+                    }
+                    process = Process.Start(cmd[0], paramsToFile);
+                    break;
+            }
+            return process;
+        }
+
+        public static ProcessWaitHandle ExecuteWaitCommand(params string [] cmd)
+        {
+            return new ProcessWaitHandle(ExecuteCommand(cmd));
+        }
+    }
+
+    public class ProcessWaitHandle : System.Threading.WaitHandle
+    {
+        public ProcessWaitHandle(Process ProcessToWaitFor)
+        {
+            this.SafeWaitHandle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(ProcessToWaitFor.Handle, true);
+        }
+    }
+}
