@@ -147,7 +147,7 @@ namespace cyviRix.Framework.Util
                 return extractedDocuments;
             }
 
-            using (var zipFile = ZipFile.Read(zipFileAsBytes))
+            using (var zipFile = ZipFile.Read(new MemoryStream(zipFileAsBytes)))
             {
                 this.isXdmZipFile = IsXdmTypeZipFile(zipFile);
                 if (this.ExtractOnlyIfXdmZipFile)

@@ -1,0 +1,10 @@
+using System;
+
+namespace cyviRix.Framework.Interfaces
+{
+    public interface IRetryableExceptionMapper
+    {
+        Type HandledException { get; }
+        Exception MapException(Exception exception);
+    }
+}

@@ -1,0 +1,1 @@
+// Stubs: replacements of outside code that no registry serves (see README).
