@@ -3,7 +3,7 @@ using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
 using Neo.Core;
-using Neo.Core.FetchSpecification;
+using static Neo.Core.FetchSpecification;
 using Neo.Core.Util;
 using Neo.Database;
 using Neo.SqlClient;

@@ -1,6 +1,6 @@
 using System;
 using Neo.Core;
-using Neo.Database.DbDataStore;
+using static Neo.Database.DbDataStore;
 using System.Data;
 using log4net;
 

@@ -21,7 +21,7 @@ using cyviRix.Framework.Context;
 
 using Neo.Core;
 using Neo.Database;
-using Neo.Database.DbDataStore;
+using static Neo.Database.DbDataStore;
 
 using log4net;
 
