@@ -1,0 +1,29 @@
+[System.Serializable]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.ComponentModel.DesignerCategoryAttribute("code")]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/RequestSchema.xsd")]
+public class CancelRecurringScheduleRequestType {
+    
+    private string sessionKeyField;
+    
+    private int schedIDField;
+    
+    public string SessionKey {
+        get {
+            return this.sessionKeyField;
+        }
+        set {
+            this.sessionKeyField = value;
+        }
+    }
+    
+    public int SchedID {
+        get {
+            return this.schedIDField;
+        }
+        set {
+            this.schedIDField = value;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+[System.Serializable]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.ComponentModel.DesignerCategoryAttribute("code")]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/RequestSchema.xsd")]
+public class GetConsentExpiringQueryRequestType {
+    
+    private int numberOfDaysRemainingField;
+    
+    public int NumberOfDaysRemaining {
+        get {
+            return this.numberOfDaysRemainingField;
+        }
+        set {
+            this.numberOfDaysRemainingField = value;
+        }
+    }
+}

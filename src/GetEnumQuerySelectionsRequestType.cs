@@ -1,0 +1,18 @@
+[System.Serializable]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.6.1055.0")]
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.ComponentModel.DesignerCategoryAttribute("code")]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/RequestSchema.xsd")]
+public class GetEnumQuerySelectionsRequestType {
+    
+    private string queryKeyNameField;
+    
+    public string QueryKeyName {
+        get {
+            return this.queryKeyNameField;
+        }
+        set {
+            this.queryKeyNameField = value;
+        }
+    }
+}
