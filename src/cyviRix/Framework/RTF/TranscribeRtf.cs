@@ -264,8 +264,8 @@ namespace cyviRix.Framework.RTF
         public string initFormat()
         {
             // Opens a font tag with the current face, size and color, then b, i, u and s as the
-            // flags require; finalFormat writes the closing tags from the same flags, so Actual
-            // must not change between the two calls.
+            // flags require; finalFormat writes the closing tags from the same flags, in reverse
+            // order, so Actual must not change between the two calls.
             string ret = "";
             // Size is the fs value divided by 8 in integer division: \fs24 gives size 3, and
             // anything under \fs8 gives 0.
@@ -295,21 +295,21 @@ namespace cyviRix.Framework.RTF
         public string finalFormat()
         {
             string ret = "";
-            if (Actual._bold)
+            if (Actual._strike)
             {
-                ret += "</b>";
-            }
-            if (Actual._italic)
-            {
-                ret += "</i>";
+                ret += "</s>";
             }
             if (Actual._underline)
             {
                 ret += "</u>";
             }
-            if (Actual._strike)
+            if (Actual._italic)
             {
-                ret += "</s>";
+                ret += "</i>";
+            }
+            if (Actual._bold)
+            {
+                ret += "</b>";
             }
             ret += "</font>";
             return ret;

@@ -15,7 +15,7 @@ namespace cyviRix.Framework.Xml
         public static T FromXElement<T>(this XElement xElement, XmlRootAttribute rootAttribute)
         {
             var xmlSerializer = new XmlSerializer(typeof(T), rootAttribute);
-            using (var xmlStream = new MemoryStream(Encoding.ASCII.GetBytes(xElement.ToString())))
+            using (var xmlStream = new MemoryStream(Encoding.UTF8.GetBytes(xElement.ToString())))
             {
                 return (T)xmlSerializer.Deserialize(xmlStream);
             }
@@ -24,7 +24,7 @@ namespace cyviRix.Framework.Xml
         public static T FromXmlString<T>(this string xml)
         {
             var xmlSerializer = new XmlSerializer(typeof(T));
-            using (var xmlStream = new MemoryStream(Encoding.ASCII.GetBytes(xml)))
+            using (var xmlStream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
             {
                 return (T)xmlSerializer.Deserialize(xmlStream);
             }
@@ -35,10 +35,10 @@ namespace cyviRix.Framework.Xml
             var xmlSerializer = new XmlSerializer(typeof(T));
             using (var memoryStream = new MemoryStream())
             {
-                using (var xw = new StreamWriter(memoryStream, Encoding.ASCII))
+                using (var xw = new StreamWriter(memoryStream, new UTF8Encoding(false)))
                 {
                     xmlSerializer.Serialize(xw, obj);
-                    return XElement.Parse(Encoding.ASCII.GetString(memoryStream.ToArray()));
+                    return XElement.Parse(Encoding.UTF8.GetString(memoryStream.ToArray()));
                 }
             }
         }
@@ -48,10 +48,10 @@ namespace cyviRix.Framework.Xml
             var xmlSerializer = new XmlSerializer(typeof(T));
             using (var memoryStream = new MemoryStream())
             {
-                using (var xw = new StreamWriter(memoryStream, Encoding.ASCII))
+                using (var xw = new StreamWriter(memoryStream, new UTF8Encoding(false)))
                 {
                     xmlSerializer.Serialize(xw, obj, ns);
-                    return XElement.Parse(Encoding.ASCII.GetString(memoryStream.ToArray()));
+                    return XElement.Parse(Encoding.UTF8.GetString(memoryStream.ToArray()));
                 }
             }
         }

@@ -49,7 +49,7 @@ namespace cyviRix.Framework.Xml
 
         private XDocument CreateDocumentFromXml(string xml)
         {
-            var document = XDocument.Parse(xml.Replace(@"\", string.Empty));
+            var document = XDocument.Parse(xml);
 
             this.AddNamespace(document);
 
