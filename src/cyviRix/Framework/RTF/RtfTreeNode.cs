@@ -35,11 +35,12 @@ namespace cyviRix.Framework.RTF
         }
 
         /// <summary>
-        /// The first child node, or null when there is none.
+        /// The first child node. An empty group, such as the one left where ink was cut out of a
+        /// note, gives a NONE node, so a look at the first keyword of each group needs no null check.
         /// </summary>
         public RtfTreeNode FirstChild
         {
-            get { return children.Count > 0 ? children[0] : null; }
+            get { return children.Count > 0 ? children[0] : new RtfTreeNode(); }
         }
     }
 }

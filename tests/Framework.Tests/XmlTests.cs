@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using cyviRix.Framework.Reporting;
+using cyviRix.Framework.Xml;
+using cyviRix.Framework.Xml.XmlRender;
+using Xunit;
+
+namespace Framework.Tests
+{
+    public class XmlTests
+    {
+        public class Patient
+        {
+            public string Name;
+            public int Age;
+        }
+
+        [Fact]
+        public void J18_ObjectToXElementAndBackKeepsNonAsciiText()
+        {
+            var element = new Patient { Name = "Zoë Ünal", Age = 42 }.ToXElementWithoutNamespaces();
+            Assert.Equal("Zoë Ünal", element.Element("Name").Value);
+            var back = element.FromXElement<Patient>();
+            Assert.Equal("Zoë Ünal", back.Name);
+            Assert.Equal(42, back.Age);
+        }
+
+        const string Xsl = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                           "<xsl:output method='xml' omit-xml-declaration='yes'/>" +
+                           "<xsl:template match='/'><out><xsl:value-of select='//path'/></out></xsl:template></xsl:stylesheet>";
+
+        [Fact]
+        public void J19_TransformAndRenderXmlToHtml()
+        {
+            Assert.Equal("<out>C:\\temp</out>", XmlTransform.Transform("<a><path>C:\\temp</path></a>", Xsl));
+
+            const string xml = "<x:patient xmlns:x='urn:p' id='7'><name>Ann &amp; Bo</name><note><![CDATA[a < b]]></note></x:patient>";
+            var patient = XDocument.Parse(XmlTransform.RenderXmlToHtml(xml)).Descendants("patient").Single();
+            Assert.Equal("7", (string)patient.Attribute("id"));
+            Assert.Equal("Ann & Bo", patient.Element("name").Value);
+
+            var doc = new XmlDocument();
+            doc.LoadXml(xml);
+            foreach (RenderXmlToHtml.XslTransformType type in Enum.GetValues(typeof(RenderXmlToHtml.XslTransformType)))
+            {
+                var page = RenderXmlToHtml.Render(doc, type);
+                Assert.Contains("<html>", page);
+                Assert.Contains("Ann &amp; Bo", page);
+                Assert.Contains("a &lt; b", page);
+            }
+        }
+
+        [Fact]
+        public void J19_InMemoryTransformerKeepsBackslashes()
+        {
+            var transformer = new XmlInMemoryTransformer("urn:hl7-org:v3", Xsl);
+            Assert.Equal(@"C:\temp\note.txt", transformer.Transform(@"<a><path>C:\temp\note.txt</path></a>").Root.Value);
+        }
+
+        [Fact]
+        public void J22_WorkflowLogToXmlLoadAndHtml()
+        {
+            var log = WorkflowLog.Create("Import");
+            var added = new System.Collections.Generic.List<string>();
+            log.StepAdded += added.Add;
+            log.Add("read file");
+            var rows = log.AddNode("Rows");
+            rows.Add("row 1 failed", WorkflowLogStepTagEnum.FinancialsError, WorkflowLogStepTagEnum.AccountChange);
+            rows.Add("row 2");
+            Assert.Equal(new[] { "read file", "row 1 failed", "row 2" }, added);
+
+            string xml = log.ToXML();
+            Assert.Equal("<WorkflowLog><Step section=\"Import\"><Step>read file</Step><Step section=\"Rows\">" +
+                         "<Step tags=\"FinancialsError,AccountChange\">row 1 failed</Step><Step>row 2</Step></Step></Step></WorkflowLog>", xml);
+
+            var loaded = WorkflowLog.Load(xml);
+            Assert.Equal(xml, loaded.ToXML());
+            Assert.True(loaded.ContainsErrorTag);
+            Assert.Equal(new[] { "row 1 failed" }, loaded.ToStepList(WorkflowLogStepTagEnum.AccountChange));
+
+            string html = loaded.ToHTML();
+            Assert.StartsWith("<html><body><table width=100%><tr><td>Starting:</td><td>Import</td></tr><tr><td></td><td>read file</td></tr>", html);
+            Assert.Contains("<tr><td>Starting:</td><td>Rows</td></tr><tr><td></td><td>row 1 failed</td></tr>", html);
+        }
+    }
+}
