@@ -881,6 +881,12 @@ namespace cyviRix.Framework.Xml
 				{
 					currLine++;
 					currPos = 1;
+					i++;
+				}
+				else if (value[i] == '\n')
+				{
+					currLine++;
+					currPos = 1;
 				}
 				else
 				{

@@ -6,7 +6,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using System.Windows.Forms;
-using Neodynamic.SDK.Barcode;
 using Neo.Core;
 using cyviRix.Framework.Types;
 using cyviRix.Framework.Util;
