@@ -97,7 +97,6 @@ namespace Framework.Activation
 
             this.ChannelFactory.Credentials.Windows.ClientCredential = ChannelLib.SavedClientCredential;
             this.ChannelFactory.Endpoint.Behaviors.Add(new ExceptionMarshallingBehavior());
-            this.ChannelFactory.CreateChannel();
 
             ChannelLib.ResourceTracker.AddResource(typeof(T).Name, new StackTrace(true).ToString(), this);
         }
@@ -166,7 +165,6 @@ namespace Framework.Activation
 
             this.ChannelFactory.Credentials.Windows.ClientCredential = ChannelLib.SavedClientCredential;
             this.ChannelFactory.Endpoint.Behaviors.Add(new ExceptionMarshallingBehavior());
-            this.ChannelFactory.CreateChannel();
 
             ChannelLib.ResourceTracker.AddResource(typeof(T).Name, new StackTrace(true).ToString(), this);
         }

@@ -227,7 +227,7 @@ namespace Framework.Activation
         public static string GetAppPath()
         {
             string appPath = Assembly.GetExecutingAssembly().Location;
-            int index = appPath.LastIndexOf("\\");
+            int index = appPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             return appPath.Remove(index, appPath.Length - index);
         }
 
