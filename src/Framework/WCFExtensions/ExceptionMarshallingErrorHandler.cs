@@ -1,8 +1,8 @@
 /*
  * Service side of ExceptionMarshallingBehavior: counts and traces each error through
- * WCFErrorCount, and turns an exception that is not already a FaultException into a fault whose
- * detail carries the exception itself, serialized, so that the client's
- * ExceptionMarshallingMessageInspector can throw the same exception to its caller.
+ * WCFErrorCount, and turns an exception that is not already a FaultException into a reply that
+ * carries the exception itself, serialized, so that the client's ExceptionMarshallingMessageInspector
+ * throws the same exception to its caller.
  */
 using System;
 using System.IO;
@@ -15,9 +15,7 @@ namespace Framework.WCFExtensions
 {
     public class ExceptionMarshallingErrorHandler : IErrorHandler
     {
-        public const string FaultNamespace = "urn:cyviRix:Framework:ExceptionMarshalling";
-        public const string FaultCodeName = "MarshalledException";
-        public const string FaultAction = FaultNamespace + "/Fault";
+        public const string FaultAction = "urn:cyviRix:Framework:ExceptionMarshalling/MarshalledException";
 
         public bool HandleError(Exception error)
         {
@@ -31,11 +29,9 @@ namespace Framework.WCFExtensions
             if (error is FaultException)
                 return;
 
-            MessageFault messageFault = MessageFault.CreateFault(
-                FaultCode.CreateReceiverFaultCode(FaultCodeName, FaultNamespace),
-                new FaultReason(error.Message),
-                Serialize(error));
-            fault = Message.CreateMessage(version, messageFault, FaultAction);
+            // A plain reply, not a SOAP fault: Mono's client turns a fault into a FaultException
+            // before any message inspector sees it.
+            fault = Message.CreateMessage(version, FaultAction, Serialize(error));
         }
 
         /// <summary>

@@ -2,7 +2,7 @@
  * Client side of ExceptionMarshallingBehavior. Each request gets the headers SecurityManager
  * reads (CustomSessionId, and PRM_SID / PRM_UserName when the Windows identity gives them) and
  * goes through CustomMessageHandler.SendMessage; each reply goes through
- * CustomMessageHandler.RecvMessage, and a fault made by ExceptionMarshallingErrorHandler is
+ * CustomMessageHandler.RecvMessage, and a reply made by ExceptionMarshallingErrorHandler is
  * thrown to the caller as the exception it carries.
  */
 using System;
@@ -60,17 +60,9 @@ namespace Framework.WCFExtensions
         {
             CustomMessageHandler.RecvMessage(ref reply);
 
-            if (reply == null || !reply.IsFault)
-                return;
-
-            MessageBuffer buffer = reply.CreateBufferedCopy(int.MaxValue);
-            reply = buffer.CreateMessage();
-            MessageFault fault = MessageFault.CreateFault(buffer.CreateMessage(), int.MaxValue);
-            if (fault.HasDetail && fault.Code.SubCode != null
-                && fault.Code.SubCode.Name == ExceptionMarshallingErrorHandler.FaultCodeName
-                && fault.Code.SubCode.Namespace == ExceptionMarshallingErrorHandler.FaultNamespace)
+            if (reply != null && reply.Headers.Action == ExceptionMarshallingErrorHandler.FaultAction)
             {
-                throw ExceptionMarshallingErrorHandler.Deserialize(fault.GetDetail<string>());
+                throw ExceptionMarshallingErrorHandler.Deserialize(reply.GetBody<string>());
             }
         }
     }
