@@ -88,7 +88,7 @@ namespace cyviRix.Framework.Configuration
             // then PRM, the version and Logs.
             if (string.IsNullOrEmpty(LogFolder))
             {
-                LogFolder = Environment.GetFolderPath(LogFolderBase) + @"\" + companyName + @"\PRM\" + cyviRix.Framework.Util.EnvironmentLib.ApplicationVersionMajorMinor() + @"\Logs\";
+                LogFolder = Path.Combine(Environment.GetFolderPath(LogFolderBase), companyName, "PRM", cyviRix.Framework.Util.EnvironmentLib.ApplicationVersionMajorMinor(), "Logs") + Path.DirectorySeparatorChar;
             }
 
 

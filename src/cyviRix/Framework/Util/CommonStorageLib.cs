@@ -20,8 +20,8 @@ namespace cyviRix.Framework.Util {
             get {
                 if (string.IsNullOrEmpty(cyviRixDir)) {
                     // Build the directory string to our main cyviRix directory
-                    cyviRixDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\" +
-                                 ResourceLoader.GetProductString("CompanyNameShort") + "\\";
+                    cyviRixDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar +
+                                 ResourceLoader.GetProductString("CompanyNameShort") + Path.DirectorySeparatorChar;
 
                     // Ensure this directory exists
                     if (!Directory.Exists(cyviRixDir)) {
@@ -36,8 +36,8 @@ namespace cyviRix.Framework.Util {
             get {
                 if (string.IsNullOrEmpty(userDirectory)) {
                     // Build the directory string to our per-user cyviRix directory
-                    userDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" +
-                                    ResourceLoader.GetProductString("CompanyNameShort") + "\\";
+                    userDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar +
+                                    ResourceLoader.GetProductString("CompanyNameShort") + Path.DirectorySeparatorChar;
 
                     // Ensure this directory exists
                     if (!Directory.Exists(userDirectory)) {

@@ -69,8 +69,8 @@ namespace cyviRix.Framework.Util
             if (cyvirixDir == null)
             {
                 string s = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                s = s.Substring(0, s.LastIndexOf("\\"));
-                cyvirixDir = s.Substring(0, s.LastIndexOf("\\"));
+                s = Path.GetDirectoryName(s);
+                cyvirixDir = Path.GetDirectoryName(s);
             }
             return cyvirixDir;
         }
@@ -97,7 +97,7 @@ namespace cyviRix.Framework.Util
         public static string GetCurrentDirectory()
         {
             string dir = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            dir = dir.Substring(0, dir.LastIndexOf("\\"));
+            dir = Path.GetDirectoryName(dir);
             return dir;
         }
 
@@ -152,7 +152,7 @@ namespace cyviRix.Framework.Util
         public static string CurrentLogonUserDomain()
         {
             string user = WindowsIdentity.GetCurrent().Name;
-            return user.Substring(0, user.IndexOf("\\"));
+            return user.IndexOf("\\") < 0 ? Environment.UserDomainName : user.Substring(0, user.IndexOf("\\"));
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace cyviRix.Framework.Util
             }
             else
             {
-                path = path + @"\" + fileName;
+                path = Path.Combine(path, fileName);
             }
             if (File.Exists(path))
             {

@@ -21,7 +21,7 @@ namespace cyviRix.Framework.Util
         public string CreateFullPath(string fileName, string exportToPath)
         {
             Directory.CreateDirectory(exportToPath);
-            var fileNameWithPath = exportToPath + "\\" + fileName;
+            var fileNameWithPath = Path.Combine(exportToPath, fileName);
             return fileNameWithPath;
         }
 

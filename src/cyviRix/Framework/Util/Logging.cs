@@ -171,7 +171,7 @@ namespace cyviRix.Framework.Util
             foreach (IAppender appender in ((Logger)logger.Logger).Appenders) {
                 if (appender is RollingFileAppender) {
                     useRootLoggerAppender = false;
-                    _logFolder = Path.GetDirectoryName(((RollingFileAppender)appender).File) + @"\";
+                    _logFolder = Path.GetDirectoryName(((RollingFileAppender)appender).File) + Path.DirectorySeparatorChar;
                 }
             }
             if (useRootLoggerAppender)
@@ -257,7 +257,7 @@ namespace cyviRix.Framework.Util
                 if (string.IsNullOrEmpty(_logFolder))
                 {
                     var appver = EnvironmentLib.ApplicationVersionMajorMinor();
-                    _logFolder = Environment.GetFolderPath(LogFolderBase) + @"\" + companynameshort + @"\PRM\" +appver + "\\Logs\\";
+                    _logFolder = Path.Combine(Environment.GetFolderPath(LogFolderBase), companynameshort, "PRM", appver, "Logs") + Path.DirectorySeparatorChar;
                 }
                 string newFolder = _logFolder.Replace("system32","SysWOW64");
                 if (Directory.Exists(newFolder)) {

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Drawing.Printing;
+using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+using cyviRix.Framework.Util;
+using cyviRix.Framework.Util.RsaSignatureDescriptions;
+using Xunit;
+
+namespace Framework.Tests
+{
+    public class UtilTests
+    {
+        private static string TempDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "UtilTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private static byte[] Png(int width, int height)
+        {
+            using (var bmp = new Bitmap(width, height))
+            using (var g = Graphics.FromImage(bmp))
+            using (var ms = new MemoryStream())
+            {
+                g.Clear(Color.Red);
+                bmp.Save(ms, ImageFormat.Png);
+                return ms.ToArray();
+            }
+        }
+
+        // J3
+        [Fact]
+        public void ThumbnailAndJpegShrinkOfAnImage()
+        {
+            float zoom;
+            using (var image = Image.FromStream(new MemoryStream(Png(200, 100))))
+            using (var thumb = ThumbnailGenerator.CreateThumbnail(image, out zoom))
+            {
+                Assert.Equal(new Size(96, 48), thumb.Size);
+                Assert.Equal(0.48f, zoom, 3);
+            }
+
+            var jpeg = new JPEGCompression().Compress(Png(850, 1110));
+            using (var shrunk = new Bitmap(new MemoryStream(jpeg)))
+            {
+                Assert.True(ImageFormat.Jpeg.Equals(shrunk.RawFormat));
+                Assert.Equal(844, shrunk.Width);
+                var pixel = shrunk.GetPixel(10, 10);
+                Assert.True(Math.Abs(pixel.R - pixel.G) < 8 && Math.Abs(pixel.G - pixel.B) < 8); // made grey
+            }
+        }
+
+        // J4
+        [Fact]
+        public void SerializationLibRoundTripsObjects()
+        {
+            var list = new List<string> { "a", "b" };
+            Assert.Equal(list, (List<string>)SerializationLib.Clone(list));
+
+            var file = Path.Combine(TempDir(), "obj.bin");
+            SerializationLib.SaveToFile(list, file);
+            Assert.Equal(list, (List<string>)SerializationLib.ReadFromFile(file));
+        }
+
+        // J12 (product strings come from ProductResources.dll beside Framework.dll)
+        [Fact]
+        public void ResourceLoaderReadsTheProductString()
+        {
+            Assert.Equal("Dralano", ResourceLoader.GetProductString("CompanyNameShort"));
+        }
+
+        // J14
+        [Fact]
+        public void RunCommandRunsACommand()
+        {
+            var file = Path.Combine(TempDir(), "out.txt");
+            using (var wait = RunCommand.ExecuteWaitCommand("sh", "-c", "'echo hello > " + file + "'"))
+            {
+                Assert.True(wait.WaitOne(10000));
+            }
+            Assert.Equal("hello", File.ReadAllText(file).Trim());
+        }
+
+        // J14: no printer here, so the print stops at the printer boundary after writing its temp file
+        [Fact]
+        public void ShellPrintWritesTheFileAndStopsAtThePrinter()
+        {
+            var suffix = "UtilTests" + Guid.NewGuid().ToString("N") + "/";
+            var context = new ShellPrintWithTempFile.ShellPrintContext
+            {
+                DocumentType = "Statement", Name = "Doe", TempPathSuffix = suffix, FileExtension = "txt",
+                PrinterSettings = new PrinterSettings(), Content = new byte[] { 65 }
+            };
+            var ex = Assert.Throws<ApplicationException>(() => new ShellPrintWithTempFile().Print(context));
+            Assert.Equal("Unable to print Statement for Doe No Printer specified.", ex.Message);
+            Assert.Single(Directory.GetFiles(Path.Combine(Path.GetTempPath(), suffix), "*_Statement.txt"));
+        }
+
+        // J15
+        [Fact]
+        public void XmlSignedAndVerifiedWithRsaSha256()
+        {
+            SignatureDescriptionUtil.AddSignatureDescriptions();
+            var doc = new XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml("<doc><item>value</item></doc>");
+            using (var key = new RSACryptoServiceProvider(2048, new CspParameters(24) { KeyContainerName = "UtilTests" }))
+            {
+                var signed = new SignedXml(doc) { SigningKey = key };
+                signed.SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+                var reference = new Reference("") { DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256" };
+                reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+                signed.AddReference(reference);
+                signed.ComputeSignature();
+                doc.DocumentElement.AppendChild(doc.ImportNode(signed.GetXml(), true));
+
+                var check = new SignedXml(doc);
+                check.LoadXml((XmlElement)doc.GetElementsByTagName("Signature")[0]);
+                Assert.True(check.CheckSignature(key));
+                doc.SelectSingleNode("doc/item").InnerText = "changed";
+                Assert.False(check.CheckSignature(key));
+            }
+        }
+    }
+}
