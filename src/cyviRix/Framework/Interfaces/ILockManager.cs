@@ -1,0 +1,23 @@
+using System.ServiceModel;
+
+namespace cyviRix.Framework.Interfaces
+{
+    [ServiceContract]
+    public interface ILockManager
+    {
+        [OperationContract]
+        ILockInfo IsLocked(ILockInfo lockInfo, IDBContext dbContext);
+
+        [OperationContract]
+        ILockInfo Lock(ILockInfo lockInfo, IDBContext dbContext);
+
+        [OperationContract]
+        bool Unlock(ILockInfo lockInfo, IDBContext dbContext);
+
+        [OperationContract]
+        bool DeleteLock(ILockInfo lockInfo, IDBContext dbContext);
+
+        [OperationContract]
+        bool CreateResolvedLock(ILockInfo lockInfo, IDBContext dbContext);
+    }
+}

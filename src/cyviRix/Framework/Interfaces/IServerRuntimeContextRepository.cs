@@ -1,0 +1,6 @@
+namespace cyviRix.Framework.Interfaces
+{
+    public interface IServerRuntimeContextRepository
+    {
+    }
+}

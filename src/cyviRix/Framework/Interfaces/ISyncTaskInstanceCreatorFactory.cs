@@ -1,0 +1,7 @@
+namespace cyviRix.Framework.Interfaces
+{
+    public interface ISyncTaskInstanceCreatorFactory
+    {
+        ISyncTaskInstanceCreator Create();
+    }
+}
