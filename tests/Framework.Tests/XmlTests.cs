@@ -27,6 +27,49 @@ namespace Framework.Tests
             Assert.Equal(42, back.Age);
         }
 
+        enum Kind { Note, Order }
+
+        [Fact]
+        public void J18_TypedValuesByPathWithXUtilAndXmlUtil()
+        {
+            var root = XElement.Parse("<order id='3fa85f64-5717-4562-b3fc-2c963f66afa6' kind='Order' urgent='1'><lines><count>12</count><color>Red</color></lines></order>");
+            Assert.Equal(new Guid("3fa85f64-5717-4562-b3fc-2c963f66afa6"), root.GetAttributeValue<Guid>("id"));
+            Assert.Equal(Kind.Order, root.GetAttributeValue<Kind>("kind"));
+            Assert.True(root.GetAttributeValue<bool>("urgent"));
+            Assert.Equal(12, XUtil.GetElementValue<int>(root, "lines/count"));
+            Assert.Equal(System.Drawing.Color.Red, XUtil.GetElementValue<System.Drawing.Color>(root, "lines/color"));
+            Assert.Equal(5, XUtil.GetElementValue(root, "lines/missing", 5));
+            root.Element("state", true).SetAttributeValue("open", true, true);
+            Assert.Equal("True", root.Element("state").Attribute("open").Value);
+
+            var doc = new XmlDocument();
+            var line = XmlUtil.GetElement(doc, "order/lines/line[@no='2']", true);
+            line.SetAttributeValue("qty", 4);
+            line.SetAttributeValue("note", (string)null);
+            Assert.Equal("<order><lines><line no=\"2\" qty=\"4\" /></lines></order>", doc.OuterXml);
+            Assert.Same(line, XmlUtil.GetElement(doc, "order/lines/line[@no='2']", false));
+            XmlUtil.GetElement(doc, "order/total", true).InnerText = "true";
+            Assert.Equal(1, XmlUtil.GetElementValue<int>(doc.DocumentElement, "total"));
+            Assert.Equal(4, line.GetAttributeValue<int?>("qty"));
+            Assert.Equal(0, line.GetAttributeValue<int>("missing"));
+
+            string path = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(path, "<?xml version=\"1.0\"?>\n<settings>\n  <a>1</a>\n</settings>");
+            Assert.Equal("<?xml version=\"1.0\"?><settings><a>1</a></settings>", XmlDoc.ReadXml(path).ToString());
+            System.IO.File.Delete(path);
+        }
+
+        [Fact]
+        public void J18_BrokenDocumentsRepaired()
+        {
+            var blank = XmlUtil.SafeLoadXml("<order><line></order>", null, "order");
+            Assert.Equal("<order />", blank.OuterXml);
+
+            var fixedOne = XUtil.TryParse("<notes>\n  <note author=\"A<B\">fish & chips</note>\n</notes>");
+            Assert.Equal("A<B", fixedOne.Element("note").Attribute("author").Value);
+            Assert.Equal("fish & chips", fixedOne.Element("note").Value);
+        }
+
         const string Xsl = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
                            "<xsl:output method='xml' omit-xml-declaration='yes'/>" +
                            "<xsl:template match='/'><out><xsl:value-of select='//path'/></out></xsl:template></xsl:stylesheet>";
