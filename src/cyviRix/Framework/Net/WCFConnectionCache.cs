@@ -1,18 +1,22 @@
 /*
  * The library's way to call its services. GetClient gives a WCFClientChannel<T> for the server
- * at uri (the endpoint named after T in the configuration, at uri/T.Name); a poolable one comes
+ * at uri (the endpoint named after T in the configuration, at uri/T.Name, on the port that
+ * endpoint's address gives, if it gives one); a poolable one comes
  * from, and after an Invoke goes back to, a cache of open channels per contract and server.
  * Invoke makes the call and, when it fails on the connection (AutoRetry), raises the retry
- * event and calls once more on a new channel; InvokeNoRetry calls once; InvokeAsync calls a
+ * event and, unless a handler cancels, calls once more on a new channel; InvokeNoRetry calls once; InvokeAsync calls a
  * task-returning operation once and leaves retrying to its caller. A channel whose connection
  * failed is closed, never cached.
  */
 using System;
 using System.Collections.Concurrent;
+using System.Configuration;
 using System.ServiceModel;
+using System.ServiceModel.Configuration;
 using System.Threading.Tasks;
 using cyviRix.Framework.Exceptions;
 using cyviRix.Framework.Interfaces;
+using Neo.Core;
 
 namespace cyviRix.Framework.Net
 {
@@ -46,13 +50,35 @@ namespace cyviRix.Framework.Net
 			}
 
 			if (client == null)
-				client = new WCFClientChannel<T>(uri, poolable) { PoolKey = key };
+				client = new WCFClientChannel<T>(ServiceUri<T>(uri), poolable) { PoolKey = key };
 
 			if (timeout.HasValue && timeout.Value > 0)
 				client.InnerChannel.OperationTimeout = TimeSpan.FromSeconds(timeout.Value);
 
 			profiler?.InitChannelCall();
 			return client;
+		}
+
+		/// <summary>
+		/// The server's uri with the port that the configuration's client endpoint for T names, if
+		/// it names one: each service listens on a port of its own, as Mono's net.tcp transport
+		/// can't share a port between service hosts.
+		/// </summary>
+		private static string ServiceUri<T>(string uri)
+		{
+			ClientSection section = ConfigurationManager.GetSection("system.serviceModel/client") as ClientSection;
+			if (section == null)
+				return uri;
+			Uri server = new Uri(uri);
+			foreach (ChannelEndpointElement endpoint in section.Endpoints)
+			{
+				if (endpoint.Name == typeof(T).Name && endpoint.Address != null && endpoint.Address.IsAbsoluteUri
+					&& endpoint.Address.Scheme == server.Scheme && !endpoint.Address.IsDefaultPort)
+				{
+					return server.Scheme + "://" + server.Host + ":" + endpoint.Address.Port;
+				}
+			}
+			return uri;
 		}
 
 		public static R Invoke<T, R>(Func<T, R> func, string uri, EventHandler<RetryEventArgs> retryHandler) where T : class
@@ -81,7 +107,10 @@ namespace cyviRix.Framework.Net
 					DisposeAndCloseClient(client);
 					if (tries >= MaxTries)
 						throw;
-					retryHandler?.Invoke(null, new RetryEventArgs(ex, tries));
+					RetryEventArgs args = new RetryEventArgs(ex, tries);
+					retryHandler?.Invoke(null, args);
+					if (args.Cancel)
+						throw;
 				}
 			}
 		}
