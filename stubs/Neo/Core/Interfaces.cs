@@ -93,7 +93,7 @@ namespace Neo.Core
 		string PrimaryKeyColumn { get; }
 		string[] PrimaryKeyColumns { get; }
 		string[] LargeProperties { get; }
-		RelationInfo[] Relations { get; }
+		string[] Relations { get; }
 
 		IEntityObjectList CreateEntityList(IEnumerable objects);
 		bool PropertyInPrimaryKey(string propertyName);
