@@ -399,7 +399,7 @@ namespace Neo.Core.Qualifiers
 	/// <summary>Equal to a column of another table (a join): TableName.Property.</summary>
 	public class JoinPredicate : Predicate
 	{
-		public JoinPredicate(string tableName, string property) : base(null)
+		public JoinPredicate(string tableName, string property) : base(tableName + "." + property)
 		{
 			TableName = tableName;
 			Property = property;
@@ -420,7 +420,7 @@ namespace Neo.Core.Qualifiers
 	/// <summary>Equal to the key column of a table in the query.</summary>
 	public class TableContainsPredicate : Predicate
 	{
-		public TableContainsPredicate(string tableName, string columnName) : base(null)
+		public TableContainsPredicate(string tableName, string columnName) : base(tableName + "." + columnName)
 		{
 			TableName = tableName;
 			ColumnName = columnName;
