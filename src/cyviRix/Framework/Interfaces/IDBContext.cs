@@ -1,3 +1,5 @@
+using Neo.Core;
+
 namespace cyviRix.Framework.Interfaces
 {
     public interface IDBContext : IContext
@@ -7,5 +9,6 @@ namespace cyviRix.Framework.Interfaces
         string Database { get; set; }
         string ConnectString { get; }
         string DBContextString { get; }
+        ObjectContext GetObjectContext(string applicationComponent, bool performSecurityChecks = true);
     }
 }

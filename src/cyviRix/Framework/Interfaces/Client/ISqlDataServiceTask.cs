@@ -1,0 +1,48 @@
+using System;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using Neo.Core;
+
+namespace cyviRix.Framework.Interfaces.Client
+{
+    /// <summary>
+    /// The client's view of the second data service endpoint (same name and operations as
+    /// Interfaces.Server.ISqlDataServiceTask), called in Task form; XAsync is operation X.
+    /// </summary>
+    [ServiceContract]
+    public interface ISqlDataServiceTask
+    {
+        [OperationContract]
+        Task<Tuple<int, int>> ExecuteNonQueryAsync(IDataStoreCommand[] dsc, IDataStoreContext ctx);
+
+        [OperationContract]
+        Task<Tuple<object, int>> ExecuteScalarAsync(IDataStoreCommand dsc, IDataStoreContext ctx);
+
+        [OperationContract]
+        Task<IPrmDataTableSerializer> FetchRowAsync(string tableName, object[] eMapArgs, object[] pkvalues, IDataStoreContext ctx);
+
+        [OperationContract]
+        Task<IPrmDataSetSerializer> FetchRowsAsync(IFetchSpecification fetchSpec, int timeout, IDataStoreContext ctx);
+
+        [OperationContract]
+        Task<IPrmDataSetSerializer> FetchStoredProcedureAsync(bool useBusinessObjects, string storedProcedure, object[] args, IDataStoreContext ctx, int timeout);
+
+        [OperationContract]
+        IPrmDataStream GetPDS();
+
+        [OperationContract]
+        Task<IPrmDataStream> PDSFetchRowAsync(string tableName, object[] eMapArgs, object[] pkvalues, IDataStoreContext ctx);
+
+        [OperationContract]
+        Task<IPrmDataStream> PDSFetchRowsAsync(IFetchSpecification fetchSpec, int timeout, IDataStoreContext ctx);
+
+        [OperationContract]
+        Task<IPrmDataStream> PDSFetchStoredProcedureAsync(bool useBusinessObjects, string storedProcedure, object[] args, IDataStoreContext ctx, int timeout);
+
+        [OperationContract]
+        Task<Tuple<SyncRowData, DateTime>> PDSSaveChangesInDataSetAsync(IPrmDataStream pdstream, IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize);
+
+        [OperationContract]
+        Task<Tuple<SyncRowData, DateTime>> SaveChangesInDataSetAsync(IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs, IDataStoreContext ctx, int timeout);
+    }
+}

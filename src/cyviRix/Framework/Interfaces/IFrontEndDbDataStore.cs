@@ -1,0 +1,8 @@
+using System;
+
+namespace cyviRix.Framework.Interfaces
+{
+    public interface IFrontEndDbDataStore : IRemoteFrontEndDbDataStore, ICloneable
+    {
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.ServiceModel;
+using Neo.Core;
+
+namespace cyviRix.Framework.Interfaces.Server
+{
+    /// <summary>
+    /// The second data service endpoint, as the server implements it. The client calls these
+    /// operations in their Task form through Interfaces.Client.ISqlDataServiceTask.
+    /// </summary>
+    [ServiceContract]
+    public interface ISqlDataServiceTask
+    {
+        [OperationContract]
+        Tuple<int, int> ExecuteNonQuery(IDataStoreCommand[] dsc, IDataStoreContext ctx);
+
+        [OperationContract]
+        Tuple<object, int> ExecuteScalar(IDataStoreCommand dsc, IDataStoreContext ctx);
+
+        [OperationContract]
+        IPrmDataTableSerializer FetchRow(string tableName, object[] eMapArgs, object[] pkvalues, IDataStoreContext ctx);
+
+        [OperationContract]
+        IPrmDataSetSerializer FetchRows(IFetchSpecification fetchSpec, int timeout, IDataStoreContext ctx);
+
+        [OperationContract]
+        IPrmDataSetSerializer FetchStoredProcedure(bool useBusinessObjects, string storedProcedure, object[] args, IDataStoreContext ctx, int timeout);
+
+        [OperationContract]
+        IPrmDataStream GetPDS();
+
+        [OperationContract]
+        IPrmDataStream PDSFetchRow(string tableName, object[] eMapArgs, object[] pkvalues, IDataStoreContext ctx);
+
+        [OperationContract]
+        IPrmDataStream PDSFetchRows(IFetchSpecification fetchSpec, int timeout, IDataStoreContext ctx);
+
+        [OperationContract]
+        IPrmDataStream PDSFetchStoredProcedure(bool useBusinessObjects, string storedProcedure, object[] args, IDataStoreContext ctx, int timeout);
+
+        [OperationContract]
+        Tuple<SyncRowData, DateTime> PDSSaveChangesInDataSet(IPrmDataStream pdstream, IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize);
+
+        [OperationContract]
+        Tuple<SyncRowData, DateTime> SaveChangesInDataSet(IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs, IDataStoreContext ctx, int timeout);
+    }
+}
