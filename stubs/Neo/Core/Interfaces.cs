@@ -70,6 +70,7 @@ namespace Neo.Core
 
 	public interface IEntityObjectList : IList
 	{
+		new IEntityObject this[int index] { get; }
 	}
 
 	public interface IEntityObjectList<out T> : IEntityObjectList, IEnumerable<T>
@@ -117,6 +118,7 @@ namespace Neo.Core
 	public interface IEntityMapFactory
 	{
 		IEntityMap GetMap(Type type);
+		IEntityMap GetMap(Type type, bool throwIfNotFound);
 		IEntityMap GetMap(string tableName);
 		IEntityMap GetMap(string tableName, bool throwIfNotFound);
 	}

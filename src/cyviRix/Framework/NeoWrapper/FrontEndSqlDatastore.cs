@@ -3,6 +3,7 @@ using System.Xml;
 using Neo.Core;
 using Neo.Core.Util;
 using cyviRix.Framework.Context;
+using cyviRix.Framework.Exceptions;
 using cyviRix.Framework.Interfaces;
 using cyviRix.Framework.Util;
 using System;
@@ -324,7 +325,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
+                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
                             continue;
                         throw;
                     }
@@ -354,7 +355,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
+                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
                             continue;
                         throw;
                     }
@@ -383,7 +384,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
+                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
                             continue;
                         throw;
                     }
@@ -409,7 +410,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
+                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
                             continue;
                         throw;
                     }
@@ -537,7 +538,7 @@ namespace cyviRix.Framework.NeoWrapper
                         }
                         catch (NeoException ex)
                         {
-                            if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
+                            if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
                                 continue;
                             throw;
                         }
@@ -627,7 +628,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
+                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
                             continue;
                         throw;
                     }
@@ -1025,7 +1026,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
+                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
                             continue;
                         throw;
                     }
@@ -1055,7 +1056,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
+                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
                             continue;
                         throw;
                     }

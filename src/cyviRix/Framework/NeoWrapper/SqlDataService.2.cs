@@ -610,6 +610,7 @@ namespace cyviRix.Framework.NeoWrapper
 		
 		public PSSqlImplFactory() : base()
 		{
+			SqlModifier.Init();
 		}
 		
 		public override Neo.Database.IDbCommandBuilder CreateCommandBuilder(DataTable table)

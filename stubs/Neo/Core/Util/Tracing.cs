@@ -216,6 +216,12 @@ namespace Neo.Core.Util
 			return sb.ToString();
 		}
 	}
+}
+
+// PerformanceTrace is in Neo.Core: NeoWrapper/ObjectContextCache.cs imports only Neo.Core.
+namespace Neo.Core
+{
+	using Neo.Core.Util;
 
 	/// <summary>Times an operation and traces the time of each sample and the total on Dispose.</summary>
 	public class PerformanceTrace : IDisposable
