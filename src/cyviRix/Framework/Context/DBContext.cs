@@ -36,7 +36,7 @@ namespace cyviRix.Framework.Context
 				// do not really need to be audited. This should only be done where NO user input
 				// is involved, and the functionality is pretty much READONLY
 				ServerRuntimeContext.RuntimeContextDelegate += new ServerRuntimeContextDelegate(CreateUnauditedRuntimeContext);
-				var context = ObjectContextFactory.CreateServerObjectContext(this, applicationComponent, Environment.MachineName, Guid.Empty).NoAudit();
+				var context = ObjectContextFactory.CreateServerObjectContext(this, applicationComponent, Environment.MachineName, Guid.Empty, null).NoAudit();
 				ServerRuntimeContext.RuntimeContextDelegate -= new ServerRuntimeContextDelegate(CreateUnauditedRuntimeContext);
 				return context;
 			}

@@ -191,7 +191,7 @@ namespace cyviRix.Framework.Security
         public static List<string> SessionDataList()
         {
             List<string> retVal = new List<string>();
-            List<SessionState.SessionData> sdList = _sessionState.GetSessionDataList();
+            SessionState.SessionData[] sdList = _sessionState.GetSessionDataList();
 
             foreach (SessionState.SessionData sd in sdList)
             {
