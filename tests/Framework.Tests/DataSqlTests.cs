@@ -35,7 +35,7 @@ namespace Framework.Tests
         static IEntityMap Map(string table) => ObjectContext.EntityMapFactory.GetMap(table);
 
         public string TableName { get; }
-        public Type ConcreteObjectType => null;
+        public Type ConcreteObjectType { get; protected set; }
         public string DatabaseSuffix { get; protected set; }
         public CacheType IsCached => CacheType.None;
         public bool HasCachedObjects => false;
@@ -87,8 +87,14 @@ namespace Framework.Tests
             ("Notes", typeof(string)), ("LastModifiedDate", typeof(DateTime)), ("LastModifiedByUid", typeof(Guid)))
         {
             LargeProperties = new[] { "Notes" };
+            ConcreteObjectType = typeof(DtPatient);
             AddRelation("Visits", "DtPatient", "Uid", "DtVisit", "PatientUid");
         }
+    }
+
+    public class DtPatient : EntityObject
+    {
+        public DtPatient(DataRow row, ObjectContext context) : base(row, context) { }
     }
 
     public class DtVisitMap : DataTestMap
