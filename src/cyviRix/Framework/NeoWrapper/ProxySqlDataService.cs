@@ -6,8 +6,6 @@ using cyviRix.Framework.Interfaces;
 using cyviRix.Framework.Interfaces.Client;
 using cyviRix.Framework.Util;
 using cyviRix.Framework.Net;
-using cyviRix.Framework.Proxy;
-using cyviRix.Framework.Proxy.Impl;
 
 namespace cyviRix.Framework.NeoWrapper
 {

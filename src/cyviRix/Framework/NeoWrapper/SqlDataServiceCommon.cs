@@ -10,19 +10,16 @@ using System.Security.Permissions;
 using System.ComponentModel.Design.Serialization;
 using cyviRix.Framework.Util;
 using System.Threading.Tasks;
-using cyviRix.Framework.Util.EntityType;
 using cyviRix.Framework.Exceptions;
 using Neo.SqlClient;
 using System.Transactions;
 using cyviRix.Framework.Context;
 using cyviRix.Framework.Service;
-using cyviRix.Framework.FrameworkEntities;
 using System.Runtime.Serialization.Json;
 using Neo.Database.Util;
 using System.Runtime.Versioning;
 using System.Diagnostics;
 using cyviRix.Framework.DB;
-using cyviRix.Framework.Util.EntityType.Older;
 
 namespace cyviRix.Framework.NeoWrapper
 {
