@@ -1,12 +1,9 @@
 using System;
 using System.Data;
 using System.Threading;
-using Framework.Util.IO;
-using cyviRix.Framework.Attributes;
 using cyviRix.Framework.Context;
 using cyviRix.Framework.Interfaces;
 using cyviRix.Framework.Util;
-using cyviRix.Framework.Util.IO;
 
 namespace cyviRix.Framework.Service
 {

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
-using Framework.Data.DataSet;
-using Framework.Reflection;
 using cyviRix.Framework.CustomAttributes;
-using cyviRix.Framework.Data;
 using cyviRix.Framework.Interfaces;
-using cyviRix.Framework.Service.DebugServices;
 using Neo.Core;
 using Neo.Core.Util;
 using System.Data;
-using Config = cyviRix.Framework.Config;
 
 namespace cyviRix.Framework.Service
 {

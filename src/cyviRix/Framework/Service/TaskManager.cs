@@ -225,6 +225,7 @@ namespace cyviRix.Framework.Service {
                 table.Columns.Add("WaitReason", typeof(string));
                 ProcessThreadCollection myProcessThreadCollection = myProcess.Threads;
                 foreach (ProcessThread myProcessThread in myProcessThreadCollection) {
+                    if (myProcessThread == null) continue; // Mono lists threads it can't read as null
                     DataRow row = table.NewRow();
                     row["ID"] = myProcessThread.Id;
                     row["ThreadState"] = myProcessThread.ThreadState.ToString();
