@@ -28,5 +28,7 @@ namespace cyviRix.Framework.Net
 		public bool Poolable { get; private set; }
 
 		internal string PoolKey { get; set; }
+
+		internal bool FromCache { get; set; }
 	}
 }

@@ -43,7 +43,10 @@ namespace cyviRix.Framework.Net
 				while (client == null && idle.TryTake(out cached))
 				{
 					if (cached.State == CommunicationState.Opened)
+					{
 						client = (WCFClientChannel<T>)cached;
+						client.FromCache = true;
+					}
 					else
 						cached.Dispose();
 				}
@@ -90,16 +93,18 @@ namespace cyviRix.Framework.Net
 		{
 			for (int tries = 1; ; tries++)
 			{
-				WCFClientChannel<T> client = GetClient<T>(uri, profiler, timeout, poolable);
+				WCFClientChannel<T> client = null;
 				try
 				{
+					client = GetClient<T>(uri, profiler, timeout, poolable);
 					R result = func(client.Call);
 					Release(client);
 					return result;
 				}
 				catch (Exception ex)
 				{
-					if (!AutoRetry(ex))
+					// A cached channel whose server has gone fails on Mono with an immediate timeout.
+					if (!AutoRetry(ex) && !(client != null && client.FromCache && ex is System.TimeoutException))
 					{
 						Release(client);
 						throw;
@@ -122,9 +127,10 @@ namespace cyviRix.Framework.Net
 
 		public static R InvokeNoRetry<T, R>(Func<T, R> func, string uri, IDataStoreProfiler profiler, int timeout) where T : class
 		{
-			WCFClientChannel<T> client = GetClient<T>(uri, profiler, timeout);
+			WCFClientChannel<T> client = null;
 			try
 			{
+				client = GetClient<T>(uri, profiler, timeout);
 				R result = func(client.Call);
 				Release(client);
 				return result;
@@ -138,9 +144,10 @@ namespace cyviRix.Framework.Net
 
 		public static async Task<R> InvokeAsync<T, R>(Func<T, Task<R>> func, string uri, IDataStoreProfiler profiler = null, EventHandler<RetryEventArgs> retryHandler = null) where T : class
 		{
-			WCFClientChannel<T> client = GetClient<T>(uri, profiler);
+			WCFClientChannel<T> client = null;
 			try
 			{
+				client = GetClient<T>(uri, profiler);
 				R result = await func(client.Call).ConfigureAwait(false);
 				Release(client);
 				return result;
@@ -156,13 +163,15 @@ namespace cyviRix.Framework.Net
 
 		/// <summary>
 		/// Whether a call that failed with ex may succeed on a new channel: a failure of the
-		/// connection, not an error the service reported (a FaultException).
+		/// connection (Mono reports some as the bare socket or stream error), not an error the
+		/// service reported (a FaultException).
 		/// </summary>
 		public static bool AutoRetry(Exception ex)
 		{
 			if (ex is FaultException)
 				return false;
-			return ex is CommunicationException || RetryableWebExceptionMapper.IsRetryableException(ex);
+			return ex is CommunicationException || ex is System.Net.Sockets.SocketException || ex is System.IO.IOException
+				|| RetryableWebExceptionMapper.IsRetryableException(ex);
 		}
 
 		public static void DisposeAndCloseClient(IWCFClientChannel client)
@@ -172,6 +181,8 @@ namespace cyviRix.Framework.Net
 
 		private static void Release<T>(WCFClientChannel<T> client) where T : class
 		{
+			if (client == null)
+				return;
 			if (client.Poolable && client.State == CommunicationState.Opened)
 				pool.GetOrAdd(client.PoolKey, k => new ConcurrentBag<IWCFClientChannel>()).Add(client);
 			else
