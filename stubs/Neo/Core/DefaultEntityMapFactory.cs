@@ -67,12 +67,13 @@ namespace Neo.Core
 				}
 				foreach (Type t in types)
 				{
-					if (!t.IsClass || t.IsAbstract || t.ContainsGenericParameters || !typeof(IEntityMap).IsAssignableFrom(t)
-						|| t.GetConstructor(Type.EmptyTypes) == null)
-						continue;
 					IEntityMap map;
 					try
 					{
+						// a type whose members name an assembly missing here throws TypeLoadException
+						if (!t.IsClass || t.IsAbstract || t.ContainsGenericParameters || !typeof(IEntityMap).IsAssignableFrom(t)
+							|| t.GetConstructor(Type.EmptyTypes) == null)
+							continue;
 						map = (IEntityMap)Activator.CreateInstance(t);
 					}
 					catch (Exception)

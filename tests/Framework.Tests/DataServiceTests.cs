@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using cyviRix.Framework;
+using cyviRix.Framework.Context;
+using cyviRix.Framework.Interfaces;
+using cyviRix.Framework.NeoWrapper;
+using Neo.Core;
+using Xunit;
+
+namespace Framework.Tests
+{
+    /// <summary>The table of the embedded replication rules that has a map here (the other has none).</summary>
+    public class DtUserPrmMap : DataTestMap
+    {
+        public DtUserPrmMap() : base("UserPRM", ("Uid", typeof(Guid)), ("LastModifiedDate", typeof(DateTime))) { }
+    }
+
+    public class DataServiceTests
+    {
+        // nothing listens there: the data layer's calls end at the connection to SQL Server
+        static DBContext Db() => new DBContext("127.0.0.1", "PrmTest");
+
+        static IEntityMap Map(string table) => ObjectContext.EntityMapFactory.GetMap(table);
+
+        [Fact]
+        public void J26_PSSqlCommandBuilder_with_SqlModifier_writes_the_audit_columns()
+        {
+            var user = Guid.NewGuid();
+            var factory = new PSSqlImplFactory { Context = new DataStoreContext("client", "127.0.0.1", "PrmTest", user, null) };
+            var table = new DataSet().Tables.Add("DtPatient");
+            Map("DtPatient").UpdateSchema(table, SchemaUpdate.Persist);
+            var row = table.Rows.Add(Guid.NewGuid(), "Smith", 30, null, DateTime.Now, Guid.Empty);
+
+            var insert = (Neo.SqlClient.SqlCommandBuilder)factory.CreateCommandBuilder(table);
+            insert.WriteInsert(Map("DtPatient"), row, table.Columns.Cast<DataColumn>().ToList());
+
+            Assert.Contains("GetUTCDate()", insert.Command);
+            Assert.Contains("'" + user + "'", insert.Command);
+            Assert.DoesNotContain("@LastModified", insert.Command);
+
+            row.AcceptChanges();
+            row["LastName"] = "Jones";
+            row["LastModifiedDate"] = DateTime.Now;
+            row["LastModifiedByUid"] = Guid.NewGuid();
+            var update = (Neo.SqlClient.SqlCommandBuilder)factory.CreateCommandBuilder(table);
+            Assert.True(update.WriteUpdate(Map("DtPatient"), row, false));
+            Assert.StartsWith("UPDATE [DtPatient] SET", update.Command);
+            Assert.Contains("'" + user + "'", update.Command);
+        }
+
+        [Fact]
+        public void J29_ReplicationRuleConfig_falls_back_to_the_embedded_rules()
+        {
+            string xml = new ReplicationRuleConfigUtil().GetConfigXmlWithEntityMapValidation(Db(), false);
+
+            Assert.Equal("<tables MaxRows=\"1000\"><table name=\"UserPRM\" Sequence=\"1\" /></tables>", xml);
+            Assert.Equal(new[] { "UserPRM", "ListProductParameter" },
+                ReplicationRuleConfig.GetOrderedListBySequence().Select(e => e.GetAttribute("name")).ToArray());
+        }
+
+        [Fact]
+        public void J30_NeoUtil_imports_an_entity_object_into_another_context()
+        {
+            var uid = Guid.NewGuid();
+            var source = new ObjectContext((IDataStore)null);
+            var patient = source.CreateObject(typeof(DtPatient), new object[] { uid });
+            patient.SetProperty("LastName", "Smith");
+            var target = new ObjectContext((IDataStore)null);
+
+            var copy = NeoUtil.ImportEntityObject(patient, target, true, true);
+
+            Assert.Same(target, copy.Context);
+            Assert.Equal("Smith", copy.GetProperty<string>("LastName"));
+            Assert.Equal(DataRowState.Unchanged, copy.RowState);
+
+            patient.SetProperty("LastName", "Jones");
+            Assert.Same(copy, NeoUtil.ImportEntityObject(patient, target));
+            Assert.Equal(DataRowState.Modified, copy.RowState);
+            Assert.Equal("Jones", copy.GetProperty<string>("LastName"));
+            Assert.Throws<ArgumentException>(() => NeoUtil.ImportEntityObject(patient, source));
+        }
+
+        [Fact]
+        public void J30_NeoUtil_names_and_columns_from_the_entity_maps()
+        {
+            Assert.Equal("PrmTest_Billing", NeoUtil.GetDatabaseName(Db(), "DtBalance"));
+            Assert.Equal("PrmTest", NeoUtil.GetMainDatabaseName("PrmTest_Billing"));
+            Assert.True(NeoUtil.IsColumnInTable("LastModifiedByUid", "DtPatient"));
+            Assert.False(NeoUtil.IsColumnInTable("LastModifiedByUid", "DtVisit"));
+            Assert.Equal(new[] { "Uid" }, NeoUtil.GetPrimaryKey("DtVisit"));
+        }
+
+        class Reporter : IReportException
+        {
+            public readonly List<Tuple<Exception, string>> Reports = new List<Tuple<Exception, string>>();
+            public void ReportException(Exception ex, string source) => Reports.Add(Tuple.Create(ex, source));
+        }
+
+        [Fact]
+        public void J28_BackgroundSave_saves_on_its_thread_and_reports_the_failure()
+        {
+            var context = Db().GetObjectContext("J28", true);
+            var patient = context.CreateObject(typeof(DtPatient), new object[] { Guid.NewGuid() });
+            var reporter = new Reporter();
+
+            using (var save = new BackgroundSave(context, reporter))
+            {
+                save.Add(patient);
+                save.WaitTillDone();
+                Assert.Equal(new[] { "DtPatient" }, save.ProcessedTableNames);
+            }
+
+            var report = Assert.Single(reporter.Reports);
+            Assert.StartsWith("FNCBackgroundSave", report.Item2);
+            Assert.NotNull(report.Item1);
+        }
+
+        [Fact]
+        public void J41_ids_from_the_database_stop_at_sql_server()
+        {
+            // the in-process data service lets the SqlException through: the id tasks answer -1
+            Assert.Equal(-1, new GetExternalId().Start(Db(), "Patient"));
+            Assert.Equal(-1, CheckExternalId.CheckExternalIDServer(Db(), "Patient", Guid.NewGuid(), "PatientUid", "A1", "ExternalID"));
+
+            // a data set fetch wraps it in a NeoException, which reaches the caller
+            var ex = Assert.Throws<NeoException>(() => new GetNextAlphaAppendedId().Start(Db(), "A", "Patient"));
+            Assert.Contains("EXEC [GetNextAlphaAppendedId] @Seed='A', @TableName='Patient'", ex.Message);
+            Assert.IsType<System.Data.SqlClient.SqlException>(ex.GetBaseException());
+        }
+    }
+}
