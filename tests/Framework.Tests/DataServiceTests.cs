@@ -17,6 +17,8 @@ namespace Framework.Tests
         public DtUserPrmMap() : base("UserPRM", ("Uid", typeof(Guid)), ("LastModifiedDate", typeof(DateTime))) { }
     }
 
+    // with the tests that set a ServerRuntimeContext for the process (the server fixture): not at the same time as them
+    [Collection("WcfServer")]
     public class DataServiceTests
     {
         // nothing listens there: the data layer's calls end at the connection to SQL Server

@@ -72,6 +72,7 @@ namespace Framework.Activation
 
                     //WCF Compression
                     CustomMessageHandler.SetWCFCompression(endpoint);
+                    KnownTypesOperationBehavior.Apply(endpoint.Contract);
                 }
 
                 host.Description.Behaviors.Add(new ExceptionMarshallingBehavior());

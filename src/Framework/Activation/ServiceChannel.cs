@@ -97,6 +97,7 @@ namespace Framework.Activation
 
             this.ChannelFactory.Credentials.Windows.ClientCredential = ChannelLib.SavedClientCredential;
             this.ChannelFactory.Endpoint.Behaviors.Add(new ExceptionMarshallingBehavior());
+            KnownTypesOperationBehavior.Apply(this.ChannelFactory.Endpoint.Contract);
 
             ChannelLib.ResourceTracker.AddResource(typeof(T).Name, new StackTrace(true).ToString(), this);
         }
@@ -165,6 +166,7 @@ namespace Framework.Activation
 
             this.ChannelFactory.Credentials.Windows.ClientCredential = ChannelLib.SavedClientCredential;
             this.ChannelFactory.Endpoint.Behaviors.Add(new ExceptionMarshallingBehavior());
+            KnownTypesOperationBehavior.Apply(this.ChannelFactory.Endpoint.Contract);
 
             ChannelLib.ResourceTracker.AddResource(typeof(T).Name, new StackTrace(true).ToString(), this);
         }

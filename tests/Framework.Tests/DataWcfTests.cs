@@ -1,0 +1,46 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+using cyviRix.Framework.Context;
+using cyviRix.Framework.Interfaces;
+using cyviRix.Framework.NeoWrapper;
+using Neo.Database;
+using Xunit;
+
+namespace Framework.Tests
+{
+    /// <summary>The AppServer's auditor as the composition root gives it to SqlDataService (records what it is given).</summary>
+    public class DataTestAuditor : IAppServerAuditor
+    {
+        public static int Saves;
+        public void SaveAuditDataSet(DataSet auditLog, string server, string database, string auditType, Guid lastModifiedByUid,
+            string clientMachineName, string auditDescription, Guid auditPatientUid) => Saves++;
+    }
+
+    [Collection("WcfServer")]
+    public class DataWcfTests
+    {
+        [Fact]
+        public void J27_a_client_context_reaches_SqlDataService_which_stops_at_sql_server()
+        {
+            // the client's AppServer is the fixture's; its database is on a SQL Server that isn't there
+            var appServer = new PRMServerContext("127.0.0.1", int.Parse(ConfigurationManager.AppSettings["WcfTestPort"]), "127.0.0.1", "PrmTest", false);
+
+            // the session a logon (AD or SQL Server, not here) would have given this client
+            string session = Framework.WCFExtensions.ExceptionMarshallingMessageInspector.SessionId;
+            cyviRix.Framework.Security.SecurityManager.SessionSetData(session, "UserSID", "S-1-5-21-1");
+            cyviRix.Framework.Security.SecurityManager.SessionSetData(session, "UserName", "j27");
+
+            using (var oc = ObjectContextFactory.CreateDefaultObjectContext(appServer, "J27"))
+            {
+                var command = new DbObjectContextCommand("GetUniqueID");
+                command.AddParameter("@TableName", "Patient");
+
+                var ex = Record.Exception(() => oc.ExecuteScalar(command));
+
+                Assert.IsType<SqlException>(ex);
+            }
+        }
+    }
+}
