@@ -78,6 +78,8 @@ namespace Neo.Core
 		public EntityObjectList() { }
 
 		public EntityObjectList(IEnumerable<T> items) : base(items) { }
+
+		IEntityObject IEntityObjectList.this[int index] { get { return this[index]; } }
 	}
 
 	/// <summary>Makes entity lists typed by a map's object type (so that they cast to IEntityObjectList&lt;T&gt;).</summary>

@@ -70,6 +70,7 @@ namespace Neo.Core
 
 	public interface IEntityObjectList : IList
 	{
+		new IEntityObject this[int index] { get; }
 	}
 
 	public interface IEntityObjectList<out T> : IEntityObjectList, IEnumerable<T>
@@ -93,7 +94,8 @@ namespace Neo.Core
 		string PrimaryKeyColumn { get; }
 		string[] PrimaryKeyColumns { get; }
 		string[] LargeProperties { get; }
-		RelationInfo[] Relations { get; }
+		/// <summary>The names of the entity's relations (see GetRelationInfo).</summary>
+		string[] Relations { get; }
 
 		IEntityObjectList CreateEntityList(IEnumerable objects);
 		bool PropertyInPrimaryKey(string propertyName);
@@ -117,6 +119,7 @@ namespace Neo.Core
 	public interface IEntityMapFactory
 	{
 		IEntityMap GetMap(Type type);
+		IEntityMap GetMap(Type type, bool throwIfNotFound);
 		IEntityMap GetMap(string tableName);
 		IEntityMap GetMap(string tableName, bool throwIfNotFound);
 	}

@@ -125,6 +125,45 @@ namespace Neo.Core
 			return s;
 		}
 	}
+
+	/// <summary>Times an operation and traces the time of each sample and the total on Dispose.</summary>
+	public class PerformanceTrace : IDisposable
+	{
+		readonly NeoTracing trace;
+		readonly string name;
+		readonly Stopwatch watch = Stopwatch.StartNew();
+		long last;
+
+		public PerformanceTrace(string name)
+			: this(NeoTracing.Default, name)
+		{
+		}
+
+		public PerformanceTrace(NeoTracing trace, string name)
+		{
+			this.trace = trace ?? NeoTracing.Default;
+			this.name = name;
+		}
+
+		public long ElapsedMilliseconds { get { return watch.ElapsedMilliseconds; } }
+
+		public void AddSample(string sampleName)
+		{
+			long now = watch.ElapsedMilliseconds;
+			if (trace.IsTraceInformationEnabled)
+				trace.TraceInformation("{0}: {1} {2} ms", name, sampleName, now - last);
+			last = now;
+		}
+
+		public virtual void Dispose()
+		{
+			if (!watch.IsRunning)
+				return;
+			watch.Stop();
+			if (trace.IsTraceInformationEnabled)
+				trace.TraceInformation("{0}: {1} ms", name, watch.ElapsedMilliseconds);
+		}
+	}
 }
 
 namespace Neo.Core.Util
@@ -214,45 +253,6 @@ namespace Neo.Core.Util
 				}
 			}
 			return sb.ToString();
-		}
-	}
-
-	/// <summary>Times an operation and traces the time of each sample and the total on Dispose.</summary>
-	public class PerformanceTrace : IDisposable
-	{
-		readonly NeoTracing trace;
-		readonly string name;
-		readonly Stopwatch watch = Stopwatch.StartNew();
-		long last;
-
-		public PerformanceTrace(string name)
-			: this(NeoTracing.Default, name)
-		{
-		}
-
-		public PerformanceTrace(NeoTracing trace, string name)
-		{
-			this.trace = trace ?? NeoTracing.Default;
-			this.name = name;
-		}
-
-		public long ElapsedMilliseconds { get { return watch.ElapsedMilliseconds; } }
-
-		public void AddSample(string sampleName)
-		{
-			long now = watch.ElapsedMilliseconds;
-			if (trace.IsTraceInformationEnabled)
-				trace.TraceInformation("{0}: {1} {2} ms", name, sampleName, now - last);
-			last = now;
-		}
-
-		public virtual void Dispose()
-		{
-			if (!watch.IsRunning)
-				return;
-			watch.Stop();
-			if (trace.IsTraceInformationEnabled)
-				trace.TraceInformation("{0}: {1} ms", name, watch.ElapsedMilliseconds);
 		}
 	}
 
