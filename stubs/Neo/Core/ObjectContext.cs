@@ -172,7 +172,9 @@ namespace Neo.Core
 			if (localAndServer != GetObjectsRules.Local && dataStore != null)
 			{
 				fetched = dataStore.FetchRows(this, fetchSpec, removeRowsNotReturned, timeout);
-				if (localAndServer == GetObjectsRules.Server && fetched != null)
+				// rows chosen by the database only (server rule, function-view arguments, joins) are taken as fetched
+				if (fetched != null && (localAndServer == GetObjectsRules.Server
+					|| (fetchSpec.eMapArgs != null && fetchSpec.eMapArgs.Length > 0) || (fetchSpec.Joins != null && fetchSpec.Joins.Length > 0)))
 					return fetched;
 			}
 			try
@@ -233,7 +235,8 @@ namespace Neo.Core
 		public IEntityObjectList FetchEntityList(string storedProcedure, bool removeRowsNotReturned, params object[] parameters)
 		{
 			CheckDisposed();
-			return dataStore.FetchStoredProcedure(this, storedProcedure, false, -1, removeRowsNotReturned, parameters);
+			// business objects: each table's rows come after a result naming the table
+			return dataStore.FetchStoredProcedure(this, storedProcedure, true, -1, removeRowsNotReturned, parameters);
 		}
 
 		public IEntityObjectList GetObjects(string storedProcedure, object[] parameters)
@@ -336,44 +339,38 @@ namespace Neo.Core
 
 		#region Saving
 
-		/// <summary>Hands the changed rows to the data store; on success the rows become unchanged.
+		/// <summary>Hands the context's DataSet (with this context's extended properties) to the data store, which writes
+		/// the changed rows and may set values in them (e.g. LastModifiedDate); then the rows become unchanged.
 		/// With throwOnError false a failed save is traced and the changes stay pending.</summary>
 		public virtual SyncRowData SaveChanges(bool throwOnError, int timeout)
 		{
 			CheckDisposed();
 			if (ReadOnly)
 				throw new InvalidOperationException("This ObjectContext is read-only and cannot save changes");
-			DataSet changes;
-			ICollection<ObjectId> deleted;
 			lock (objectTable)
 			{
-				changes = dataSet.GetChanges();
-				deleted = objectTable.DeletedObjectIds;
-			}
-			if (changes == null)
-				return null;
-			foreach (object key in extendedProperties.Keys)
-				changes.ExtendedProperties[key] = extendedProperties[key];
-			SyncRowData result;
-			try
-			{
-				result = dataStore.SaveChanges(changes, null, deleted, timeout, true);
-			}
-			catch (Exception ex)
-			{
-				if (throwOnError)
-					throw;
-				NeoTracing.Default.TraceError(ex, "SaveChanges failed");
-				return null;
-			}
-			lock (objectTable)
-			{
+				if (!dataSet.HasChanges())
+					return null;
+				foreach (object key in extendedProperties.Keys)
+					dataSet.ExtendedProperties[key] = extendedProperties[key];
+				SyncRowData result;
+				try
+				{
+					result = dataStore.SaveChanges(dataSet, null, objectTable.DeletedObjectIds, timeout, true);
+				}
+				catch (Exception ex)
+				{
+					if (throwOnError)
+						throw;
+					NeoTracing.Default.TraceError(ex, "SaveChanges failed");
+					return null;
+				}
 				dataSet.AcceptChanges();
 				objectTable.ClearDeleted();
 				if (result != null)
 					result.ApplyTo(dataSet);
+				return result;
 			}
-			return result;
 		}
 
 		public SyncRowData SaveChanges()
@@ -468,7 +465,7 @@ namespace Neo.Core
 		/// <summary>A child context saves into this one: its changed rows are merged here, to be saved from here.</summary>
 		SyncRowData IDataStore.SaveChanges(DataSet dataset, IDataStoreCommand[] dscs, ICollection<ObjectId> deleteOids, int timeout, bool changesOnly)
 		{
-			MergeData(dataset, true, true);
+			MergeData(dataset.GetChanges(), true, true);
 			if (dscs != null && dscs.Length > 0)
 				dataStore.ExecuteNonQuery(dscs);
 			return new SyncRowData();
