@@ -55,7 +55,7 @@ namespace Neo.Core
 
 	/// <summary>A date that may be null.</summary>
 	[Serializable]
-	public struct NeoDate : IConvertible, IComparable, IEquatable<NeoDate>
+	public struct NeoDate : IConvertible, IEquatable<NeoDate>
 	{
 		public static readonly NeoDate Null = new NeoDate();
 
@@ -95,14 +95,6 @@ namespace Neo.Core
 			}
 		}
 
-		public static implicit operator NeoDate(DateTime d) { return new NeoDate(d); }
-
-		public static explicit operator DateTime(NeoDate d) { return d.DateTime; }
-
-		public static bool operator ==(NeoDate a, NeoDate b) { return a.Equals(b); }
-
-		public static bool operator !=(NeoDate a, NeoDate b) { return !a.Equals(b); }
-
 		public bool Equals(NeoDate other)
 		{
 			return hasValue == other.hasValue && (!hasValue || value == other.value);
@@ -118,16 +110,6 @@ namespace Neo.Core
 		}
 
 		public override int GetHashCode() { return hasValue ? value.GetHashCode() : 0; }
-
-		public int CompareTo(object obj)
-		{
-			NeoDate other = obj is DateTime ? new NeoDate((DateTime)obj) : obj is NeoDate ? (NeoDate)obj : Null;
-			if (!hasValue)
-				return other.hasValue ? -1 : 0;
-			if (!other.hasValue)
-				return 1;
-			return value.CompareTo(other.value);
-		}
 
 		public override string ToString()
 		{
