@@ -158,11 +158,6 @@ namespace Neo.Core
 			return EntityObjectList.Cast<T>(GetObjects(fetchSpec, removeRowsNotReturned, localAndServer, -1));
 		}
 
-		public IEntityObjectList GetObjects(IFetchSpecification fetchSpec)
-		{
-			return GetObjects(fetchSpec, false, GetObjectsRules.Both, -1);
-		}
-
 		/// <summary>Loads the rows that the fetch specification selects from the data store (unless Local),
 		/// then answers from the rows in this context, so that changes made here are seen.</summary>
 		public IEntityObjectList GetObjects(IFetchSpecification fetchSpec, bool removeRowsNotReturned, GetObjectsRules localAndServer, int timeout)
@@ -239,6 +234,7 @@ namespace Neo.Core
 			return dataStore.FetchStoredProcedure(this, storedProcedure, true, -1, removeRowsNotReturned, parameters);
 		}
 
+		/// <summary>Runs a stored procedure (name/value parameter pairs) and gives the entity objects of its first result.</summary>
 		public IEntityObjectList GetObjects(string storedProcedure, object[] parameters)
 		{
 			return FetchEntityList(storedProcedure, false, parameters);
@@ -318,11 +314,6 @@ namespace Neo.Core
 			return dataStore != null && dataStore.Exists(tableName, primaryKeys);
 		}
 
-		public int CountRows(IFetchSpecification fetchSpec, int timeout = -1)
-		{
-			return dataStore.CountRows(this, fetchSpec, timeout);
-		}
-
 		public object ExecuteScalar(IDataStoreCommand command)
 		{
 			CheckDisposed();
@@ -371,11 +362,6 @@ namespace Neo.Core
 					result.ApplyTo(dataSet);
 				return result;
 			}
-		}
-
-		public SyncRowData SaveChanges()
-		{
-			return SaveChanges(true, 30);
 		}
 
 		/// <summary>Merges rows into this context. With replaceExisting, rows already here are overwritten

@@ -23,8 +23,6 @@ namespace Neo.Core
 			source = new TraceSource(name, SourceLevels.Off);
 		}
 
-		public string Name { get { return source.Name; } }
-
 		public bool IsTraceEnabled(TraceEventType type)
 		{
 			return source.Switch.ShouldTrace(type);
@@ -144,8 +142,6 @@ namespace Neo.Core
 			this.trace = trace ?? NeoTracing.Default;
 			this.name = name;
 		}
-
-		public long ElapsedMilliseconds { get { return watch.ElapsedMilliseconds; } }
 
 		public void AddSample(string sampleName)
 		{
