@@ -50,7 +50,8 @@ namespace Neo.SqlClient
 		/// <summary>A SqlParameter like the given one (a DbDataParameter from the wire, say), with its value made SQL-ready.</summary>
 		public virtual IDataParameter CreateParameter(IDataParameter dataParameter)
 		{
-			SqlParameter p = dataParameter as SqlParameter;
+			// a copy: a SqlParameter can belong to one command only, and commands are run more than once (retries)
+			SqlParameter p = dataParameter is SqlParameter ? (SqlParameter)((ICloneable)dataParameter).Clone() : null;
 			if (p == null)
 			{
 				p = new SqlParameter();
