@@ -73,7 +73,7 @@ namespace cyviRix.Framework.NeoWrapper {
 				while (l > 0) {
 					dataSize = (int)Math.Min(dataSize, l);
 					l -= ms.Read(by, 0, dataSize);
-					pds.PutData(by);
+					pds.PutData(dataSize == by.Length ? by : by.Take(dataSize).ToArray());
 				}
 			}
 		}
