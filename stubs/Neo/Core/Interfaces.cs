@@ -94,10 +94,7 @@ namespace Neo.Core
 		string PrimaryKeyColumn { get; }
 		string[] PrimaryKeyColumns { get; }
 		string[] LargeProperties { get; }
-<<<<<<< HEAD
 		/// <summary>The names of the entity's relations (see GetRelationInfo).</summary>
-=======
->>>>>>> data
 		string[] Relations { get; }
 
 		IEntityObjectList CreateEntityList(IEnumerable objects);

@@ -429,11 +429,7 @@ namespace Neo.SqlClient
 			IEntityMap childMap = ObjectContext.EntityMapFactory.GetMap(child.TableName, false);
 			if (childMap == null || childMap.Relations == null)
 				return false;
-<<<<<<< HEAD
-			return childMap.Relations.Select(childMap.GetRelationInfo).Any(r => r != null && r.ChildEntity != null && r.ParentEntity != null
-=======
 			return childMap.Relations.Select(n => childMap.GetRelationInfo(n)).Any(r => r != null && r.ChildEntity != null && r.ParentEntity != null
->>>>>>> data
 				&& string.Equals(r.ChildEntity.TableName, child.TableName, StringComparison.OrdinalIgnoreCase)
 				&& string.Equals(r.ParentEntity.TableName, parent.TableName, StringComparison.OrdinalIgnoreCase)
 				&& !string.Equals(parent.TableName, child.TableName, StringComparison.OrdinalIgnoreCase));
