@@ -82,23 +82,19 @@ namespace Neo.Core
 		IEntityObject IEntityObjectList.this[int index] { get { return this[index]; } }
 	}
 
-	/// <summary>Makes entity lists typed by a map's object type (so that they cast to IEntityObjectList&lt;T&gt;).</summary>
+	/// <summary>Makes the stand-in's entity lists, typed by a map's object type (so that they cast to IEntityObjectList&lt;T&gt;).</summary>
 	public static class EntityObjectList
 	{
+		/// <summary>A list typed by the map's ConcreteObjectType when every item is one (else by IEntityObject).</summary>
 		public static IEntityObjectList Create(IEntityMap emap, IEnumerable<IEntityObject> items)
 		{
-			IEntityObjectList list = emap == null ? null : emap.CreateEntityList(null);
-			if (list == null)
-			{
-				Type itemType = typeof(IEntityObject);
-				Type concrete = emap == null ? null : emap.ConcreteObjectType;
-				List<IEntityObject> all = items.ToList();
-				if (concrete != null && typeof(IEntityObject).IsAssignableFrom(concrete) && !concrete.IsValueType && all.All(concrete.IsInstanceOfType))
-					itemType = concrete;
-				list = (IEntityObjectList)Activator.CreateInstance(typeof(EntityObjectList<>).MakeGenericType(itemType));
-				items = all;
-			}
-			foreach (IEntityObject eo in items)
+			List<IEntityObject> all = items.ToList();
+			Type itemType = typeof(IEntityObject);
+			Type concrete = emap == null ? null : emap.ConcreteObjectType;
+			if (concrete != null && typeof(IEntityObject).IsAssignableFrom(concrete) && !concrete.IsValueType && all.All(concrete.IsInstanceOfType))
+				itemType = concrete;
+			IEntityObjectList list = (IEntityObjectList)Activator.CreateInstance(typeof(EntityObjectList<>).MakeGenericType(itemType));
+			foreach (IEntityObject eo in all)
 				list.Add(eo);
 			return list;
 		}
