@@ -53,6 +53,8 @@ namespace Neo.Core
 
 		public void SetProperty(string propertyName, object value)
 		{
+			if (value is NeoDate)
+				value = ((NeoDate)value).HasValue ? (object)((NeoDate)value).DateTime : null;
 			row[propertyName] = value ?? DBNull.Value;
 		}
 

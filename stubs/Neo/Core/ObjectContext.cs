@@ -231,7 +231,7 @@ namespace Neo.Core
 		{
 			CheckDisposed();
 			// business objects: each table's rows come after a result naming the table
-			return dataStore.FetchStoredProcedure(this, storedProcedure, true, -1, removeRowsNotReturned, parameters);
+			return Store.FetchStoredProcedure(this, storedProcedure, true, -1, removeRowsNotReturned, parameters);
 		}
 
 		/// <summary>Runs a stored procedure (name/value parameter pairs) and gives the entity objects of its first result.</summary>
@@ -317,13 +317,13 @@ namespace Neo.Core
 		public object ExecuteScalar(IDataStoreCommand command)
 		{
 			CheckDisposed();
-			return dataStore.ExecuteScalar(command);
+			return Store.ExecuteScalar(command);
 		}
 
 		public int ExecuteNonQuery(params IDataStoreCommand[] commands)
 		{
 			CheckDisposed();
-			return dataStore.ExecuteNonQuery(commands);
+			return Store.ExecuteNonQuery(commands);
 		}
 
 		#endregion
@@ -347,7 +347,7 @@ namespace Neo.Core
 				SyncRowData result;
 				try
 				{
-					result = dataStore.SaveChanges(dataSet, null, objectTable.DeletedObjectIds, timeout, true);
+					result = Store.SaveChanges(dataSet, null, objectTable.DeletedObjectIds, timeout, true);
 				}
 				catch (Exception ex)
 				{
@@ -429,23 +429,23 @@ namespace Neo.Core
 
 		IEntityObjectList IDataStore.FetchStoredProcedure(IObjectStore os, string storedProcedure, bool useBusinessObjects, int timeout, bool removeRowsNotReturned, object[] parameters)
 		{
-			IEntityObjectList list = dataStore.FetchStoredProcedure(this, storedProcedure, useBusinessObjects, timeout, removeRowsNotReturned, parameters);
+			IEntityObjectList list = Store.FetchStoredProcedure(this, storedProcedure, useBusinessObjects, timeout, removeRowsNotReturned, parameters);
 			return ImportInto(os, list, null);
 		}
 
 		int IDataStore.CountRows(IObjectStore os, IFetchSpecification fetchSpec, int timeout)
 		{
-			return dataStore.CountRows(this, fetchSpec, timeout);
+			return Store.CountRows(this, fetchSpec, timeout);
 		}
 
 		DataSet IDataStore.FetchDataSet(IFetchSpecification fetchSpec, int timeout)
 		{
-			return dataStore.FetchDataSet(fetchSpec, timeout);
+			return Store.FetchDataSet(fetchSpec, timeout);
 		}
 
 		DataSet IDataStore.FetchDataSet(string storedProcedure, object[] parameters)
 		{
-			return dataStore.FetchDataSet(storedProcedure, parameters);
+			return Store.FetchDataSet(storedProcedure, parameters);
 		}
 
 		/// <summary>A child context saves into this one: its changed rows are merged here, to be saved from here.</summary>
@@ -453,7 +453,7 @@ namespace Neo.Core
 		{
 			MergeData(dataset.GetChanges(), true, true);
 			if (dscs != null && dscs.Length > 0)
-				dataStore.ExecuteNonQuery(dscs);
+				Store.ExecuteNonQuery(dscs);
 			return new SyncRowData();
 		}
 
@@ -496,6 +496,17 @@ namespace Neo.Core
 			EventHandler<RetryEventArgs> handler = CommunicationExceptionEvent;
 			if (handler != null)
 				handler(this, e);
+		}
+
+		/// <summary>The data store; a context made without one (holding only merged rows) cannot reach a database.</summary>
+		IDataStore Store
+		{
+			get
+			{
+				if (dataStore == null)
+					throw new NeoException("This ObjectContext has no data store");
+				return dataStore;
+			}
 		}
 
 		void CheckDisposed()
