@@ -25,6 +25,7 @@ namespace Neo.Core
 		bool Exists(string tableName, params object[] primaryKeys);
 		DataSet FetchDataSet(IFetchSpecification fetchSpec, int timeout);
 		DataSet FetchDataSet(string storedProcedure, params object[] parameters);
+		DataSet FetchDataSet(string storedProcedure, int timeout, params object[] parameters);
 		SyncRowData SaveChanges(DataSet dataset, IDataStoreCommand[] dscs = null, ICollection<ObjectId> deleteOids = null,
 			int timeout = 30, bool changesOnly = true);
 		int ExecuteNonQuery(params IDataStoreCommand[] dscs);

@@ -448,6 +448,11 @@ namespace Neo.Core
 			return Store.FetchDataSet(storedProcedure, parameters);
 		}
 
+		DataSet IDataStore.FetchDataSet(string storedProcedure, int timeout, object[] parameters)
+		{
+			return Store.FetchDataSet(storedProcedure, timeout, parameters);
+		}
+
 		/// <summary>A child context saves into this one: its changed rows are merged here, to be saved from here.</summary>
 		SyncRowData IDataStore.SaveChanges(DataSet dataset, IDataStoreCommand[] dscs, ICollection<ObjectId> deleteOids, int timeout, bool changesOnly)
 		{
