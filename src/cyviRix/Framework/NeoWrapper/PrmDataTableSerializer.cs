@@ -474,6 +474,8 @@ namespace cyviRix.Framework.NeoWrapper {
 								dtSchema.ReadXmlSchema(sr);
 								dataColumns = new DataColumn[dtSchema.Columns.Count];
 								dtSchema.Columns.CopyTo(dataColumns, 0);
+								dtSchema.Constraints.Clear();	// free the columns, so that a reader can add them to its table
+								dtSchema.Columns.Clear();
 							}
 						}
 					} else if (!String.IsNullOrEmpty(tableName)) {
@@ -511,7 +513,7 @@ namespace cyviRix.Framework.NeoWrapper {
 
 		protected DataTable GetDataTable(IObjectStore os) {
 			DataTable dt;
-			var eMap = NeoUtil.GetMap(this.TableName, false);
+			var eMap = DefaultEntityMapFactory.SharedInstance.GetMap(this.TableName, false);
 			if (eMap != null) {
 				if (os == null) {
 					dt = new DataTable();
