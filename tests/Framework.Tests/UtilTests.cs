@@ -1,14 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
+using System.Threading;
 using System.Xml;
 using cyviRix.Framework.Util;
 using cyviRix.Framework.Util.RsaSignatureDescriptions;
+using Neo.Core;
 using Xunit;
 
 namespace Framework.Tests
@@ -66,6 +70,68 @@ namespace Framework.Tests
             var file = Path.Combine(TempDir(), "obj.bin");
             SerializationLib.SaveToFile(list, file);
             Assert.Equal(list, (List<string>)SerializationLib.ReadFromFile(file));
+        }
+
+        // J4
+        [Fact]
+        public void DataSetXmlSerializerWritesRowsWithTheirChildren()
+        {
+            var ds = new DataSet();
+            var parent = ds.Tables.Add("Patient");
+            parent.Columns.Add("Id", typeof(int));
+            parent.Columns.Add("Name");
+            var child = ds.Tables.Add("Visit");
+            child.Columns.Add("PatientId", typeof(int));
+            child.Columns.Add("Note");
+            ds.Relations.Add(parent.Columns["Id"], child.Columns["PatientId"]);
+            parent.Rows.Add(1, "Doe");
+            child.Rows.Add(1, "first");
+
+            var xml = new DataSetXmlSerializer().GetXmlSerializedDataTable(parent, 1);
+            Assert.Equal("<Patients><Patient Id=\"1\" Name=\"Doe\"><Visit PatientId=\"1\" Note=\"first\" /></Patient></Patients>", xml.OuterXml);
+            Assert.Equal("<Patients><Patient Id=\"1\" Name=\"Doe\" /></Patients>", new DataSetXmlSerializer().GetXmlSerializedDataTable(parent, 0).OuterXml);
+        }
+
+        // J7
+        [Fact]
+        public void AgesAndDateSpans()
+        {
+            PrmDateTimeUtil.AgeUnits units;
+            Assert.Equal(9, PrmDateTimeUtil.GetAge(new DateTime(2000, 1, 15), new DateTime(2010, 1, 14), out units));
+            Assert.Equal(PrmDateTimeUtil.AgeUnits.Year, units);
+            Assert.Equal("10 Days", PrmDateTimeUtil.GetAge(new NeoDate(new DateTime(2020, 1, 1)), new NeoDate(new DateTime(2020, 1, 11))));
+            Assert.Equal("3 Years 2 Months", PrmDateTimeUtil.GetPatientAge(new DateTime(2010, 1, 1), new DateTime(2013, 3, 5)));
+            Assert.True(PrmDateTimeUtil.AgeInRange(DateTime.Today.AddYears(-30), NeoDate.Null, 18, 65, PrmDateTimeUtil.AgeInYears));
+            Assert.False(PrmDateTimeUtil.AgeInRange(DateTime.Today.AddYears(-70), NeoDate.Null, 18, 65, PrmDateTimeUtil.AgeInYears));
+
+            var today = DateTime.Today;
+            var month = new TimespanCalculator("<root unitUid='" + TimespanCalculator.TimespanMonth + "' quantity='0'/>");
+            Assert.Equal(new DateTime(today.Year, today.Month, 1), month.StartDate);
+            Assert.Equal(new DateTime(today.Year, today.Month, 1).AddMonths(1).AddMilliseconds(-1), month.EndDate);
+            var lastDays = new TimespanCalculator("<root unitUid='" + TimespanCalculator.TimespanDay + "' quantity='2'/>");
+            Assert.Equal(today.AddDays(-2), lastDays.StartDate);
+            Assert.Equal(today.AddDays(1).AddMilliseconds(-1), lastDays.EndDate);
+            var custom = new TimespanCalculator("<root unitUid='" + TimespanCalculator.TimespanCustom + "' startdate='2024-01-01' enddate='2024-01-31'/>");
+            Assert.Equal(new DateTime(2024, 1, 1), custom.StartDate);
+            Assert.Equal(new DateTime(2024, 1, 31), custom.EndDate);
+        }
+
+        // Collects what the "UtilTests" trace source writes (switched on in App.config).
+        public class TraceCollector : TraceListener
+        {
+            public static readonly List<string> Lines = new List<string>();
+            public override void Write(string message) { }
+            public override void WriteLine(string message) { lock (Lines) Lines.Add(message); }
+        }
+
+        // J11
+        [Fact]
+        public void PrmTracingWritesAnErrorItem()
+        {
+            new PrmTracing("UtilTests").TraceError("failed {0}", 42);
+            for (int i = 0; i < 100 && !TraceCollector.Lines.Contains("failed 42"); i++)
+                Thread.Sleep(50);
+            Assert.Contains("failed 42", TraceCollector.Lines);
         }
 
         // J12 (product strings come from ProductResources.dll beside Framework.dll)

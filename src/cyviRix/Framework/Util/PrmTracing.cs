@@ -151,10 +151,10 @@ namespace cyviRix.Framework.Util
                                 {
                                     if (traceItem.exception != null)
                                     {
-                                        traceItem.prmTracing.TraceError(traceItem.exception, traceItem.format, traceItem.args);
+                                        traceItem.prmTracing.BaseTraceError(traceItem.exception, traceItem.format, traceItem.args);
                                         continue;
                                     }
-                                    traceItem.prmTracing.TraceError(traceItem.format, traceItem.args);
+                                    traceItem.prmTracing.BaseTraceError(traceItem.format, traceItem.args);
                                     continue;
                                 }
                             case TraceEventType.Information:
@@ -168,12 +168,28 @@ namespace cyviRix.Framework.Util
                                 }
                                 break;
                             case TraceEventType.Verbose:
-                                traceItem.prmTracing.TraceVerbose(traceItem.format, traceItem.args);
+                                traceItem.prmTracing.BaseTraceVerbose(traceItem.format, traceItem.args);
                                 break;
                         }
                     }
                 }
             }
+        }
+
+        // The worker writes queued items through NeoTracing; the overrides above only queue them.
+        private void BaseTraceError(string format, object[] args)
+        {
+            base.TraceError(format, args);
+        }
+
+        private void BaseTraceError(Exception ex, string format, object[] args)
+        {
+            base.TraceError(ex, format, args);
+        }
+
+        private void BaseTraceVerbose(string format, object[] args)
+        {
+            base.TraceVerbose(format, args);
         }
 
         public static void Cancel()
