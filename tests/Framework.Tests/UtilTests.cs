@@ -6,12 +6,14 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.IO;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Threading;
 using System.Xml;
 using cyviRix.Framework.Util;
 using cyviRix.Framework.Util.RsaSignatureDescriptions;
+using cyviRix.Framework.Xml;
 using Neo.Core;
 using Xunit;
 
@@ -134,11 +136,57 @@ namespace Framework.Tests
             Assert.Contains("failed 42", TraceCollector.Lines);
         }
 
-        // J12 (product strings come from ProductResources.dll beside Framework.dll)
+        // J11
         [Fact]
-        public void ResourceLoaderReadsTheProductString()
+        public void LoggingConfiguredFromAConfigWritesToItsFile()
         {
-            Assert.Equal("Dralano", ResourceLoader.GetProductString("CompanyNameShort"));
+            var dir = TempDir();
+            var log = Path.Combine(dir, "util.log");
+            var config = Path.Combine(dir, "logging.config");
+            File.WriteAllText(config, "<configuration><configSections><section name='log4net' type='log4net.Config.Log4NetConfigurationSectionHandler, log4net'/></configSections>"
+                + "<log4net><appender name='UtilFile' type='log4net.Appender.RollingFileAppender'><file value='" + log + "'/>"
+                + "<layout type='log4net.Layout.PatternLayout'><conversionPattern value='%p %m%n'/></layout></appender>"
+                + "<logger name='Framework.Tests.UtilTests'><level value='ALL'/><appender-ref ref='UtilFile'/></logger></log4net>"
+                + "<customLogging><add key='class' value='Framework.Tests.UtilTests'/></customLogging></configuration>");
+
+            Logging.Setup(config);
+            Logging.LogError(Logging.MyLogger, "util test message");
+
+            using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Contains("ERROR util test message", reader.ReadToEnd());
+        }
+
+        // J12 (the company folder name comes from ProductResources.dll beside Framework.dll)
+        [Fact]
+        public void StorageLibrariesStoreAndReadBackASetting()
+        {
+            var dir = TempDir();
+            var settings = new XmlDoc();
+            settings.XmlDocument.LoadXml("<settings><printer>P1</printer></settings>");
+            Func<XmlDoc, string> printer = x => x.XmlDocument.SelectSingleNode("settings/printer").InnerText;
+            var old = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir); // Mono's ApplicationData and isolated storage root
+            try
+            {
+                PersonalStorageLib.SaveXml("settings.xml", settings);
+                Assert.Equal("P1", printer(PersonalStorageLib.OpenXml("settings.xml")));
+                Assert.Equal(Path.Combine(dir, "Dralano") + Path.DirectorySeparatorChar, PersonalStorageLib.BaseFolder);
+
+                IsolatedStorageLib.SaveXml("settings.xml", settings);
+                Assert.Equal("P1", printer(IsolatedStorageLib.OpenXml("settings.xml")));
+                IsolatedStorageLib.Delete("settings.xml");
+                Assert.Equal("", IsolatedStorageLib.ReadFile("settings.xml"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", old);
+            }
+
+            // Mono's CommonApplicationData is the fixed /usr/share, so the common store is pointed at the temp folder
+            typeof(CommonStorageLib).GetField("cyviRixDir", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Path.Combine(dir, "common") + Path.DirectorySeparatorChar);
+            CommonStorageLib.SaveXml("settings.xml", settings);
+            Assert.Equal("P1", printer(CommonStorageLib.OpenXml("settings.xml")));
+            Assert.Equal("P1", CommonStorageLib.OpenXDocument("settings.xml").Root.Element("printer").Value);
         }
 
         // J14
