@@ -221,6 +221,7 @@ namespace Framework.Tests
         public void XmlSignedAndVerifiedWithRsaSha256()
         {
             SignatureDescriptionUtil.AddSignatureDescriptions();
+            Assert.IsType<RsaPkCs1Sha256SignatureDescription>(CryptoConfig.CreateFromName("http://www.w3.org/2001/04/xmldsig-more#rsa-sha256"));
             var doc = new XmlDocument { PreserveWhitespace = true };
             doc.LoadXml("<doc><item>value</item></doc>");
             using (var key = new RSACryptoServiceProvider(2048, new CspParameters(24) { KeyContainerName = "UtilTests" }))
@@ -238,6 +239,7 @@ namespace Framework.Tests
                 Assert.True(check.CheckSignature(key));
                 doc.SelectSingleNode("doc/item").InnerText = "changed";
                 Assert.False(check.CheckSignature(key));
+                key.PersistKeyInCsp = false; // drops the test's key container
             }
         }
     }
