@@ -103,8 +103,8 @@ namespace Framework.Tests
             Assert.Equal(PrmDateTimeUtil.AgeUnits.Year, units);
             Assert.Equal("10 Days", PrmDateTimeUtil.GetAge(new NeoDate(new DateTime(2020, 1, 1)), new NeoDate(new DateTime(2020, 1, 11))));
             Assert.Equal("3 Years 2 Months", PrmDateTimeUtil.GetPatientAge(new DateTime(2010, 1, 1), new DateTime(2013, 3, 5)));
-            Assert.True(PrmDateTimeUtil.AgeInRange(DateTime.Today.AddYears(-30), NeoDate.Null, 18, 65, PrmDateTimeUtil.AgeInYears));
-            Assert.False(PrmDateTimeUtil.AgeInRange(DateTime.Today.AddYears(-70), NeoDate.Null, 18, 65, PrmDateTimeUtil.AgeInYears));
+            Assert.True(PrmDateTimeUtil.AgeInRange(new NeoDate(DateTime.Today.AddYears(-30)), NeoDate.Null, 18, 65, PrmDateTimeUtil.AgeInYears));
+            Assert.False(PrmDateTimeUtil.AgeInRange(new NeoDate(DateTime.Today.AddYears(-70)), NeoDate.Null, 18, 65, PrmDateTimeUtil.AgeInYears));
 
             var today = DateTime.Today;
             var month = new TimespanCalculator("<root unitUid='" + TimespanCalculator.TimespanMonth + "' quantity='0'/>");
