@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using cyviRix.Framework.NeoWrapper;
+using Neo.Core;
 using Neo.Database;
 using Xunit;
 
@@ -19,6 +21,102 @@ namespace Framework.Tests
                 bf.Serialize(ms, obj);
                 ms.Position = 0;
                 return (T)bf.Deserialize(ms);
+            }
+        }
+
+        static DataSet MakeDataSet()
+        {
+            var ds = new DataSet("Clinic");
+            var patient = ds.Tables.Add("Patient");
+            patient.Columns.Add("Uid", typeof(Guid));
+            patient.Columns.Add("Name", typeof(string));
+            patient.Columns.Add("Born", typeof(DateTime));
+            patient.Columns.Add("Balance", typeof(decimal));
+            patient.Columns.Add("Photo", typeof(byte[]));
+            patient.PrimaryKey = new[] { patient.Columns["Uid"] };
+            ds.ExtendedProperties["Window"] = TimeSpan.FromMinutes(5);
+            var visit = ds.Tables.Add("Visit");
+            visit.Columns.Add("Id", typeof(int));
+            visit.Columns.Add("PatientUid", typeof(Guid));
+            visit.Columns.Add("Note", typeof(string));
+            visit.PrimaryKey = new[] { visit.Columns["Id"] };
+            var uids = new[] { Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid() };
+            patient.Rows.Add(uids[0], "Ann", new DateTime(1970, 1, 2), 12.34m, new byte[] { 1, 2, 3 });
+            patient.Rows.Add(uids[1], null, DBNull.Value, 0m, DBNull.Value);
+            patient.Rows.Add(uids[2], "Carl", new DateTime(2001, 5, 6, 7, 8, 9), -5.5m, new byte[0]);
+            for (int i = 1; i <= 3; i++)
+                visit.Rows.Add(i, uids[i - 1], "visit " + i);
+            ds.AcceptChanges();
+            patient.Rows.Add(Guid.NewGuid(), "Dora", DateTime.Today, 1m, new byte[] { 9 });
+            patient.Rows[0]["Name"] = "Anna";
+            patient.Rows[2].Delete();
+            visit.Rows[1]["Note"] = DBNull.Value;
+            visit.Rows[0].Delete();
+            return ds;
+        }
+
+        [Fact]
+        public void DataSetCrossesTheWireWithRowsValuesAndStates()
+        {
+            var ds = MakeDataSet();
+            var pdss = OverTheWire(new PrmDataSetSerializer(ds));
+            Assert.True(pdss.Length > 0);
+            var back = pdss.LoadIntoNewDataSet();
+            Assert.Equal(2, back.Tables.Count);
+            Assert.Equal(TimeSpan.FromMinutes(5), back.ExtendedProperties["Window"]);
+            foreach (DataTable dt in ds.Tables)
+            {
+                var bt = back.Tables[dt.TableName];
+                Assert.Equal(dt.Rows.Count, bt.Rows.Count);
+                for (int r = 0; r < dt.Rows.Count; r++)
+                {
+                    DataRow a = dt.Rows[r], b = bt.Rows[r];
+                    Assert.Equal(a.RowState, b.RowState);
+                    foreach (DataColumn c in dt.Columns)
+                    {
+                        if (a.RowState != DataRowState.Deleted)
+                            Assert.Equal(a[c.ColumnName], b[c.ColumnName]);
+                        if (a.RowState == DataRowState.Deleted || a.RowState == DataRowState.Modified)
+                            Assert.Equal(a[c.ColumnName, DataRowVersion.Original], b[c.ColumnName, DataRowVersion.Original]);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ContextRowsLoadIntoClientContextThroughTheDataReader()
+        {
+            var server = new ObjectContext((IDataStore)null);
+            var ds = MakeDataSet();
+            ds.AcceptChanges();
+            foreach (DataTable t in ds.Tables)
+                server.DataSet.Tables.Add(t.Copy());
+            var pdss = new PrmDataSetSerializer(server, false);
+            pdss.UseBusinessObjects = true;     // as the server side does (LoadAccessControl, ValidateUserTask)
+            pdss = OverTheWire(pdss);
+
+            var client = new ObjectContext((IDataStore)null);
+            var patient = client.DataSet.Tables.Add("Patient");
+            foreach (DataColumn c in ds.Tables["Patient"].Columns)
+                patient.Columns.Add(c.ColumnName, c.DataType);
+            patient.PrimaryKey = new[] { patient.Columns["Uid"] };
+            patient.Rows.Add(Guid.NewGuid(), "stale");
+            patient.Rows.Add(ds.Tables["Patient"].Rows[1]["Uid"], "old name");
+            client.DataSet.AcceptChanges();
+
+            pdss.UseBusinessObjects = true;     // as SyncTaskManager.GetDataFromServer does
+            var list = pdss.LoadIntoObjectStore(client, true, true);
+            Assert.Equal(3, list.Count);
+            foreach (DataTable dt in ds.Tables)
+            {
+                var ct = client.DataSet.Tables[dt.TableName];
+                Assert.Equal(dt.Rows.Count, ct.Rows.Count);
+                foreach (DataRow a in dt.Rows)
+                {
+                    var b = ct.Rows.Cast<DataRow>().Single(r => r[0].Equals(a[0]));
+                    Assert.Equal(a.ItemArray, b.ItemArray);
+                    Assert.Equal(DataRowState.Unchanged, b.RowState);
+                }
             }
         }
 
