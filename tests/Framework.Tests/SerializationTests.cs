@@ -13,6 +13,8 @@ namespace Framework.Tests
 {
     public class SerializationTests
     {
+        class NotSerializable { }
+
         static T OverTheWire<T>(T obj)
         {
             var bf = new BinaryFormatter();
@@ -81,6 +83,17 @@ namespace Framework.Tests
                     }
                 }
             }
+        }
+
+        [Fact]
+        public void WriteFailureReachesTheReceiver()
+        {
+            var ds = MakeDataSet();
+            ds.Tables["Visit"].ExtendedProperties["Lock"] = new NotSerializable();
+            var ex = Assert.ThrowsAny<Exception>(() => OverTheWire(new PrmDataSetSerializer(ds)));
+            while (ex.InnerException != null && !ex.Message.Contains("WriteToStream"))
+                ex = ex.InnerException;
+            Assert.Contains("Table:Visit", ex.Message);
         }
 
         [Fact]
