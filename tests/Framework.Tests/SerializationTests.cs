@@ -11,6 +11,17 @@ using Xunit;
 
 namespace Framework.Tests
 {
+    /// <summary>A table whose Notes the data store leaves out unless asked (a large property).</summary>
+    public class SerPatientMap : DataTestMap, IEntityMap
+    {
+        public SerPatientMap() : base("SerPatient", ("Uid", typeof(Guid)), ("Name", typeof(string)), ("Notes", typeof(string)))
+        {
+            LargeProperties = new[] { "Notes" };
+        }
+
+        IEntityObjectList IEntityMap.CreateEntityList(System.Collections.IEnumerable objects) => null;
+    }
+
     public class SerializationTests
     {
         class NotSerializable { }
@@ -131,6 +142,35 @@ namespace Framework.Tests
                     Assert.Equal(DataRowState.Unchanged, b.RowState);
                 }
             }
+        }
+
+        [Fact]
+        public void StoredProcedureResultsKeepLargePropertiesOfTheClient()
+        {
+            var names = new DataTable();
+            names.Columns.Add("TableName", typeof(string));
+            names.Rows.Add("SerPatient");
+            var rows = new DataTable();
+            rows.Columns.Add("Uid", typeof(Guid));
+            rows.Columns.Add("Name", typeof(string));
+            rows.Columns.Add("Notes.LargeProperty", typeof(string));
+            Guid known = Guid.NewGuid(), fresh = Guid.NewGuid();
+            rows.Rows.Add(known, "New", null);
+            rows.Rows.Add(fresh, "Other", null);
+            var pdss = new PrmDataSetSerializer(true);      // as SqlDataServiceCommon fills it from the SQL reader
+            pdss.FillBusinessObjects(new DataTableReader(new[] { names, rows }));
+            pdss = OverTheWire(pdss);
+
+            var client = new ObjectContext((IDataStore)null);
+            var patient = client.GetDataTable("SerPatient");
+            patient.Rows.Add(known, "Old", "long notes");
+            patient.AcceptChanges();
+            pdss.LoadIntoObjectStore(client, false, true);
+
+            Assert.Equal(2, patient.Rows.Count);
+            Assert.Equal(new object[] { known, "New", "long notes" }, patient.Rows.Find(known).ItemArray);
+            Assert.Equal("Other", patient.Rows.Find(fresh)["Name"]);
+            Assert.Contains(ObjectContext.EntityMapFactory.GetMap("SerPatient"), client.LoadedEntities);
         }
 
         [Fact]
