@@ -201,7 +201,7 @@ namespace Framework.Tests
             Assert.Equal("hello", File.ReadAllText(file).Trim());
         }
 
-        // J14: no printer here, so the print stops at the printer boundary after writing its temp file
+        // J14: no printer and no shell32 here: the print stops at the printer after writing its temp file
         [Fact]
         public void ShellPrintWritesTheFileAndStopsAtThePrinter()
         {
@@ -214,6 +214,7 @@ namespace Framework.Tests
             var ex = Assert.Throws<ApplicationException>(() => new ShellPrintWithTempFile().Print(context));
             Assert.Equal("Unable to print Statement for Doe No Printer specified.", ex.Message);
             Assert.Single(Directory.GetFiles(Path.Combine(Path.GetTempPath(), suffix), "*_Statement.txt"));
+            Assert.Throws<DllNotFoundException>(() => ShellHelpers.GetDesktopFolder()); // shell32 is the Windows boundary
         }
 
         // J15
