@@ -14,6 +14,9 @@ namespace cyviRix.Framework
         {
             For<IServerRuntimeContextRepository>()
                 .Use<ServerRuntimeContextRepository>();
+            For<ICompositionRoot>().Use<CompositionRoot>();
+            For<ICompositionRootFactory>().Use<CompositionRootFactory>();
+            For<ISyncTaskInstanceCreatorFactory>().Use<SyncTaskInstanceCreatorFactory>();
         }
     }
 }
