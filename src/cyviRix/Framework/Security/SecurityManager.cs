@@ -13,7 +13,6 @@ using System.Linq;
 
 using cyviRix.Framework.Exceptions;
 using cyviRix.Framework.Interfaces;
-using cyviRix.Framework.Lib;
 using cyviRix.Framework.Util;
 using cyviRix.Framework.NeoWrapper;
 using cyviRix.Framework.Service;
