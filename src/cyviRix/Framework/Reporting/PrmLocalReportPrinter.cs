@@ -584,11 +584,11 @@ namespace cyviRix.Framework.Reporting
 				{
 					// The customer number is added before the external call, so it is part of the
 					// parameter XML sent there.
-					parameters.Add("CustomerNumber", GetCustomerNumber());
+					parameters.Set("CustomerNumber", GetCustomerNumber());
 					// The external call stages the data and returns the instance GUID that keys
 					// it. The GUID is stored in a field so DeleteReportInstance can use it later.
 					this.reportInstanceUid = GetCorepointReportData(serverContext, parameters, reportQuery.ResultSetName);
-					parameters.Add("ReportInstanceUid", this.reportInstanceUid.ToString());
+					parameters.Set("ReportInstanceUid", this.reportInstanceUid.ToString());
 					// The query reads the staged rows through the ReportInstanceUid parameter. The
 					// staged data is deleted only after this fetch returns, and is not deleted if
 					// the fetch throws.
@@ -597,11 +597,11 @@ namespace cyviRix.Framework.Reporting
 				}
 				else if (reportDefinitionProvider.Modifier == (int)ModifierTypes.MUII)
 				{
-					parameters.Add("CustomerNumber", GetCustomerNumber());
+					parameters.Set("CustomerNumber", GetCustomerNumber());
 					// In this mode no external call is made; a fresh GUID keys the run. The
 					// instance itself stays until the public DeleteReportInstance is called.
 					this.reportInstanceUid = Guid.NewGuid();
-					parameters.Add("ReportInstanceUid", this.reportInstanceUid.ToString());
+					parameters.Set("ReportInstanceUid", this.reportInstanceUid.ToString());
 					dataSet = GetReportData(reportDefinitionProvider.Context, reportQuery, parameters, reportDefinitionProvider.UseBusinessObject);
 					DeleteReportExternalData(this.reportInstanceUid);
 				}
@@ -951,8 +951,8 @@ namespace cyviRix.Framework.Reporting
 		[System.Security.Permissions.PermissionSet(System.Security.Permissions.SecurityAction.Demand, Name = "FullTrust")]
 		public string ExportReport(IContext serverContext, NameValueCollection parameters)
 		{
-			// Fetches, renders the report to PDF streams, and decodes each stream's bytes as ASCII
-			// text, joined in order.
+			// Fetches, renders the report to PDF streams, and decodes each stream's bytes as
+			// Latin-1 text (one character a byte, so no byte is lost), joined in order.
 			GetReportData(serverContext, parameters);
 			Export("PDF");
 			m_currentPageIndex = 0;
@@ -961,7 +961,7 @@ namespace cyviRix.Framework.Reporting
 			{
 				byte[] streamBytes = new byte[stream.Length];
 				stream.Read(streamBytes, 0, (int)stream.Length);
-				result += Encoding.ASCII.GetString(streamBytes);
+				result += Encoding.GetEncoding(28591).GetString(streamBytes);
 			}
 			return result;
 		}
