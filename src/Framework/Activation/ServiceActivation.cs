@@ -219,7 +219,8 @@ namespace Framework.Activation
                 ServiceBehaviorAttribute sba = c.GetCustomAttributes(typeof(ServiceBehaviorAttribute), false)[0] as ServiceBehaviorAttribute;
                 var customAttr = c.GetCustomAttribute<cyviRix.Framework.CustomAttributes.DependencyInjectionWcfServiceAttribute>(false);
 
-                IEnumerable<Type> interfaces = from i in c.GetInterfaces() let attributes = i.GetCustomAttributes(typeof(ServiceContractAttribute), false) where attributes != null && attributes.Length > 0 select i;
+                // Contracts the class inherits come first, so the last one is the class's own (Mono lists them last).
+                IEnumerable<Type> interfaces = from i in c.GetInterfaces().OrderBy(i => !i.IsAssignableFrom(c.BaseType)) let attributes = i.GetCustomAttributes(typeof(ServiceContractAttribute), false) where attributes != null && attributes.Length > 0 select i;
                 int interfaceCount = interfaces.Count();
 
                 if (interfaceCount > 0)

@@ -10,7 +10,7 @@ using System;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
-using System.Web;
+using System.Net; // WebUtility: under Mono, System.Web swaps the process configuration for a web one
 
 namespace cyviRix.Framework.RTF
 {
@@ -202,14 +202,14 @@ namespace cyviRix.Framework.RTF
             else
             {
                 // Plain text is encoded so its characters show literally in HTML.
-                return HttpUtility.HtmlEncode(s);
+                return WebUtility.HtmlEncode(s);
             }
         }
 
         public static string HtmlEncode(string s)
         {
             // If string contains Ink, its entirety will be encoded
-            return HttpUtility.HtmlEncode(s);
+            return WebUtility.HtmlEncode(s);
         }
 
         public static string GetRtfText(string s)

@@ -10,7 +10,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Web;
+using System.Net; // WebUtility: under Mono, System.Web swaps the process configuration for a web one
 
 
 namespace cyviRix.Framework.RTF
@@ -90,7 +90,7 @@ namespace cyviRix.Framework.RTF
             // 8.
             this.Actual = new PrmRtf((string)t_fonts[0], 10, color, false, false, false, false);
 
-            ret += "<font face='" + HttpUtility.HtmlAttributeEncode(Actual._font) + "' size='" + Actual._size.ToString() + "' color='" + this.toHTMLColor(Actual.color) + "'>";
+            ret += "<font face='" + WebUtility.HtmlEncode(Actual._font) + "' size='" + Actual._size.ToString() + "' color='" + this.toHTMLColor(Actual.color) + "'>";
 
             // Finds where the body starts: skip the leading keywords, then the run of header
             // groups such as the font and color tables, and stop at the first non-group after
@@ -165,7 +165,7 @@ namespace cyviRix.Framework.RTF
                     if (nd.NodeKey == "'")
                     {
                         ret += this.initFormat();
-                        ret += HttpUtility.HtmlEncode(((char)nd.Parameter).ToString());
+                        ret += WebUtility.HtmlEncode(((char)nd.Parameter).ToString());
                         ret += this.finalFormat();
                     }
                 }
@@ -248,7 +248,7 @@ namespace cyviRix.Framework.RTF
                     // An empty text node still emits an empty pair of formatting tags.
                     if (nd.NodeKey != null && nd.NodeKey != String.Empty)
                     {
-                        ret += HttpUtility.HtmlEncode(nd.NodeKey); 
+                        ret += WebUtility.HtmlEncode(nd.NodeKey); 
                     }
                     ret += this.finalFormat();
                 }
@@ -269,7 +269,7 @@ namespace cyviRix.Framework.RTF
             string ret = "";
             // Size is the fs value divided by 8 in integer division: \fs24 gives size 3, and
             // anything under \fs8 gives 0.
-            ret += "<font face='" + HttpUtility.HtmlAttributeEncode(Actual._font) + "' size='" + ((int)(Actual._size / 8)).ToString() + "' color='" + this.toHTMLColor(Actual.color) + "'>";
+            ret += "<font face='" + WebUtility.HtmlEncode(Actual._font) + "' size='" + ((int)(Actual._size / 8)).ToString() + "' color='" + this.toHTMLColor(Actual.color) + "'>";
             if (Actual._bold)
             {
                 ret += "<b>";
