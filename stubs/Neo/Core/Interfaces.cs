@@ -25,6 +25,7 @@ namespace Neo.Core
 		bool Exists(string tableName, params object[] primaryKeys);
 		DataSet FetchDataSet(IFetchSpecification fetchSpec, int timeout);
 		DataSet FetchDataSet(string storedProcedure, params object[] parameters);
+		DataSet FetchDataSet(string storedProcedure, int timeout, params object[] parameters);
 		SyncRowData SaveChanges(DataSet dataset, IDataStoreCommand[] dscs = null, ICollection<ObjectId> deleteOids = null,
 			int timeout = 30, bool changesOnly = true);
 		int ExecuteNonQuery(params IDataStoreCommand[] dscs);
@@ -70,6 +71,7 @@ namespace Neo.Core
 
 	public interface IEntityObjectList : IList
 	{
+		new IEntityObject this[int index] { get; }
 	}
 
 	public interface IEntityObjectList<out T> : IEntityObjectList, IEnumerable<T>
@@ -93,7 +95,8 @@ namespace Neo.Core
 		string PrimaryKeyColumn { get; }
 		string[] PrimaryKeyColumns { get; }
 		string[] LargeProperties { get; }
-		RelationInfo[] Relations { get; }
+		/// <summary>The names of the entity's relations (see GetRelationInfo).</summary>
+		string[] Relations { get; }
 
 		IEntityObjectList CreateEntityList(IEnumerable objects);
 		bool PropertyInPrimaryKey(string propertyName);
@@ -117,6 +120,7 @@ namespace Neo.Core
 	public interface IEntityMapFactory
 	{
 		IEntityMap GetMap(Type type);
+		IEntityMap GetMap(Type type, bool throwIfNotFound);
 		IEntityMap GetMap(string tableName);
 		IEntityMap GetMap(string tableName, bool throwIfNotFound);
 	}

@@ -158,11 +158,6 @@ namespace Neo.Core
 			return EntityObjectList.Cast<T>(GetObjects(fetchSpec, removeRowsNotReturned, localAndServer, -1));
 		}
 
-		public IEntityObjectList GetObjects(IFetchSpecification fetchSpec)
-		{
-			return GetObjects(fetchSpec, false, GetObjectsRules.Both, -1);
-		}
-
 		/// <summary>Loads the rows that the fetch specification selects from the data store (unless Local),
 		/// then answers from the rows in this context, so that changes made here are seen.</summary>
 		public IEntityObjectList GetObjects(IFetchSpecification fetchSpec, bool removeRowsNotReturned, GetObjectsRules localAndServer, int timeout)
@@ -172,7 +167,9 @@ namespace Neo.Core
 			if (localAndServer != GetObjectsRules.Local && dataStore != null)
 			{
 				fetched = dataStore.FetchRows(this, fetchSpec, removeRowsNotReturned, timeout);
-				if (localAndServer == GetObjectsRules.Server && fetched != null)
+				// rows chosen by the database only (server rule, function-view arguments, joins) are taken as fetched
+				if (fetched != null && (localAndServer == GetObjectsRules.Server
+					|| (fetchSpec.eMapArgs != null && fetchSpec.eMapArgs.Length > 0) || (fetchSpec.Joins != null && fetchSpec.Joins.Length > 0)))
 					return fetched;
 			}
 			try
@@ -233,9 +230,11 @@ namespace Neo.Core
 		public IEntityObjectList FetchEntityList(string storedProcedure, bool removeRowsNotReturned, params object[] parameters)
 		{
 			CheckDisposed();
-			return dataStore.FetchStoredProcedure(this, storedProcedure, false, -1, removeRowsNotReturned, parameters);
+			// business objects: each table's rows come after a result naming the table
+			return Store.FetchStoredProcedure(this, storedProcedure, true, -1, removeRowsNotReturned, parameters);
 		}
 
+		/// <summary>Runs a stored procedure (name/value parameter pairs) and gives the entity objects of its first result.</summary>
 		public IEntityObjectList GetObjects(string storedProcedure, object[] parameters)
 		{
 			return FetchEntityList(storedProcedure, false, parameters);
@@ -315,70 +314,54 @@ namespace Neo.Core
 			return dataStore != null && dataStore.Exists(tableName, primaryKeys);
 		}
 
-		public int CountRows(IFetchSpecification fetchSpec, int timeout = -1)
-		{
-			return dataStore.CountRows(this, fetchSpec, timeout);
-		}
-
 		public object ExecuteScalar(IDataStoreCommand command)
 		{
 			CheckDisposed();
-			return dataStore.ExecuteScalar(command);
+			return Store.ExecuteScalar(command);
 		}
 
 		public int ExecuteNonQuery(params IDataStoreCommand[] commands)
 		{
 			CheckDisposed();
-			return dataStore.ExecuteNonQuery(commands);
+			return Store.ExecuteNonQuery(commands);
 		}
 
 		#endregion
 
 		#region Saving
 
-		/// <summary>Hands the changed rows to the data store; on success the rows become unchanged.
+		/// <summary>Hands the context's DataSet (with this context's extended properties) to the data store, which writes
+		/// the changed rows and may set values in them (e.g. LastModifiedDate); then the rows become unchanged.
 		/// With throwOnError false a failed save is traced and the changes stay pending.</summary>
 		public virtual SyncRowData SaveChanges(bool throwOnError, int timeout)
 		{
 			CheckDisposed();
 			if (ReadOnly)
 				throw new InvalidOperationException("This ObjectContext is read-only and cannot save changes");
-			DataSet changes;
-			ICollection<ObjectId> deleted;
 			lock (objectTable)
 			{
-				changes = dataSet.GetChanges();
-				deleted = objectTable.DeletedObjectIds;
-			}
-			if (changes == null)
-				return null;
-			foreach (object key in extendedProperties.Keys)
-				changes.ExtendedProperties[key] = extendedProperties[key];
-			SyncRowData result;
-			try
-			{
-				result = dataStore.SaveChanges(changes, null, deleted, timeout, true);
-			}
-			catch (Exception ex)
-			{
-				if (throwOnError)
-					throw;
-				NeoTracing.Default.TraceError(ex, "SaveChanges failed");
-				return null;
-			}
-			lock (objectTable)
-			{
+				if (!dataSet.HasChanges())
+					return null;
+				foreach (object key in extendedProperties.Keys)
+					dataSet.ExtendedProperties[key] = extendedProperties[key];
+				SyncRowData result;
+				try
+				{
+					result = Store.SaveChanges(dataSet, null, objectTable.DeletedObjectIds, timeout, true);
+				}
+				catch (Exception ex)
+				{
+					if (throwOnError)
+						throw;
+					NeoTracing.Default.TraceError(ex, "SaveChanges failed");
+					return null;
+				}
 				dataSet.AcceptChanges();
 				objectTable.ClearDeleted();
 				if (result != null)
 					result.ApplyTo(dataSet);
+				return result;
 			}
-			return result;
-		}
-
-		public SyncRowData SaveChanges()
-		{
-			return SaveChanges(true, 30);
 		}
 
 		/// <summary>Merges rows into this context. With replaceExisting, rows already here are overwritten
@@ -446,31 +429,36 @@ namespace Neo.Core
 
 		IEntityObjectList IDataStore.FetchStoredProcedure(IObjectStore os, string storedProcedure, bool useBusinessObjects, int timeout, bool removeRowsNotReturned, object[] parameters)
 		{
-			IEntityObjectList list = dataStore.FetchStoredProcedure(this, storedProcedure, useBusinessObjects, timeout, removeRowsNotReturned, parameters);
+			IEntityObjectList list = Store.FetchStoredProcedure(this, storedProcedure, useBusinessObjects, timeout, removeRowsNotReturned, parameters);
 			return ImportInto(os, list, null);
 		}
 
 		int IDataStore.CountRows(IObjectStore os, IFetchSpecification fetchSpec, int timeout)
 		{
-			return dataStore.CountRows(this, fetchSpec, timeout);
+			return Store.CountRows(this, fetchSpec, timeout);
 		}
 
 		DataSet IDataStore.FetchDataSet(IFetchSpecification fetchSpec, int timeout)
 		{
-			return dataStore.FetchDataSet(fetchSpec, timeout);
+			return Store.FetchDataSet(fetchSpec, timeout);
 		}
 
 		DataSet IDataStore.FetchDataSet(string storedProcedure, object[] parameters)
 		{
-			return dataStore.FetchDataSet(storedProcedure, parameters);
+			return Store.FetchDataSet(storedProcedure, parameters);
+		}
+
+		DataSet IDataStore.FetchDataSet(string storedProcedure, int timeout, object[] parameters)
+		{
+			return Store.FetchDataSet(storedProcedure, timeout, parameters);
 		}
 
 		/// <summary>A child context saves into this one: its changed rows are merged here, to be saved from here.</summary>
 		SyncRowData IDataStore.SaveChanges(DataSet dataset, IDataStoreCommand[] dscs, ICollection<ObjectId> deleteOids, int timeout, bool changesOnly)
 		{
-			MergeData(dataset, true, true);
+			MergeData(dataset.GetChanges(), true, true);
 			if (dscs != null && dscs.Length > 0)
-				dataStore.ExecuteNonQuery(dscs);
+				Store.ExecuteNonQuery(dscs);
 			return new SyncRowData();
 		}
 
@@ -513,6 +501,17 @@ namespace Neo.Core
 			EventHandler<RetryEventArgs> handler = CommunicationExceptionEvent;
 			if (handler != null)
 				handler(this, e);
+		}
+
+		/// <summary>The data store; a context made without one (holding only merged rows) cannot reach a database.</summary>
+		IDataStore Store
+		{
+			get
+			{
+				if (dataStore == null)
+					throw new NeoException("This ObjectContext has no data store");
+				return dataStore;
+			}
 		}
 
 		void CheckDisposed()
