@@ -64,7 +64,7 @@ namespace cyviRix.PrmAppServer
 				.Where(t => t.GetCustomAttribute<DependencyInjectionPersistentServiceTaskAttribute>() != null))
 			{
 				var task = (IServiceTask)PrmAppServerCompositionRoot.GetInstance(type);
-				serviceTaskManager.StartServerAsyncTask(task, new object[0], false, new IContext[] { database }, Environment.MachineName);
+				serviceTaskManager.StartServerAsyncTask(task, new object[0], false, new cyviRix.Framework.Interfaces.IContext[] { database }, Environment.MachineName);
 			}
 
 			ServiceActivation.StartServer(PrmAppServerCompositionRoot, new RelayServerSettings
