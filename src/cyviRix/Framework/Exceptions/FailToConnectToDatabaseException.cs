@@ -83,13 +83,13 @@ namespace cyviRix.Framework.Exceptions
 		public FailToConnectToDatabaseException(SerializationInfo info, StreamingContext context)
 			:base (info, context)
 		{
-			this.msg = info.GetString("Message");
+			this.msg = info.GetString("msg");
 			this.innerException = (Exception)info.GetValue("Exception", typeof(Exception));
 		}
 
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			info.AddValue("Message", this.msg);
+			info.AddValue("msg", this.msg);
 			info.AddValue("Exception", this.innerException);
 			base.GetObjectData (info, context);
 		}

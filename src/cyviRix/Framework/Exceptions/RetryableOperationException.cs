@@ -39,7 +39,7 @@ namespace cyviRix.Framework.Exceptions
 		public override string ToString()
 		{
 			Exception innerEx = InnerException != null ? InnerException : this;
-			return innerEx.ToString();
+			return innerEx == this ? base.ToString() : innerEx.ToString();
 		}
 	}
 }

@@ -19,6 +19,7 @@ namespace cyviRix.Framework.Util
         {
             int filesCompressed = 0;
             this.uniqueFileNameTracker = new UniqueFileNameTracker(fileNamePrefix);
+            this.filesAddedToZipContainer.Clear();
 
             using (var zipFile = new ZipFile())
             {

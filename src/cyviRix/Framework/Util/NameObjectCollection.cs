@@ -146,7 +146,7 @@ namespace cyviRix.Framework.Util {
 		/// <summary>
 		/// Serializer constructor.
 		/// </summary>
-		protected NameObjectCollection(SerializationInfo info, StreamingContext context) : base (info, context)
+		protected NameObjectCollection(SerializationInfo info, StreamingContext context) : base ()
 		{
 			string[] keys = (string[])info.GetValue("keys", typeof(string[]));
 			object[] values = (object[])info.GetValue("values", typeof(object[]));

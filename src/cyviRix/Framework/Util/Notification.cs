@@ -58,11 +58,8 @@ namespace cyviRix.Framework.Util
 
         public static string AppendReasons(Notification notification, string separator = "\n")
         {
-            var sb = new StringBuilder();
-            sb.Append(AppendReasonByType(notification, Result.ResultType.Error, separator));
-            sb.Append(AppendReasonByType(notification, Result.ResultType.Warning, separator));
-            sb.Append(AppendReasonByType(notification, Result.ResultType.Info, separator));
-            return sb.ToString();
+            return string.Join(separator, new[] { Result.ResultType.Error, Result.ResultType.Warning, Result.ResultType.Info }
+                .Select(type => AppendReasonByType(notification, type, separator)).Where(reasons => reasons.Length > 0));
         }
 
         public void AddError(string reason)

@@ -35,7 +35,7 @@ namespace cyviRix.Framework.Util
 			foreach(string part in parts)
 			{
 				if(pattern.StartsWith("*"))
-                    result += NextString(each);
+                    result += NextString(each) + part;
 				else
 				{
 					result += part;

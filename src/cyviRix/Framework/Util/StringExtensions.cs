@@ -39,7 +39,7 @@ namespace cyviRix.Framework.Util
         {
             if (!String.IsNullOrEmpty(value))
             {
-                return new string(value.Except(toRemove).ToArray());
+                return new string(value.Where(c => toRemove.IndexOf(c) < 0).ToArray());
             }
 
             return value;

@@ -299,8 +299,7 @@ namespace cyviRix.Framework.Util
                 return String.Empty;
             }
             
-            int endLength = String.IsNullOrEmpty(end) ? 1 : end.Length;
-            return value.Substring(index, endindex - index - endLength + 1);
+            return value.Substring(index, endindex - index);
         }
 
         public static NameValueCollection GetQueryParameters(string parameters)

@@ -50,11 +50,11 @@ namespace cyviRix.Framework.Util
         }
     }
 
-    public class TupleList<T1, T2, T3, T4, T5, T6, T7, T8> : System.Collections.Generic.List<Tuple<T1, T2, T3, T4, T5, T6, T7, T8>>
+    public class TupleList<T1, T2, T3, T4, T5, T6, T7, T8> : System.Collections.Generic.List<Tuple<T1, T2, T3, T4, T5, T6, T7, Tuple<T8>>>
     {
         public void Add(T1 item, T2 item2, T3 item3, T4 item4, T5 item5, T6 item6, T7 item7, T8 item8)
         {
-            Add(new Tuple<T1, T2, T3, T4, T5, T6, T7, T8>(item, item2, item3, item4, item5, item6, item7, item8));
+            Add(new Tuple<T1, T2, T3, T4, T5, T6, T7, Tuple<T8>>(item, item2, item3, item4, item5, item6, item7, new Tuple<T8>(item8)));
         }
     }
 }

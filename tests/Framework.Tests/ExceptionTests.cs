@@ -1,0 +1,64 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using System.Xml;
+using cyviRix.Framework.Exceptions;
+using cyviRix.Framework.Util;
+using Xunit;
+
+namespace Framework.Tests
+{
+    public class ExceptionTests
+    {
+        [Fact]
+        public void MessagesAndRetryMappingWork()
+        {
+            var nested = new LoadException("outer", new DeveloperException("inner"));
+            Assert.Equal("outer" + Environment.NewLine + "inner" + Environment.NewLine, ErrorMessage.FullErrorMessage(nested));
+            Assert.Equal("inner", ErrorMessage.InnerMostException(nested).Message);
+            var xml = InterfaceXmlExceptions.GetException(nested, null);
+            Assert.Equal("inner", xml.SelectSingleNode("exception/exception/@message").Value);
+            Assert.Equal("12", InterfaceXmlExceptions.FormatError("12", "bad").DocumentElement.GetAttribute("ErrorNumber"));
+
+            RetryableOperationExceptionMapper.RegisterMapper(new RetryableWebExceptionMapper());
+            var timeout = new WebException("slow", WebExceptionStatus.Timeout);
+            var mapped = RetryableOperationExceptionMapper.MapException(new Exception("call failed", timeout));
+            Assert.Same(timeout, Assert.IsType<RetryableOperationException>(mapped).InnerException);
+            var refused = new WebException("no", WebExceptionStatus.ConnectFailure);
+            Assert.Same(refused, RetryableOperationExceptionMapper.MapException(refused));
+            Assert.True(RetryableWebExceptionMapper.IsRetryableException(new Exception("x", timeout)));
+            Assert.False(RetryableSqlExceptionMapper.IsRetryableException(timeout));
+
+            int calls = 0;
+            Assert.True(RetryExceptionUtility.CollectionEnumerationRetry(() => { if (calls++ == 0) throw new InvalidOperationException(); }));
+            Assert.False(RetryExceptionUtility.CollectionEnumerationRetry(() => throw new NullReferenceException(), false));
+            Assert.Throws<InvalidOperationException>(() => RetryExceptionUtility.CollectionEnumerationRetry(() => throw new InvalidOperationException()));
+
+            var failed = Task.Run(() => throw new DeveloperException());
+            ((IAsyncResult)failed).AsyncWaitHandle.WaitOne();
+            Assert.Single(TaskException.GetAggregateException(failed, Task.CompletedTask).InnerExceptions);
+        }
+
+        [Fact]
+        public void EveryExceptionTypeSurvivesBinaryFormatter()
+        {
+            var types = typeof(DeveloperException).Assembly.GetTypes()
+                .Where(t => t.Namespace == typeof(DeveloperException).Namespace && typeof(Exception).IsAssignableFrom(t)).ToList();
+            Assert.True(types.Count >= 20);
+            foreach (var type in types)
+            {
+                var ctor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).First(c => c.GetParameters().FirstOrDefault()?.ParameterType == typeof(string));
+                var args = ctor.GetParameters().Select((p, i) => i == 0 ? "broken " + type.Name : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
+                var original = (Exception)ctor.Invoke(args);
+                var back = (Exception)SerializationLib.Clone(original);
+                Assert.IsType(type, back);
+                Assert.Equal(original.Message, back.Message);
+                Assert.Equal(original.ToString(), back.ToString());
+            }
+            var db = (FailToConnectToDatabaseException)SerializationLib.Clone(new FailToConnectToDatabaseException("db1", "main", new Exception("refused")));
+            Assert.Equal("Failed to connect to db1/main :refused.", db.ErrorMessage);
+            Assert.Equal("refused", db.InnerException.Message);
+        }
+    }
+}
