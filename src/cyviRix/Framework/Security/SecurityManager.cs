@@ -13,7 +13,6 @@ using System.Linq;
 
 using cyviRix.Framework.Exceptions;
 using cyviRix.Framework.Interfaces;
-using cyviRix.Framework.Lib;
 using cyviRix.Framework.Util;
 using cyviRix.Framework.NeoWrapper;
 using cyviRix.Framework.Service;
@@ -21,7 +20,7 @@ using cyviRix.Framework.Context;
 
 using Neo.Core;
 using Neo.Database;
-using Neo.Database.DbDataStore;
+using static Neo.Database.DbDataStore;
 
 using log4net;
 
@@ -191,7 +190,7 @@ namespace cyviRix.Framework.Security
         public static List<string> SessionDataList()
         {
             List<string> retVal = new List<string>();
-            List<SessionState.SessionData> sdList = _sessionState.GetSessionDataList();
+            SessionState.SessionData[] sdList = _sessionState.GetSessionDataList();
 
             foreach (SessionState.SessionData sd in sdList)
             {
