@@ -18,7 +18,7 @@ namespace Framework.Tests
         {
             static readonly string[] columns = { "Uid", "Note", "Visits" };
             public string TableName => "NeoTestVisit";
-            public Type ConcreteObjectType => null;
+            public Type ConcreteObjectType => typeof(NeoTestVisit);
             public string DatabaseSuffix => null;
             public CacheType IsCached => CacheType.None;
             public bool HasCachedObjects => false;
@@ -54,6 +54,11 @@ namespace Framework.Tests
             }
             public void UpdateSchemaInDataSet(DataSet ds, SchemaUpdate update) =>
                 UpdateSchema(ds.Tables.Contains(TableName) ? ds.Tables[TableName] : ds.Tables.Add(TableName), update);
+        }
+
+        public class NeoTestVisit : EntityObject
+        {
+            public NeoTestVisit(DataRow row, ObjectContext context) : base(row, context) { }
         }
 
         class ImplFactory : SqlImplFactory, IAMSSqlImplFactory
