@@ -124,10 +124,10 @@ namespace Neo.Core
 		public string Property { get; }
 		public SortDirection SortDirection { get; }
 
-		public int Compare(IEntityObject x, IEntityObject y)
+		public virtual int Compare(IEntityObject x, IEntityObject y)
 		{
-			object a = x.Row[Property];
-			object b = y.Row[Property];
+			object a = Qualifier.ColumnValue(x.Row, Property);
+			object b = Qualifier.ColumnValue(y.Row, Property);
 			int result = ObjectHelper.CompareValues(a, b);
 			return SortDirection == SortDirection.Descending ? -result : result;
 		}
@@ -167,6 +167,12 @@ namespace Neo.Core
 		}
 
 		public string SourceName { get; }
+
+		/// <summary>A column of a joined table: only the database can sort by it.</summary>
+		public override int Compare(IEntityObject x, IEntityObject y)
+		{
+			throw new NotSupportedException("Sorting by " + SourceName + "." + Property + " can only be done by the database");
+		}
 
 		public override string ToString()
 		{
