@@ -495,14 +495,6 @@ namespace Neo.Core
 
 		#endregion
 
-		/// <summary>Raises CommunicationExceptionEvent; the handlers decide through the args whether to retry.</summary>
-		protected internal void OnCommunicationException(RetryEventArgs e)
-		{
-			EventHandler<RetryEventArgs> handler = CommunicationExceptionEvent;
-			if (handler != null)
-				handler(this, e);
-		}
-
 		/// <summary>The data store; a context made without one (holding only merged rows) cannot reach a database.</summary>
 		IDataStore Store
 		{
