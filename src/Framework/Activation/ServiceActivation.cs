@@ -212,7 +212,11 @@ namespace Framework.Activation
             if (a == null)
                 throw new ApplicationException("The Assembly " + assemblyString + " could not be loaded");
 
-            IEnumerable<Type> types = from t in a.GetTypes() let attributes = t.GetCustomAttributes(typeof(ServiceBehaviorAttribute), false) where attributes != null && attributes.Length > 0 select t;
+            Type[] assemblyTypes;
+            try { assemblyTypes = a.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { assemblyTypes = e.Types.Where(t => t != null).ToArray(); } // Mono lacks some Windows assemblies
+
+            IEnumerable<Type> types = from t in assemblyTypes let attributes = t.GetCustomAttributes(typeof(ServiceBehaviorAttribute), false) where attributes != null && attributes.Length > 0 select t;
 
             foreach (Type c in types)
             {
