@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Threading.Tasks;
 using System.Xml;
@@ -43,7 +44,11 @@ namespace Framework.Tests
         [Fact]
         public void EveryExceptionTypeSurvivesBinaryFormatter()
         {
-            var types = typeof(DeveloperException).Assembly.GetTypes()
+            Type[] all;
+            // Mono lacks System.DirectoryServices.AccountManagement, so the AD types may fail to load.
+            try { all = typeof(DeveloperException).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { all = e.Types.Where(t => t != null).ToArray(); }
+            var types = all
                 .Where(t => t.Namespace == typeof(DeveloperException).Namespace && typeof(Exception).IsAssignableFrom(t)).ToList();
             Assert.True(types.Count >= 20);
             foreach (var type in types)
