@@ -213,14 +213,19 @@ namespace Framework.Activation
             if (a == null)
                 throw new ApplicationException("The Assembly " + assemblyString + " could not be loaded");
 
-            IEnumerable<Type> types = from t in a.GetTypes() let attributes = t.GetCustomAttributes(typeof(ServiceBehaviorAttribute), false) where attributes != null && attributes.Length > 0 select t;
+            Type[] assemblyTypes;
+            try { assemblyTypes = a.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { assemblyTypes = e.Types.Where(t => t != null).ToArray(); } // Mono lacks some Windows assemblies
+
+            IEnumerable<Type> types = from t in assemblyTypes let attributes = t.GetCustomAttributes(typeof(ServiceBehaviorAttribute), false) where attributes != null && attributes.Length > 0 select t;
 
             foreach (Type c in types)
             {
                 ServiceBehaviorAttribute sba = c.GetCustomAttributes(typeof(ServiceBehaviorAttribute), false)[0] as ServiceBehaviorAttribute;
                 var customAttr = c.GetCustomAttribute<cyviRix.Framework.CustomAttributes.DependencyInjectionWcfServiceAttribute>(false);
 
-                IEnumerable<Type> interfaces = from i in c.GetInterfaces() let attributes = i.GetCustomAttributes(typeof(ServiceContractAttribute), false) where attributes != null && attributes.Length > 0 select i;
+                // Contracts the class inherits come first, so the last one is the class's own (Mono lists them last).
+                IEnumerable<Type> interfaces = from i in c.GetInterfaces().OrderBy(i => !i.IsAssignableFrom(c.BaseType)) let attributes = i.GetCustomAttributes(typeof(ServiceContractAttribute), false) where attributes != null && attributes.Length > 0 select i;
                 int interfaceCount = interfaces.Count();
 
                 if (interfaceCount > 0)

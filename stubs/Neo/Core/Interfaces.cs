@@ -25,6 +25,7 @@ namespace Neo.Core
 		bool Exists(string tableName, params object[] primaryKeys);
 		DataSet FetchDataSet(IFetchSpecification fetchSpec, int timeout);
 		DataSet FetchDataSet(string storedProcedure, params object[] parameters);
+		DataSet FetchDataSet(string storedProcedure, int timeout, params object[] parameters);
 		SyncRowData SaveChanges(DataSet dataset, IDataStoreCommand[] dscs = null, ICollection<ObjectId> deleteOids = null,
 			int timeout = 30, bool changesOnly = true);
 		int ExecuteNonQuery(params IDataStoreCommand[] dscs);
@@ -94,6 +95,7 @@ namespace Neo.Core
 		string PrimaryKeyColumn { get; }
 		string[] PrimaryKeyColumns { get; }
 		string[] LargeProperties { get; }
+		/// <summary>The names of the entity's relations (see GetRelationInfo).</summary>
 		string[] Relations { get; }
 
 		IEntityObjectList CreateEntityList(IEnumerable objects);
