@@ -4,9 +4,9 @@ namespace cyviRix.Framework.Interfaces
 {
     public interface IDBContext : IContext
     {
-        string Server { get; set; }
-        int Port { get; set; }
-        string Database { get; set; }
+        string Server { get; }
+        int Port { get; }
+        string Database { get; }
         string ConnectString { get; }
         string DBContextString { get; }
         ObjectContext GetObjectContext(string applicationComponent, bool performSecurityChecks = true);

@@ -12,8 +12,6 @@ namespace cyviRix.Framework.Interfaces
     {
         long Length { get; }
         int Duration { get; set; }
-        List<DefaultEntityMapFactory.CacheTableInfo> CachedTableNames { get; }
-        IEntityObjectList LoadIntoObjectStore(IObjectStore os, bool removeRowsNotReturned = false, bool markAsLoaded = false);
         IEntityObjectList LoadIntoObjectStore(IObjectStore os, bool removeRowsNotReturned, bool markAsLoaded, out List<string> columnMismatches);
         DataSet LoadIntoNewDataSet();
     }
