@@ -10,6 +10,8 @@ namespace cyviRix.Framework.Interfaces.Client
     /// Interfaces.Server.ISqlDataServiceTask), with each operation X in its sync and its Task form XAsync.
     /// </summary>
     [ServiceContract]
+    [ServiceKnownType(typeof(NeoWrapper.DataStoreContext)), ServiceKnownType(typeof(Neo.Database.DataStoreCommand)), ServiceKnownType(typeof(Neo.Database.DbObjectContextCommand))]
+    [ServiceKnownType(typeof(Neo.Database.DbDataParameter)), ServiceKnownType(typeof(NeoWrapper.PrmDataSetSerializer)), ServiceKnownType(typeof(NeoWrapper.PrmDataTableSerializer))]
     public interface ISqlDataServiceTask
     {
         [OperationContract]
