@@ -169,7 +169,6 @@ namespace Neo.Core
 	[Serializable]
 	public class DataStoreSaveException : NeoException
 	{
-		[Serializable]
 		public class ErrorInfo
 		{
 			public ErrorInfo(string tableName, object[] primaryKey, XElement error)
@@ -195,7 +194,29 @@ namespace Neo.Core
 				this.errors.AddRange(errors);
 		}
 
-		protected DataStoreSaveException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+		/// <summary>Restores the errors written by GetObjectData (the XML as text: XElement is not serializable).</summary>
+		protected DataStoreSaveException(SerializationInfo info, StreamingContext context) : base(info, context)
+		{
+			int count = info.GetInt32("ErrorCount");
+			for (int i = 0; i < count; i++)
+			{
+				string xml = info.GetString("Error" + i);
+				errors.Add(new ErrorInfo(info.GetString("Table" + i), (object[])info.GetValue("Key" + i, typeof(object[])),
+					xml == null ? null : XElement.Parse(xml)));
+			}
+		}
+
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("ErrorCount", errors.Count);
+			for (int i = 0; i < errors.Count; i++)
+			{
+				info.AddValue("Table" + i, errors[i].TableName);
+				info.AddValue("Key" + i, errors[i].PrimaryKey, typeof(object[]));
+				info.AddValue("Error" + i, errors[i].Error == null ? null : errors[i].Error.ToString(SaveOptions.DisableFormatting));
+			}
+		}
 
 		public ErrorInfo[] Errors { get { return errors.ToArray(); } }
 
