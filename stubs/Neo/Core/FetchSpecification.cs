@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
 using Neo.Core.Util;
 
@@ -11,9 +12,12 @@ namespace Neo.Core
 {
 	/// <summary>What to fetch: an entity, a qualifier, sort orderings, a limit, joins.
 	/// (src/…/PSSqlCommandBuilder.cs imports its nested join type with 'using static'.)</summary>
-	public class FetchSpecification : IFetchSpecification
+	/// <remarks>Serializable for the data services: the entity map travels as its table name.</remarks>
+	[Serializable]
+	public class FetchSpecification : IFetchSpecification, ISerializable
 	{
 		/// <summary>A table joined to the fetched entity, on a qualifier (or on their relation when none is given).</summary>
+		[Serializable]
 		public class FetchSpecificationJoin
 		{
 			public FetchSpecificationJoin(string source, Qualifier joinQualifier, bool leftJoin)
@@ -43,6 +47,37 @@ namespace Neo.Core
 			EntityMap = entityMap;
 			FetchLimit = -1;
 			ExtendedProperties = new PropertyCollection();
+		}
+
+		protected FetchSpecification(SerializationInfo info, StreamingContext context)
+		{
+			string table = info.GetString("EntityMap");
+			EntityMap = table == null ? null : ObjectContext.EntityMapFactory.GetMap(table);
+			Qualifier = (Qualifier)info.GetValue("Qualifier", typeof(Qualifier));
+			SortOrderings = (PropertyComparer[])info.GetValue("SortOrderings", typeof(PropertyComparer[]));
+			FetchLimit = info.GetInt32("FetchLimit");
+			Spans = (string[])info.GetValue("Spans", typeof(string[]));
+			IncludeLargeProperties = (string[])info.GetValue("IncludeLargeProperties", typeof(string[]));
+			eMapArgs = (object[])info.GetValue("eMapArgs", typeof(object[]));
+			Joins = (FetchSpecificationJoin[])info.GetValue("Joins", typeof(FetchSpecificationJoin[]));
+			Option = info.GetString("Option");
+			ExtendedProperties = (PropertyCollection)info.GetValue("ExtendedProperties", typeof(PropertyCollection));
+			NoLock = info.GetBoolean("NoLock");
+		}
+
+		public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			info.AddValue("EntityMap", EntityMap == null ? null : EntityMap.TableName);
+			info.AddValue("Qualifier", Qualifier, typeof(Qualifier));
+			info.AddValue("SortOrderings", SortOrderings, typeof(PropertyComparer[]));
+			info.AddValue("FetchLimit", FetchLimit);
+			info.AddValue("Spans", Spans, typeof(string[]));
+			info.AddValue("IncludeLargeProperties", IncludeLargeProperties, typeof(string[]));
+			info.AddValue("eMapArgs", eMapArgs, typeof(object[]));
+			info.AddValue("Joins", Joins, typeof(FetchSpecificationJoin[]));
+			info.AddValue("Option", Option);
+			info.AddValue("ExtendedProperties", ExtendedProperties, typeof(PropertyCollection));
+			info.AddValue("NoLock", NoLock);
 		}
 
 		public FetchSpecification(Type type)
@@ -95,7 +130,8 @@ namespace Neo.Core
 				return false;
 			if (ReferenceEquals(this, other))
 				return true;
-			return EntityMap == other.EntityMap && NoLock == other.NoLock && Option == other.Option
+			return (EntityMap == null ? null : EntityMap.TableName) == (other.EntityMap == null ? null : other.EntityMap.TableName)
+				&& NoLock == other.NoLock && Option == other.Option
 				&& ToString() == other.ToString()
 				&& ObjectHelper.CompareObjects(IncludeLargeProperties, other.IncludeLargeProperties);
 		}
@@ -113,6 +149,7 @@ namespace Neo.Core
 	}
 
 	/// <summary>A sort ordering on a property.</summary>
+	[Serializable]
 	public class PropertyComparer : IComparer<IEntityObject>
 	{
 		public PropertyComparer(string property, SortDirection sortDirection)
@@ -158,6 +195,7 @@ namespace Neo.Core
 	}
 
 	/// <summary>A sort ordering on a property of a joined table.</summary>
+	[Serializable]
 	public class JoinPropertyComparer : PropertyComparer
 	{
 		public JoinPropertyComparer(string sourceName, string property, SortDirection sortDirection)

@@ -16,6 +16,7 @@ using Neo.Core.Util;
 namespace Neo.Core
 {
 	/// <summary>A condition on the rows of an entity.</summary>
+	[Serializable]
 	public abstract class Qualifier
 	{
 		/// <summary>Parses a qualifier. Accepted forms (keywords in any case):
@@ -63,6 +64,7 @@ namespace Neo.Core.Qualifiers
 		object VisitInSubQueryQualifier(InSubQueryQualifier q);
 	}
 
+	[Serializable]
 	public abstract class ClauseQualifier : Qualifier
 	{
 		protected ClauseQualifier(params Qualifier[] qualifiers)
@@ -78,6 +80,7 @@ namespace Neo.Core.Qualifiers
 		}
 	}
 
+	[Serializable]
 	public class AndQualifier : ClauseQualifier
 	{
 		public AndQualifier(params Qualifier[] qualifiers) : base(qualifiers) { }
@@ -89,6 +92,7 @@ namespace Neo.Core.Qualifiers
 		public override string ToString() { return Join("AND"); }
 	}
 
+	[Serializable]
 	public class OrQualifier : ClauseQualifier
 	{
 		public OrQualifier(params Qualifier[] qualifiers) : base(qualifiers) { }
@@ -101,6 +105,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>A condition on a property (attribute) of the entity.</summary>
+	[Serializable]
 	public class PropertyQualifier : Qualifier
 	{
 		public PropertyQualifier(string property, IPredicate predicate)
@@ -124,6 +129,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>A condition on a database column.</summary>
+	[Serializable]
 	public class ColumnQualifier : Qualifier
 	{
 		public ColumnQualifier(string column, Type columnType, IPredicate predicate)
@@ -149,6 +155,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>A condition reached through a path: a table or alias, a relation, or the elements of an XML column.</summary>
+	[Serializable]
 	public class PathQualifier : Qualifier
 	{
 		public enum PathQualifierTypes
@@ -190,6 +197,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>A condition on the result of a database function.</summary>
+	[Serializable]
 	public class FunctionQualifier : Qualifier
 	{
 		public FunctionQualifier(string functionName, object[] parameters, IPredicate predicate)
@@ -218,6 +226,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>The key of the entity is among the rows of a relation that meet a qualifier.</summary>
+	[Serializable]
 	public class InSubQueryQualifier : Qualifier
 	{
 		public InSubQueryQualifier(string relationName, Qualifier qualifier)
@@ -268,6 +277,7 @@ namespace Neo.Core.Qualifiers
 		object Value { get; }
 	}
 
+	[Serializable]
 	public abstract class Predicate : IPredicate
 	{
 		protected Predicate(object value)
@@ -300,6 +310,7 @@ namespace Neo.Core.Qualifiers
 		}
 	}
 
+	[Serializable]
 	public class EqualsPredicate : Predicate
 	{
 		public EqualsPredicate(object value) : base(value) { }
@@ -307,6 +318,7 @@ namespace Neo.Core.Qualifiers
 		public override bool IsTrueForValue(object value) { return ObjectHelper.CompareValues(value, Value) == 0; }
 	}
 
+	[Serializable]
 	public class NotEqualPredicate : Predicate
 	{
 		public NotEqualPredicate(object value) : base(value) { }
@@ -314,6 +326,7 @@ namespace Neo.Core.Qualifiers
 		public override bool IsTrueForValue(object value) { return ObjectHelper.CompareValues(value, Value) != 0; }
 	}
 
+	[Serializable]
 	public class LessThanPredicate : Predicate
 	{
 		public LessThanPredicate(object value) : base(value) { }
@@ -321,6 +334,7 @@ namespace Neo.Core.Qualifiers
 		public override bool IsTrueForValue(object value) { return !IsNull(value) && ObjectHelper.CompareValues(value, Value) < 0; }
 	}
 
+	[Serializable]
 	public class LessOrEqualPredicate : Predicate
 	{
 		public LessOrEqualPredicate(object value) : base(value) { }
@@ -328,6 +342,7 @@ namespace Neo.Core.Qualifiers
 		public override bool IsTrueForValue(object value) { return !IsNull(value) && ObjectHelper.CompareValues(value, Value) <= 0; }
 	}
 
+	[Serializable]
 	public class GreaterThanPredicate : Predicate
 	{
 		public GreaterThanPredicate(object value) : base(value) { }
@@ -335,6 +350,7 @@ namespace Neo.Core.Qualifiers
 		public override bool IsTrueForValue(object value) { return !IsNull(value) && ObjectHelper.CompareValues(value, Value) > 0; }
 	}
 
+	[Serializable]
 	public class GreaterOrEqualPredicate : Predicate
 	{
 		public GreaterOrEqualPredicate(object value) : base(value) { }
@@ -343,6 +359,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>SQL LIKE: % for any text, _ for one character; case-insensitive as SQL Server's default collation.</summary>
+	[Serializable]
 	public class LikePredicate : Predicate
 	{
 		public LikePredicate(object value) : base(value) { }
@@ -357,6 +374,7 @@ namespace Neo.Core.Qualifiers
 		}
 	}
 
+	[Serializable]
 	public class CaseInsensitiveEqualsPredicate : Predicate
 	{
 		public CaseInsensitiveEqualsPredicate(object value) : base(value) { }
@@ -370,6 +388,7 @@ namespace Neo.Core.Qualifiers
 		}
 	}
 
+	[Serializable]
 	public class InPredicate : Predicate
 	{
 		public InPredicate(object[] values) : base(values) { }
@@ -382,6 +401,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>value &amp; mask = mask.</summary>
+	[Serializable]
 	public class BitMaskEqualPredicate : Predicate
 	{
 		public BitMaskEqualPredicate(object mask) : base(mask) { }
@@ -397,6 +417,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>Equal to a column of another table (a join): TableName.Property.</summary>
+	[Serializable]
 	public class JoinPredicate : Predicate
 	{
 		public JoinPredicate(string tableName, string property) : base(tableName + "." + property)
@@ -418,6 +439,7 @@ namespace Neo.Core.Qualifiers
 	}
 
 	/// <summary>Equal to the key column of a table in the query.</summary>
+	[Serializable]
 	public class TableContainsPredicate : Predicate
 	{
 		public TableContainsPredicate(string tableName, string columnName) : base(tableName + "." + columnName)
