@@ -130,6 +130,9 @@ namespace Framework.Tests
             var ex = Assert.Throws<NeoException>(() => new GetNextAlphaAppendedId().Start(Db(), "A", "Patient"));
             Assert.Contains("EXEC [GetNextAlphaAppendedId] @Seed='A', @TableName='Patient'", ex.Message);
             Assert.IsType<System.Data.SqlClient.SqlException>(ex.GetBaseException());
+
+            // ExternalID runs only in the AppServer process
+            Assert.Throws<ApplicationException>(() => Framework_Util.ExternalID(Db(), "Patient", "ExternalID"));
         }
     }
 }
