@@ -414,8 +414,6 @@ namespace Neo.Core
 
 		#region IDataStore, for child contexts
 
-		PropertyCollection IDataStore.ExtendedProperties { get { return extendedProperties; } }
-
 		IEntityObject IDataStore.FetchRow(IObjectStore os, string tableName, object[] pkvalues, object[] eMapArgs)
 		{
 			IEntityObject eo = GetObjectFromTable(tableName, pkvalues, eMapArgs, LoadRules.Quiet);
