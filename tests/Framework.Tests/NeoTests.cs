@@ -86,11 +86,7 @@ namespace Framework.Tests
             public bool DisableRetry { get; set; }
         }
 
-        static SqlCommandBuilder NewBuilder(DataTable table)
-        {
-            var type = typeof(IAMSSqlImplFactory).Assembly.GetType("cyviRix.Framework.NeoWrapper.PSSqlCommandBuilder");
-            return (SqlCommandBuilder)Activator.CreateInstance(type, "db", table, new ImplFactory());
-        }
+        static SqlCommandBuilder NewBuilder(DataTable table) => new PSSqlCommandBuilder("db", table, new ImplFactory());
 
         static string Params(SqlCommandBuilder b) =>
             string.Join(", ", b.Parameters.Select(p => p.ParameterName + "=" + (p.Value is DBNull ? "NULL" : p.Value)));
