@@ -20,7 +20,7 @@ namespace cyviRix.Framework.Security {
             LocalDataStoreSlot slot = Thread.GetNamedDataSlot("CurentUserUid");
             if (_previousUserUid == Guid.Empty) {
                 Thread.SetData(slot, null);
-                Thread.FreeNamedDataSlot("CurrentUserUid");
+                Thread.FreeNamedDataSlot("CurentUserUid");
             }
             else {
                 Thread.SetData(slot, _previousUserUid);

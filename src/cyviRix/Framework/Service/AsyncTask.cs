@@ -195,7 +195,7 @@ namespace cyviRix.Framework.Service
             thread = null;
             LocalDataStoreSlot lds = Thread.GetNamedDataSlot("CurentUserUid");
             Thread.SetData(lds, null);
-            Thread.FreeNamedDataSlot("CurrentUserUid");
+            Thread.FreeNamedDataSlot("CurentUserUid");
         }
     }
 }
