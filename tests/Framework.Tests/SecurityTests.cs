@@ -1,0 +1,124 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using cyviRix.Framework;
+using cyviRix.Framework.Context;
+using cyviRix.Framework.Exceptions;
+using cyviRix.Framework.Interfaces;
+using cyviRix.Framework.Net;
+using cyviRix.Framework.NeoWrapper;
+using cyviRix.Framework.Security;
+using cyviRix.Framework.Service;
+using cyviRix.PrmAppServer;
+using Framework.WCFExtensions;
+using StructureMap;
+using Xunit;
+
+namespace Framework.Tests
+{
+    /// <summary>The security manager's session sweep, run by the tests instead of its 60 s timer.</summary>
+    class SessionSweep : SecurityManager
+    {
+        public static void Run() => clearTimer_Elapsed(null, null);
+    }
+
+    /// <summary>The AppServer's auditor of saved data sets, which the composition root hands to server object contexts.</summary>
+    class SecurityTestAuditor : IAppServerAuditor
+    {
+        public void SaveAuditDataSet(DataSet auditLog, string server, string database, string auditType, Guid lastModifiedByUid,
+            string clientMachineName, string auditDescription, Guid auditPatientUid) { }
+    }
+
+    [Collection("WcfServer")]
+    public class SecurityTests : IDisposable
+    {
+        // the PRM database is on a SQL Server that isn't there
+        const string ConnectionUri = "dbServer=127.0.0.1&dbName=PrmTest";
+        static readonly DBContext Db = new DBContext("127.0.0.1", "PrmTest");
+        static readonly string Session = ExceptionMarshallingMessageInspector.SessionId;
+
+        readonly ServerRuntimeContext context = new ServerRuntimeContext { Server = "127.0.0.1" };
+        readonly ServerRuntimeContextDelegate current;
+
+        public SecurityTests(WcfServerFixture server)
+        {
+            // what the start does: the server's runtime context, its composition root and SecurityManager.Init
+            current = () => context;
+            ServerRuntimeContext.RuntimeContextDelegate += current;
+            typeof(PRMServer).GetProperty(nameof(PRMServer.PrmAppServerCompositionRoot)).SetValue(null,
+                new CompositionRoot(new Container(c => { c.AddRegistry<FrameworkRegistry>(); c.For<IAppServerAuditor>().Use<SecurityTestAuditor>(); })));
+            SecurityManager.Init((string)null);
+            // Mono's HttpUtility (the authenticators parse the connection URI with it) looks up its encoder in the
+            // web configuration, which then replaces the process configuration unless an encoder is set
+            System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
+        }
+
+        public void Dispose() => ServerRuntimeContext.RuntimeContextDelegate -= current;
+
+        static bool Logon(UserCredentials.CredentialTypes type, ref UserCredentials cred)
+        {
+            cred.CredentialType = type;
+            cred.Hostname = "j34";
+            return SecurityManagerClient.Logon(WcfServerFixture.AppServer, ref cred);
+        }
+
+        // a call that VerifyAuthenticated guards: the background task service checks the caller when it is made
+        static void Guarded() => WCFConnectionCache.Invoke((IServiceTaskManager s) => s.Dispose(Guid.NewGuid()), WcfServerFixture.Uri);
+
+        static void EndSession()
+        {
+            SessionSweep.Run();     // an Offline session goes at the next sweep
+            Assert.Null(SecurityManager.GetSessionState(Session));
+        }
+
+        [Fact]
+        public void J34_logon_session_and_logoff_over_wcf()
+        {
+            // a session not refreshed for 300 minutes goes offline, then away
+            SecurityManager.SessionSetData(Session, "Refresh", DateTime.Now.AddMinutes(-301));
+            SessionSweep.Run();
+            Assert.Equal("Offline", SecurityManager.GetSessionState(Session)["State"]);
+            EndSession();
+
+            Assert.Throws<NotAuthenticatedException>(() => Guarded());
+
+            // database credentials reach DatabaseAuthenticator, which stops at SQL Server
+            var cred = new UserCredentials { UserName = "j34", Password = "DA39A3EE5E6B4B0D3255BFEF95601890AFD80709", ConnectionURI = ConnectionUri };
+            Exception ex = Assert.IsType<SqlException>(Record.Exception(() => Logon(UserCredentials.CredentialTypes.Database, ref cred)));
+            Assert.Throws<NotAuthenticatedException>(() => Guarded());
+
+            // smart card: the first logon hands out the challenge the session keeps
+            cred = new UserCredentials { UserName = "cache1", ConnectionURI = "net.tcp://127.0.0.1/?" + ConnectionUri };
+            Assert.False(Logon(UserCredentials.CredentialTypes.SCAuth, ref cred));
+            byte[] challenge = cred.Challenge;
+            Assert.Equal(challenge, (byte[])SecurityManager.GetSessionState(Session)["authenticationChallenge"]);
+
+            // the answer is SHA1(token + challenge); the server reads the token from SQL Server
+            cred.Challenge = new SHA1Managed().ComputeHash(Encoding.UTF8.GetBytes("token").Concat(challenge).ToArray());
+            ex = Assert.IsType<Neo.Core.NeoException>(Record.Exception(() => Logon(UserCredentials.CredentialTypes.SCAuth, ref cred)));
+            Assert.Contains("EXEC [GetAuthTokenForName] @name='cache1'", ex.Message);
+            Assert.IsType<SqlException>(ex.GetBaseException());
+
+            // Windows credentials go to the AD provider, which stops at the Windows boundary
+            cred = new UserCredentials { UserName = "j34", Password = "pw", Domain = "localhost" };
+            ex = Assert.IsType<System.IO.FileNotFoundException>(Record.Exception(() => Logon(UserCredentials.CredentialTypes.UserIdAndPassword, ref cred)));
+            Assert.Contains("System.DirectoryServices.AccountManagement", ex.Message);
+            Assert.Throws<NotAuthenticatedException>(() => Guarded());
+
+            // the second step of the smart card replacement logs on: the session is known from then on
+            cred = new UserCredentials { UserName = "j34", SID = "S-1-5-21-34" };
+            Assert.True(Logon(UserCredentials.CredentialTypes.SACAForPersonPRMViaSID, ref cred));
+            Assert.Equal("S-1-5-21-34", SecurityManager.GetSessionState(Session)["UserSID"]);
+            Guarded();
+
+            SecurityManagerClient.Logoff(WcfServerFixture.AppServer);
+            Assert.Equal("Offline", SecurityManager.GetSessionState(Session)["State"]);
+            EndSession();
+            Assert.Throws<NotAuthenticatedException>(() => Guarded());
+        }
+    }
+}
