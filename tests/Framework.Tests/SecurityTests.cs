@@ -120,5 +120,33 @@ namespace Framework.Tests
             EndSession();
             Assert.Throws<NotAuthenticatedException>(() => Guarded());
         }
+        [Fact]
+        public void J35_access_control_user_validation_and_audit()
+        {
+            // the access control of a user comes from the LoadAccessControl procedure on SQL Server
+            Guid user = Guid.NewGuid();
+            Exception ex = Assert.IsType<Neo.Core.NeoException>(Record.Exception(() => new LoadAccessControl().LoadAccessControlServer(Db, user, true, true)));
+            Assert.Contains("LoadAccessControl(@UserPRMUid=" + user + ")", ex.Message);
+            Assert.IsType<SqlException>(ex.GetBaseException());
+
+            // a user is validated by the SID of the caller's session: there is none outside a service call
+            Assert.Throws<NotAuthenticatedException>(() => new ValidateUserTask().Start(Db));
+
+            // the start runs the audit queue as a background service task; the audit reaches Auditing, which stops at SQL Server
+            var tasks = new ServiceTaskManager();
+            Guid id = tasks.StartServerAsyncTask(new ASyncNeoTasks(), new object[0], false, new cyviRix.Framework.Interfaces.IContext[] { Db }, Environment.MachineName);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => { tasks.GetStatus(id, out _, out string status, out _); return status == "Waiting for item in queue"; }, 10000));
+                SecurityAudit.WriteAuditEntry(Db, user, "J35 audit", "j35");
+                Assert.True(SpinWait.SpinUntil(() => Record.Exception(() => tasks.IsComplete(id)) != null, 30000));
+                var sql = Assert.IsType<SqlException>(Record.Exception(() => tasks.IsComplete(id)).GetBaseException());
+                Assert.Contains("cyviRix.Framework.Audit.Auditing.SecurityAudit", sql.StackTrace);
+            }
+            finally
+            {
+                tasks.Dispose(id);
+            }
+        }
     }
 }
