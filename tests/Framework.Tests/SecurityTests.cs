@@ -148,5 +148,19 @@ namespace Framework.Tests
                 tasks.Dispose(id);
             }
         }
+
+        [Fact]
+        public void Known_user_calls_nest_and_the_outer_one_frees_the_thread_slot_of_the_user()
+        {
+            LocalDataStoreSlot slot = Thread.GetNamedDataSlot("CurentUserUid");
+            using (new KnownUserCall(KnownUser.SystemUser))
+            {
+                using (new KnownUserCall(KnownUser.ReadOnlyAnonymousUser))
+                    Assert.Equal(KnownUser.ReadOnlyAnonymousUser, ServerRuntimeContext.CurrentUser);
+                Assert.Equal(KnownUser.SystemUser, ServerRuntimeContext.CurrentUser);
+            }
+            Assert.Equal(Guid.Empty, ServerRuntimeContext.CurrentUser);
+            Assert.NotSame(slot, Thread.GetNamedDataSlot("CurentUserUid"));
+        }
     }
 }
