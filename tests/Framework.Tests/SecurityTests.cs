@@ -46,9 +46,13 @@ namespace Framework.Tests
 
         public SecurityTests(WcfServerFixture server)
         {
-            // what the start does: the server's runtime context, its composition root and SecurityManager.Init
+            // what the start does: the server's runtime context (for the test), its composition root and SecurityManager.Init (once)
             current = () => context;
             ServerRuntimeContext.RuntimeContextDelegate += current;
+        }
+
+        static SecurityTests()
+        {
             typeof(PRMServer).GetProperty(nameof(PRMServer.PrmAppServerCompositionRoot)).SetValue(null,
                 new CompositionRoot(new Container(c => { c.AddRegistry<FrameworkRegistry>(); c.For<IAppServerAuditor>().Use<SecurityTestAuditor>(); })));
             SecurityManager.Init((string)null);
