@@ -46,9 +46,13 @@ namespace Framework.Tests
 
         public SecurityTests(WcfServerFixture server)
         {
-            // what the start does: the server's runtime context, its composition root and SecurityManager.Init
+            // what the start does: the server's runtime context (for the test), its composition root and SecurityManager.Init (once)
             current = () => context;
             ServerRuntimeContext.RuntimeContextDelegate += current;
+        }
+
+        static SecurityTests()
+        {
             typeof(PRMServer).GetProperty(nameof(PRMServer.PrmAppServerCompositionRoot)).SetValue(null,
                 new CompositionRoot(new Container(c => { c.AddRegistry<FrameworkRegistry>(); c.For<IAppServerAuditor>().Use<SecurityTestAuditor>(); })));
             SecurityManager.Init((string)null);
@@ -147,6 +151,20 @@ namespace Framework.Tests
             {
                 tasks.Dispose(id);
             }
+        }
+
+        [Fact]
+        public void Known_user_calls_nest_and_the_outer_one_frees_the_thread_slot_of_the_user()
+        {
+            LocalDataStoreSlot slot = Thread.GetNamedDataSlot("CurentUserUid");
+            using (new KnownUserCall(KnownUser.SystemUser))
+            {
+                using (new KnownUserCall(KnownUser.ReadOnlyAnonymousUser))
+                    Assert.Equal(KnownUser.ReadOnlyAnonymousUser, ServerRuntimeContext.CurrentUser);
+                Assert.Equal(KnownUser.SystemUser, ServerRuntimeContext.CurrentUser);
+            }
+            Assert.Equal(Guid.Empty, ServerRuntimeContext.CurrentUser);
+            Assert.NotSame(slot, Thread.GetNamedDataSlot("CurentUserUid"));
         }
     }
 }
