@@ -72,6 +72,7 @@ namespace Framework.Activation
 
                     //WCF Compression
                     CustomMessageHandler.SetWCFCompression(endpoint);
+                    KnownTypesSerializerOperationBehavior.Apply(endpoint);
                 }
 
                 host.Description.Behaviors.Add(new ExceptionMarshallingBehavior());

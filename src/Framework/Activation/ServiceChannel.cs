@@ -97,6 +97,7 @@ namespace Framework.Activation
 
             this.ChannelFactory.Credentials.Windows.ClientCredential = ChannelLib.SavedClientCredential;
             this.ChannelFactory.Endpoint.Behaviors.Add(new ExceptionMarshallingBehavior());
+            KnownTypesSerializerOperationBehavior.Apply(this.ChannelFactory.Endpoint);
 
             ChannelLib.ResourceTracker.AddResource(typeof(T).Name, new StackTrace(true).ToString(), this);
         }

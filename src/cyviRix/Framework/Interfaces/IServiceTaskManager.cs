@@ -6,10 +6,15 @@ namespace cyviRix.Framework.Interfaces
     [ServiceContract]
     public interface IServiceTaskManager
     {
+        // The contexts a client hands its tasks (ServiceTaskManagerClient: its database and itself).
         [OperationContract]
+        [ServiceKnownType(typeof(cyviRix.Framework.Context.DBContext))]
+        [ServiceKnownType(typeof(cyviRix.Framework.Context.ClientRuntimeContext))]
         Guid StartServerAsyncTask(string typeName, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
+        [ServiceKnownType(typeof(cyviRix.Framework.Context.DBContext))]
+        [ServiceKnownType(typeof(cyviRix.Framework.Context.ClientRuntimeContext))]
         Guid StartServerAsyncTaskType(Type type, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
