@@ -8,7 +8,6 @@ using static Framework.Tests.NeoTests;
 
 namespace Framework.Tests
 {
-    /// <summary>Kept out of the test build (Framework.Tests.csproj) until NeoWrapper/ObjectContextCache.cs builds.</summary>
     public class NeoCacheTests
     {
         [Fact]

@@ -72,7 +72,7 @@ namespace Framework.Activation
 
                     //WCF Compression
                     CustomMessageHandler.SetWCFCompression(endpoint);
-                    KnownTypesSerializerOperationBehavior.Apply(endpoint);
+                    KnownTypesOperationBehavior.Apply(endpoint.Contract);
                 }
 
                 host.Description.Behaviors.Add(new ExceptionMarshallingBehavior());

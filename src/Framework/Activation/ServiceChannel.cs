@@ -97,7 +97,7 @@ namespace Framework.Activation
 
             this.ChannelFactory.Credentials.Windows.ClientCredential = ChannelLib.SavedClientCredential;
             this.ChannelFactory.Endpoint.Behaviors.Add(new ExceptionMarshallingBehavior());
-            KnownTypesSerializerOperationBehavior.Apply(this.ChannelFactory.Endpoint);
+            KnownTypesOperationBehavior.Apply(this.ChannelFactory.Endpoint.Contract);
 
             ChannelLib.ResourceTracker.AddResource(typeof(T).Name, new StackTrace(true).ToString(), this);
         }
@@ -166,6 +166,7 @@ namespace Framework.Activation
 
             this.ChannelFactory.Credentials.Windows.ClientCredential = ChannelLib.SavedClientCredential;
             this.ChannelFactory.Endpoint.Behaviors.Add(new ExceptionMarshallingBehavior());
+            KnownTypesOperationBehavior.Apply(this.ChannelFactory.Endpoint.Contract);
 
             ChannelLib.ResourceTracker.AddResource(typeof(T).Name, new StackTrace(true).ToString(), this);
         }

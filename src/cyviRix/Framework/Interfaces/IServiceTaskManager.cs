@@ -3,18 +3,14 @@ using System.ServiceModel;
 
 namespace cyviRix.Framework.Interfaces
 {
-    [ServiceContract]
+    // the contexts that ServiceTaskManagerClient hands a task: the client's database and the client itself
+    [ServiceContract, ServiceKnownType(typeof(Context.DBContext)), ServiceKnownType(typeof(Context.ClientRuntimeContext))]
     public interface IServiceTaskManager
     {
-        // The contexts a client hands its tasks (ServiceTaskManagerClient: its database and itself).
         [OperationContract]
-        [ServiceKnownType(typeof(cyviRix.Framework.Context.DBContext))]
-        [ServiceKnownType(typeof(cyviRix.Framework.Context.ClientRuntimeContext))]
         Guid StartServerAsyncTask(string typeName, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
-        [ServiceKnownType(typeof(cyviRix.Framework.Context.DBContext))]
-        [ServiceKnownType(typeof(cyviRix.Framework.Context.ClientRuntimeContext))]
         Guid StartServerAsyncTaskType(Type type, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
