@@ -1,8 +1,8 @@
 /*
  * Example client of the application server (server/PrmAppServer, started first). Through the
- * library's own client classes it pings the server (TaskManager.PingMe), starts a background task
- * by type name and polls it to its result (ServiceTaskManagerClient), and tries a database logon
- * (SecurityManagerClient), which ends where the server would reach SQL Server.
+ * library's own client classes it pings the server (TaskManager.PingMe), tries a database logon
+ * (SecurityManagerClient), which ends where the server would reach SQL Server, and starts a
+ * background task by type name and polls it to its result (ServiceTaskManagerClient).
  */
 using System;
 using System.Configuration;
@@ -52,18 +52,7 @@ namespace Example.Client
 
 			Console.WriteLine("PingMe: " + WCFConnectionCache.Invoke((ITaskManager service) => service.PingMe(), server.GetURI));
 
-			string typeName = typeof(SumTask).FullName + ", " + typeof(SumTask).Assembly.GetName().Name;
-			Guid id = ServiceTaskManagerClient.StartPollingTask(context, typeName, 10);
-			string message;
-			int percent;
-			while (!ServiceTaskManagerClient.IsComplete(context, id, out message, out percent))
-			{
-				Console.WriteLine("Task " + typeName + ": " + message);
-				Thread.Sleep(300);
-			}
-			Console.WriteLine("Task result: " + ServiceTaskManagerClient.GetResult(context, id));
-			ServiceTaskManagerClient.Dispose(context, id);
-
+			// a database logon: the server's DatabaseAuthenticator asks SQL Server, which isn't there
 			var credentials = new UserCredentials
 			{
 				CredentialType = UserCredentials.CredentialTypes.Database,
@@ -80,6 +69,24 @@ namespace Example.Client
 			{
 				Console.WriteLine("Logon failed: " + ex.GetType().FullName + ": " + ex.Message);
 			}
+
+			// background tasks need a logged-on session: without SQL Server (and a Windows account, which Mono
+			// doesn't give) the one logon left is the second step of the smart card replacement, which trusts its SID
+			credentials = new UserCredentials { CredentialType = UserCredentials.CredentialTypes.SACAForPersonPRMViaSID, UserName = "demo", SID = "S-1-5-21-1" };
+			Console.WriteLine("Logon (smart card replacement, second step): " + SecurityManagerClient.Logon(server, ref credentials));
+
+			string typeName = typeof(SumTask).FullName + ", " + typeof(SumTask).Assembly.GetName().Name;
+			Guid id = ServiceTaskManagerClient.StartPollingTask(context, typeName, 10);
+			string message;
+			int percent;
+			while (!ServiceTaskManagerClient.IsComplete(context, id, out message, out percent))
+			{
+				Console.WriteLine("Task " + typeName + ": " + message);
+				Thread.Sleep(300);
+			}
+			Console.WriteLine("Task result: " + ServiceTaskManagerClient.GetResult(context, id));
+			ServiceTaskManagerClient.Dispose(context, id);
+			SecurityManagerClient.Logoff(server);
 			return 0;
 		}
 	}

@@ -55,7 +55,11 @@ namespace cyviRix.PrmAppServer
 			AppDomain.CurrentDomain.SetData(ServerRuntimeContext.APPDOMAIN_KEY, context);
 			var database = new DBContext(Setting("DatabaseServer", "localhost"), Setting("Database", "PRM"));
 
-			PrmAppServerCompositionRoot = new CompositionRoot(new Container(new FrameworkRegistry()));
+			PrmAppServerCompositionRoot = new CompositionRoot(new Container(c =>
+			{
+				c.AddRegistry<FrameworkRegistry>();
+				c.For<IAppServerAuditor>().Use<AppServerAuditor>();
+			}));
 
 			SecurityManager.Init(settings["SecurityProviderAQN"]);
 
