@@ -3,14 +3,17 @@ using System.ServiceModel;
 
 namespace cyviRix.Framework.Interfaces
 {
-    // the contexts that ServiceTaskManagerClient hands a task: the client's database and the client itself
-    [ServiceContract, ServiceKnownType(typeof(Context.DBContext)), ServiceKnownType(typeof(Context.ClientRuntimeContext))]
+    [ServiceContract]
     public interface IServiceTaskManager
     {
         [OperationContract]
+        [ServiceKnownType(typeof(Context.DBContext))]
+        [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
         Guid StartServerAsyncTask(string typeName, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
+        [ServiceKnownType(typeof(Context.DBContext))]
+        [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
         Guid StartServerAsyncTaskType(Type type, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
