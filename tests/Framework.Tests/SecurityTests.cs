@@ -26,13 +26,6 @@ namespace Framework.Tests
         public static void Run() => clearTimer_Elapsed(null, null);
     }
 
-    /// <summary>The AppServer's auditor of saved data sets, which the composition root hands to server object contexts.</summary>
-    class SecurityTestAuditor : IAppServerAuditor
-    {
-        public void SaveAuditDataSet(DataSet auditLog, string server, string database, string auditType, Guid lastModifiedByUid,
-            string clientMachineName, string auditDescription, Guid auditPatientUid) { }
-    }
-
     [Collection("WcfServer")]
     public class SecurityTests : IDisposable
     {
@@ -54,7 +47,7 @@ namespace Framework.Tests
         static SecurityTests()
         {
             typeof(PRMServer).GetProperty(nameof(PRMServer.PrmAppServerCompositionRoot)).SetValue(null,
-                new CompositionRoot(new Container(c => { c.AddRegistry<FrameworkRegistry>(); c.For<IAppServerAuditor>().Use<SecurityTestAuditor>(); })));
+                new CompositionRoot(new Container(c => { c.AddRegistry<FrameworkRegistry>(); c.For<IAppServerAuditor>().Use<AppServerAuditor>(); })));
             SecurityManager.Init((string)null);
             // Mono's HttpUtility (the authenticators parse the connection URI with it) looks up its encoder in the
             // web configuration, which then replaces the process configuration unless an encoder is set
