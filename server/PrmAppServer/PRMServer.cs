@@ -64,7 +64,7 @@ namespace cyviRix.PrmAppServer
 			SecurityManager.Init(settings["SecurityProviderAQN"]);
 
 			serviceTaskManager = new ServiceTaskManager();
-			foreach (Type type in Assembly.Load("Framework").GetTypes().Concat(Assembly.Load("FrameworkBO").GetTypes())
+			foreach (Type type in LoadableTypes("Framework").Concat(LoadableTypes("FrameworkBO"))
 				.Where(t => t.GetCustomAttribute<DependencyInjectionPersistentServiceTaskAttribute>() != null))
 			{
 				var task = (IServiceTask)PrmAppServerCompositionRoot.GetInstance(type);
@@ -85,6 +85,13 @@ namespace cyviRix.PrmAppServer
 			ServiceActivation.StopServer();
 			serviceTaskManager.StopAllRunningTask();
 			PrmAppServerCompositionRoot.Dispose();
+		}
+
+		/// <summary>The types of an assembly that load here (Mono lacks some Windows assemblies).</summary>
+		private static Type[] LoadableTypes(string assemblyName)
+		{
+			try { return Assembly.Load(assemblyName).GetTypes(); }
+			catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
 		}
 
 		private static string Setting(string name, string defaultValue)
