@@ -5,6 +5,7 @@
  * FrameworkBO over net.tcp, until Ctrl+C or the end of standard input; then it stops them.
  */
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Reflection;
@@ -64,7 +65,7 @@ namespace cyviRix.PrmAppServer
 			SecurityManager.Init(settings["SecurityProviderAQN"]);
 
 			serviceTaskManager = new ServiceTaskManager();
-			foreach (Type type in Assembly.Load("Framework").GetTypes().Concat(Assembly.Load("FrameworkBO").GetTypes())
+			foreach (Type type in TypesOf("Framework").Concat(TypesOf("FrameworkBO"))
 				.Where(t => t.GetCustomAttribute<DependencyInjectionPersistentServiceTaskAttribute>() != null))
 			{
 				var task = (IServiceTask)PrmAppServerCompositionRoot.GetInstance(type);
@@ -87,7 +88,19 @@ namespace cyviRix.PrmAppServer
 			PrmAppServerCompositionRoot.Dispose();
 		}
 
-		private static string Setting(string name, string defaultValue)
+		private static IEnumerable<Type> TypesOf(string assemblyName)
+		{
+			try
+			{
+				return Assembly.Load(assemblyName).GetTypes();
+			}
+			catch (ReflectionTypeLoadException e)
+			{
+				return e.Types.Where(t => t != null); // Mono lacks some Windows assemblies
+			}
+		}
+
+				private static string Setting(string name, string defaultValue)
 		{
 			return ConfigurationManager.AppSettings[name] ?? defaultValue;
 		}
