@@ -5,6 +5,7 @@
  * FrameworkBO over net.tcp, until Ctrl+C or the end of standard input; then it stops them.
  */
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Reflection;
@@ -64,7 +65,7 @@ namespace cyviRix.PrmAppServer
 			SecurityManager.Init(settings["SecurityProviderAQN"]);
 
 			serviceTaskManager = new ServiceTaskManager();
-			foreach (Type type in LoadableTypes("Framework").Concat(LoadableTypes("FrameworkBO"))
+			foreach (Type type in TypesOf("Framework").Concat(TypesOf("FrameworkBO"))
 				.Where(t => t.GetCustomAttribute<DependencyInjectionPersistentServiceTaskAttribute>() != null))
 			{
 				var task = (IServiceTask)PrmAppServerCompositionRoot.GetInstance(type);
@@ -87,11 +88,16 @@ namespace cyviRix.PrmAppServer
 			PrmAppServerCompositionRoot.Dispose();
 		}
 
-		/// <summary>The types of an assembly that load here (Mono lacks some Windows assemblies).</summary>
-		private static Type[] LoadableTypes(string assemblyName)
+		private static IEnumerable<Type> TypesOf(string assemblyName)
 		{
-			try { return Assembly.Load(assemblyName).GetTypes(); }
-			catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+			try
+			{
+				return Assembly.Load(assemblyName).GetTypes();
+			}
+			catch (ReflectionTypeLoadException e)
+			{
+				return e.Types.Where(t => t != null); // Mono lacks some Windows assemblies
+			}
 		}
 
 		private static string Setting(string name, string defaultValue)
