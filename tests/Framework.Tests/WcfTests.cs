@@ -50,7 +50,7 @@ namespace Framework.Tests
 
     public class TestCompositionRoot : ICompositionRoot
     {
-        private readonly StructureMap.Container container = new StructureMap.Container(c => c.For<IGreeting>().Use<Greeting>());
+        private readonly StructureMap.Container container = new StructureMap.Container(c => { c.AddRegistry<cyviRix.Framework.FrameworkRegistry>(); c.For<IGreeting>().Use<Greeting>(); });
         public T GetInstance<T>() { return container.GetInstance<T>(); }
         public object GetInstance(Type type) { return container.GetInstance(type); }
         public void Dispose() { container.Dispose(); }

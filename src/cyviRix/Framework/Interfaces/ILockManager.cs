@@ -3,6 +3,8 @@ using System.ServiceModel;
 namespace cyviRix.Framework.Interfaces
 {
     [ServiceContract]
+    [ServiceKnownType(typeof(Context.DBContext))]
+    [ServiceKnownType(typeof(Locking.LockInfo))]
     public interface ILockManager
     {
         [OperationContract]

@@ -174,7 +174,7 @@ namespace cyviRix.Framework.Service
         internal void Init()
         {
             thread = Thread.CurrentThread;
-            if (Instance != null)
+            if (Instance != null && thread.Name == null) // a thread's name can be set only once
             {
                 oldThreadName = thread.Name;
                 thread.Name = Instance.GetType().ToString();

@@ -78,7 +78,7 @@ namespace cyviRix.Framework.Service
             AsyncTask task;
             lock (runningTasks)
             {
-                task = runningTasks[taskID] as AsyncTask;
+                task = GetTask(taskID) as AsyncTask;
             }
             if (task != null)
             {
@@ -101,7 +101,7 @@ namespace cyviRix.Framework.Service
             AsyncTask task;
             lock (runningTasks)
             {
-                task = runningTasks[taskID] as AsyncTask;
+                task = GetTask(taskID) as AsyncTask;
             }
             if (!task.IsCompleted)
             {
@@ -121,7 +121,7 @@ namespace cyviRix.Framework.Service
             AsyncTask task;
             lock (runningTasks)
             {
-                task = runningTasks[taskID] as AsyncTask;
+                task = GetTask(taskID) as AsyncTask;
             }
             return (task != null) && (task.IsCompleted);
         }
@@ -132,7 +132,7 @@ namespace cyviRix.Framework.Service
             AsyncTask task;
             lock (runningTasks)
             {
-                task = runningTasks[taskID] as AsyncTask;
+                task = GetTask(taskID) as AsyncTask;
             }
             if (task != null)
             {
@@ -361,7 +361,7 @@ namespace cyviRix.Framework.Service
         {
             lock (runningTasks)
             {
-                AsyncTask asyncTask = runningTasks[taskID] as AsyncTask;
+                AsyncTask asyncTask = GetTask(taskID) as AsyncTask;
                 if (asyncTask != null && asyncTask.ThrownException != null)
                 {
                      throw new Exception("AsyncTask Exception. See InnerException for details.", asyncTask.ThrownException);
