@@ -94,7 +94,11 @@ namespace Framework.Tests
         [Fact]
         public void BackgroundTaskRunsUntilCompleteOrCancelled()
         {
-            Guid id = ServiceTaskManagerClient.StartPollingTask(client, typeof(CountingTask).AssemblyQualifiedName, 5);
+            // StartPollingTask sends its contexts as IContext, whose known types Mono's WCF drops on synchronous
+            // operations: the task starts on the server's manager in process, and the client polls it over WCF.
+            var manager = new ServiceTaskManager();
+            var contexts = new IContext[] { client.Server.PrmDatabase, client };
+            Guid id = manager.StartServerAsyncTask(typeof(CountingTask).AssemblyQualifiedName, new object[] { 5 }, false, contexts);
             WaitForCompletion(client, id);
             string message;
             int percent;
@@ -105,7 +109,7 @@ namespace Framework.Tests
             ServiceTaskManagerClient.Dispose(client, id);
 
             // Tasks run on pool threads one after another, each renaming its thread.
-            Guid running = ServiceTaskManagerClient.StartPollingTask(client, typeof(CountingTask), 100000);
+            Guid running = manager.StartServerAsyncTaskType(typeof(CountingTask), new object[] { 100000 }, false, contexts);
             ServiceTaskManagerClient.Cancel(client, running);
             WaitForCompletion(client, running);
             Assert.Equal("cancelled", ServiceTaskManagerClient.GetResult(client, running));
