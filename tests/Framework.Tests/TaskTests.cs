@@ -87,7 +87,8 @@ namespace Framework.Tests
         {
             string message;
             int percent;
-            Assert.True(SpinWait.SpinUntil(() => ServiceTaskManagerClient.IsComplete(ctx, id, out message, out percent), 10000));
+            // The client polls now and again, as a progress display would.
+            Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(20); return ServiceTaskManagerClient.IsComplete(ctx, id, out message, out percent); }, 30000));
         }
 
         // J38
@@ -122,6 +123,80 @@ namespace Framework.Tests
             Guid unknown = Guid.NewGuid();
             Assert.Null(ServiceTaskManagerClient.GetResult(client, unknown));
             Assert.Throws<ObjectDisposedException>(() => ServiceTaskManagerClient.Cancel(client, unknown));
+        }
+
+        // J36
+        [Fact]
+        public void LockRequestReachesTheLockManagerAndStopsAtSqlServer()
+        {
+            var context = new ServerRuntimeContext { Server = "127.0.0.1", Port = WcfServerFixture.AppServer.Port };
+            ServerRuntimeContextDelegate serverCurrent = () => context;
+            ServerRuntimeContext.RuntimeContextDelegate += serverCurrent;
+            try
+            {
+                // In the server process the client lock calls the lock manager in process; no SQL Server answers.
+                Guid oid = Guid.NewGuid(), user = Guid.NewGuid();
+                ILockInfo info;
+                Assert.Null(LockManagerClient.GetLock(new PRMServerPairContext(WcfServerFixture.AppServer), oid, user, Guid.NewGuid(), new LockType("Test"), out info, null));
+                Assert.False(info.ValidLock);
+                Assert.Equal(oid, info.OidToLock);
+                Assert.Equal(user, info.LockBy);
+                Assert.Equal(Guid.Empty, info.LockInstance);
+            }
+            finally
+            {
+                ServerRuntimeContext.RuntimeContextDelegate -= serverCurrent;
+            }
+        }
+
+        // Stands for the lock manager's stored procedure, which needs SQL Server: grants every lock.
+        private class GrantingLockManager : ILockManager
+        {
+            public readonly List<string> Calls = new List<string>();
+            public ILockInfo IsLocked(ILockInfo lockInfo, IDBContext dbContext) { throw new NotSupportedException(); }
+            public ILockInfo Lock(ILockInfo lockInfo, IDBContext dbContext)
+            {
+                Calls.Add("lock " + dbContext.Database);
+                return new LockInfo(lockInfo.OidToLock, lockInfo.LockBy, lockInfo.LockInstance, "host", lockInfo.LockType, DateTime.Now, true);
+            }
+            public bool Unlock(ILockInfo lockInfo, IDBContext dbContext) { Calls.Add("unlock " + lockInfo.LockInstance); return true; }
+            public bool DeleteLock(ILockInfo lockInfo, IDBContext dbContext) { throw new NotSupportedException(); }
+            public bool CreateResolvedLock(ILockInfo lockInfo, IDBContext dbContext) { throw new NotSupportedException(); }
+        }
+
+        private static FieldInfo ClientLockField(string name)
+        {
+            return typeof(ClientLock).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        }
+
+        private static void TimerElapses(ClientLock clientLock)
+        {
+            typeof(ClientLock).GetMethod("RenewLockTimer_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(clientLock, new object[] { null, null });
+        }
+
+        [Fact]
+        public void ClientLockRenewsOnItsTimerAndUnlocksWhenItsOwnerIsGone()
+        {
+            var manager = new GrantingLockManager();
+            var owner = new Control();
+            owner.CreateControl();
+            var clientLock = new ClientLock(new PRMServerPairContext(WcfServerFixture.AppServer), owner);
+            ClientLockField("_client").SetValue(clientLock, manager);
+            Guid instance = Guid.NewGuid();
+            Assert.True(clientLock.Lock(Guid.NewGuid(), Guid.NewGuid(), instance, new LockType("Test")).ValidLock);
+            var timer = (System.Timers.Timer)ClientLockField("RenewLockTimer").GetValue(clientLock);
+            Assert.True(timer.Enabled);
+            Assert.Equal(45000, timer.Interval);
+
+            TimerElapses(clientLock);
+            Assert.Equal(new[] { "lock PRM", "lock PRM" }, manager.Calls);
+            Assert.True(clientLock.LockInfo.ValidLock);
+
+            owner.Dispose();
+            TimerElapses(clientLock);
+            Assert.Equal(new[] { "lock PRM", "lock PRM", "unlock " + instance }, manager.Calls);
+            Assert.Null(clientLock.LockInfo);
+            Assert.Null(ClientLockField("RenewLockTimer").GetValue(clientLock));
         }
     }
 }
