@@ -117,6 +117,24 @@ namespace Framework.Tests
             ServiceTaskManagerClient.Dispose(client, running);
         }
 
+        private class InlineTaskManager : ServiceTaskManager
+        {
+            public void RunHere(AsyncTask task) { StartServiceTask(task); }
+        }
+
+        [Fact]
+        public void ServiceTasksRunOneAfterAnotherOnTheSameNamedThread()
+        {
+            var manager = new InlineTaskManager();
+            var tasks = new[] { new AsyncTask(new CountingTask(), new object[] { 1 }, null), new AsyncTask(new CountingTask(), new object[] { 1 }, null) };
+            Exception thrown = null;
+            var worker = new Thread(() => { try { foreach (var t in tasks) manager.RunHere(t); } catch (Exception e) { thrown = e; } }) { Name = "Thread Pool Worker" };
+            worker.Start();
+            worker.Join();
+            Assert.Null(thrown);
+            Assert.All(tasks, t => Assert.Equal("counted to 1", t.ResultObject));
+        }
+
         [Fact]
         public void UnknownTaskIdHasNoResultAndCannotBeCancelled()
         {

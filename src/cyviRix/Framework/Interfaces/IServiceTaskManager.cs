@@ -4,16 +4,14 @@ using System.ServiceModel;
 namespace cyviRix.Framework.Interfaces
 {
     [ServiceContract]
+    [ServiceKnownType(typeof(Context.DBContext))]
+    [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
     public interface IServiceTaskManager
     {
         [OperationContract]
-        [ServiceKnownType(typeof(Context.DBContext))]
-        [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
         Guid StartServerAsyncTask(string typeName, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
-        [ServiceKnownType(typeof(Context.DBContext))]
-        [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
         Guid StartServerAsyncTaskType(Type type, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
