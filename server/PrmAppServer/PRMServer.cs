@@ -55,12 +55,16 @@ namespace cyviRix.PrmAppServer
 			AppDomain.CurrentDomain.SetData(ServerRuntimeContext.APPDOMAIN_KEY, context);
 			var database = new DBContext(Setting("DatabaseServer", "localhost"), Setting("Database", "PRM"));
 
-			PrmAppServerCompositionRoot = new CompositionRoot(new Container(new FrameworkRegistry()));
+			PrmAppServerCompositionRoot = new CompositionRoot(new Container(c =>
+			{
+				c.AddRegistry<FrameworkRegistry>();
+				c.For<IAppServerAuditor>().Use<AppServerAuditor>();
+			}));
 
 			SecurityManager.Init(settings["SecurityProviderAQN"]);
 
 			serviceTaskManager = new ServiceTaskManager();
-			foreach (Type type in Assembly.Load("Framework").GetTypes().Concat(Assembly.Load("FrameworkBO").GetTypes())
+			foreach (Type type in LoadableTypes("Framework").Concat(LoadableTypes("FrameworkBO"))
 				.Where(t => t.GetCustomAttribute<DependencyInjectionPersistentServiceTaskAttribute>() != null))
 			{
 				var task = (IServiceTask)PrmAppServerCompositionRoot.GetInstance(type);
@@ -81,6 +85,13 @@ namespace cyviRix.PrmAppServer
 			ServiceActivation.StopServer();
 			serviceTaskManager.StopAllRunningTask();
 			PrmAppServerCompositionRoot.Dispose();
+		}
+
+		/// <summary>The types of an assembly that load here (Mono lacks some Windows assemblies).</summary>
+		private static Type[] LoadableTypes(string assemblyName)
+		{
+			try { return Assembly.Load(assemblyName).GetTypes(); }
+			catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
 		}
 
 		private static string Setting(string name, string defaultValue)

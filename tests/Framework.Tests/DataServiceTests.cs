@@ -17,6 +17,8 @@ namespace Framework.Tests
         public DtUserPrmMap() : base("UserPRM", ("Uid", typeof(Guid)), ("LastModifiedDate", typeof(DateTime))) { }
     }
 
+    // with the tests that set a ServerRuntimeContext for the process (the server fixture): not at the same time as them
+    [Collection("WcfServer")]
     public class DataServiceTests
     {
         // nothing listens there: the data layer's calls end at the connection to SQL Server
@@ -128,6 +130,9 @@ namespace Framework.Tests
             var ex = Assert.Throws<NeoException>(() => new GetNextAlphaAppendedId().Start(Db(), "A", "Patient"));
             Assert.Contains("EXEC [GetNextAlphaAppendedId] @Seed='A', @TableName='Patient'", ex.Message);
             Assert.IsType<System.Data.SqlClient.SqlException>(ex.GetBaseException());
+
+            // ExternalID runs only in the AppServer process
+            Assert.Throws<ApplicationException>(() => Framework_Util.ExternalID(Db(), "Patient", "ExternalID"));
         }
     }
 }
