@@ -95,11 +95,7 @@ namespace Framework.Tests
         [Fact]
         public void BackgroundTaskRunsUntilCompleteOrCancelled()
         {
-            // StartPollingTask sends its contexts as IContext, whose known types Mono's WCF drops on synchronous
-            // operations: the task starts on the server's manager in process, and the client polls it over WCF.
-            var manager = new ServiceTaskManager();
-            var contexts = new IContext[] { client.Server.PrmDatabase, client };
-            Guid id = manager.StartServerAsyncTask(typeof(CountingTask).AssemblyQualifiedName, new object[] { 5 }, false, contexts);
+            Guid id = ServiceTaskManagerClient.StartPollingTask(client, typeof(CountingTask).AssemblyQualifiedName, 5);
             WaitForCompletion(client, id);
             string message;
             int percent;
@@ -110,7 +106,7 @@ namespace Framework.Tests
             ServiceTaskManagerClient.Dispose(client, id);
 
             // Tasks run on pool threads one after another, each renaming its thread.
-            Guid running = manager.StartServerAsyncTaskType(typeof(CountingTask), new object[] { 100000 }, false, contexts);
+            Guid running = ServiceTaskManagerClient.StartPollingTask(client, typeof(CountingTask).AssemblyQualifiedName, 100000);
             ServiceTaskManagerClient.Cancel(client, running);
             WaitForCompletion(client, running);
             Assert.Equal("cancelled", ServiceTaskManagerClient.GetResult(client, running));
@@ -147,24 +143,14 @@ namespace Framework.Tests
         [Fact]
         public void LockRequestReachesTheLockManagerAndStopsAtSqlServer()
         {
-            var context = new ServerRuntimeContext { Server = "127.0.0.1", Port = WcfServerFixture.AppServer.Port };
-            ServerRuntimeContextDelegate serverCurrent = () => context;
-            ServerRuntimeContext.RuntimeContextDelegate += serverCurrent;
-            try
-            {
-                // In the server process the client lock calls the lock manager in process; no SQL Server answers.
-                Guid oid = Guid.NewGuid(), user = Guid.NewGuid();
-                ILockInfo info;
-                Assert.Null(LockManagerClient.GetLock(new PRMServerPairContext(WcfServerFixture.AppServer), oid, user, Guid.NewGuid(), new LockType("Test"), out info, null));
-                Assert.False(info.ValidLock);
-                Assert.Equal(oid, info.OidToLock);
-                Assert.Equal(user, info.LockBy);
-                Assert.Equal(Guid.Empty, info.LockInstance);
-            }
-            finally
-            {
-                ServerRuntimeContext.RuntimeContextDelegate -= serverCurrent;
-            }
+            // The client asks the server's lock manager over WCF; no SQL Server answers its stored procedure.
+            Guid oid = Guid.NewGuid(), user = Guid.NewGuid();
+            ILockInfo info;
+            Assert.Null(LockManagerClient.GetLock(new PRMServerPairContext(WcfServerFixture.AppServer), oid, user, Guid.NewGuid(), new LockType("Test"), out info, null));
+            Assert.False(info.ValidLock);
+            Assert.Equal(oid, info.OidToLock);
+            Assert.Equal(user, info.LockBy);
+            Assert.Equal(Guid.Empty, info.LockInstance);
         }
 
         // Stands for the lock manager's stored procedure, which needs SQL Server: grants every lock.
