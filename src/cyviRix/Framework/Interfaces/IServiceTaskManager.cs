@@ -4,6 +4,8 @@ using System.ServiceModel;
 namespace cyviRix.Framework.Interfaces
 {
     [ServiceContract]
+    [ServiceKnownType(typeof(Context.DBContext))]
+    [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
     public interface IServiceTaskManager
     {
         [OperationContract]
