@@ -10,7 +10,6 @@ using cyviRix.Framework.Locking;
 using cyviRix.Framework.Security;
 using cyviRix.Framework.Service;
 using cyviRix.Framework.Util;
-using Framework.Activation;
 using Framework.WCFExtensions;
 using Xunit;
 
@@ -80,6 +79,9 @@ namespace Framework.Tests
             Assert.Throws<NotAuthenticatedException>(() => SyncTaskManagerClient.StartSyncTask(server, typeof(SecuredEcho), "hello"));
             // An unsecured task runs without a logged-on session.
             Assert.Equal("Framework", SyncTaskManagerClient.StartSyncTask(server, typeof(VersionCheck).FullName, "Framework"));
+            string local, remote;
+            int seconds;
+            Assert.True(VersionCheck.CompareVersion("Framework", server, out local, out remote, out seconds));
             Assert.Throws<ActivationException>(() => SyncTaskManagerClient.StartSyncTask(server, "No.Such.SyncTask", "x"));
         }
 
@@ -151,6 +153,7 @@ namespace Framework.Tests
             Assert.Equal(oid, info.OidToLock);
             Assert.Equal(user, info.LockBy);
             Assert.Equal(Guid.Empty, info.LockInstance);
+            Assert.IsType<LockInfo>(info); // the type a save's "VerifyLock" property holds
         }
 
         // Stands for the lock manager's stored procedure, which needs SQL Server: grants every lock.

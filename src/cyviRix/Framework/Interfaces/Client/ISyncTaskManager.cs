@@ -8,6 +8,7 @@ namespace cyviRix.Framework.Interfaces.Client
     /// Interfaces.Server.ISyncTaskManager); an XAsync method is the Task form of operation X.
     /// </summary>
     [ServiceContract]
+    [ServiceKnownType(typeof(cyviRix.Framework.Util.VersionCheck.VersionCheckResult))]
     public interface ISyncTaskManager
     {
         [OperationContract]

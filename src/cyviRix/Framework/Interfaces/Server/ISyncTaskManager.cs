@@ -7,6 +7,7 @@ namespace cyviRix.Framework.Interfaces.Server
     /// The client calls it through Interfaces.Client.ISyncTaskManager, which adds Task forms.
     /// </summary>
     [ServiceContract]
+    [ServiceKnownType(typeof(cyviRix.Framework.Util.VersionCheck.VersionCheckResult))]
     public interface ISyncTaskManager
     {
         [OperationContract]
