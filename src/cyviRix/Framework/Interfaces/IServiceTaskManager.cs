@@ -9,13 +9,9 @@ namespace cyviRix.Framework.Interfaces
     public interface IServiceTaskManager
     {
         [OperationContract]
-        [ServiceKnownType(typeof(Context.DBContext))]
-        [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
         Guid StartServerAsyncTask(string typeName, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
-        [ServiceKnownType(typeof(Context.DBContext))]
-        [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
         Guid StartServerAsyncTaskType(Type type, object[] args, bool autoDispose, IContext[] contexts, string machineName);
 
         [OperationContract]
