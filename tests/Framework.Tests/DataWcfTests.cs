@@ -39,6 +39,12 @@ namespace Framework.Tests
                 var ex = Record.Exception(() => oc.ExecuteScalar(command));
 
                 Assert.IsType<SqlException>(ex);
+
+                // the Task form of the call reaches the same operation of the server
+                var store = (FrontEndSqlDatastore)oc.DbDataStore;
+                var asyncEx = Record.Exception(() => store.ExecuteScalarAsync<object>(command).GetAwaiter().GetResult());
+
+                Assert.IsType<SqlException>(asyncEx);
             }
         }
     }

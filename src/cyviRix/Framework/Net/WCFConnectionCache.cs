@@ -148,7 +148,7 @@ namespace cyviRix.Framework.Net
 			try
 			{
 				client = GetClient<T>(uri, profiler);
-				R result = await func(client.Call).ConfigureAwait(false);
+				R result = await func(SyncOperationProxy<T>.Wrap(client.Call)).ConfigureAwait(false);
 				Release(client);
 				return result;
 			}
