@@ -178,7 +178,7 @@ namespace cyviRix.Framework.NeoWrapper {
 				// ..are we done yet?
 				lock (lockTaskProcessQueue) {
 					lock (listAcceptChanges) {
-						if (taskProcessQueue == null && listAcceptChanges.Count == 0) {
+						if (taskProcessQueue == null && listAcceptChanges.Count == 0 && queue.Count == 0) {
 							if (done != null)
 								done.Set();
 							return;
@@ -186,9 +186,10 @@ namespace cyviRix.Framework.NeoWrapper {
 					}
 				}
 
-				// ..wait for the task process queue to complete...
-				if (taskProcessQueue != null)
-					await taskProcessQueue;
+				// ..wait for the task process queue to complete, and to start if the Process loop has
+				// not picked up the queue yet...
+				while ((taskProcessQueue != null || queue.Count > 0) && !cancel.IsCancellationRequested)
+					await (taskProcessQueue ?? Task.Delay(10));
 				if (listAcceptChanges.Count > 0)
 					await AsyncManualResetEvent.WaitAll(listAcceptChanges.ToArray());
 				if (done != null)
