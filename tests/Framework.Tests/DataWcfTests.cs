@@ -40,6 +40,11 @@ namespace Framework.Tests
 
                 Assert.IsType<SqlException>(ex);
 
+                // a fetch with a qualifier travels to the server too
+                var fetchEx = Record.Exception(() => oc.GetObjects<DtPatient>(new Neo.Core.FetchSpecification(new DtPatientMap(), Neo.Core.Qualifier.Format("LastName = {0}", "Ann"))));
+
+                Assert.IsType<SqlException>(fetchEx?.GetBaseException());
+
                 // the Task form of the call reaches the same operation of the server
                 var store = (FrontEndSqlDatastore)oc.DbDataStore;
                 var asyncEx = Record.Exception(() => store.ExecuteScalarAsync<object>(command).GetAwaiter().GetResult());

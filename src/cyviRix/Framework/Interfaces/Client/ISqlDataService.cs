@@ -12,6 +12,7 @@ namespace cyviRix.Framework.Interfaces.Client
     [ServiceContract]
     [ServiceKnownType(typeof(NeoWrapper.DataStoreContext)), ServiceKnownType(typeof(Neo.Database.DataStoreCommand)), ServiceKnownType(typeof(Neo.Database.DbObjectContextCommand))]
     [ServiceKnownType(typeof(Neo.Database.DbDataParameter)), ServiceKnownType(typeof(NeoWrapper.PrmDataSetSerializer)), ServiceKnownType(typeof(NeoWrapper.PrmDataTableSerializer))]
+    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.FetchKnownTypes))]
     public interface ISqlDataService
     {
         [OperationContract]

@@ -11,6 +11,7 @@ namespace cyviRix.Framework.Interfaces.Server
     [ServiceContract]
     [ServiceKnownType(typeof(NeoWrapper.DataStoreContext)), ServiceKnownType(typeof(Neo.Database.DataStoreCommand)), ServiceKnownType(typeof(Neo.Database.DbObjectContextCommand))]
     [ServiceKnownType(typeof(Neo.Database.DbDataParameter)), ServiceKnownType(typeof(NeoWrapper.PrmDataSetSerializer)), ServiceKnownType(typeof(NeoWrapper.PrmDataTableSerializer))]
+    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.FetchKnownTypes))]
     public interface ISqlDataServiceTask
     {
         [OperationContract]
