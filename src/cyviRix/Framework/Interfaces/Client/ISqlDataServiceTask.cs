@@ -10,9 +10,7 @@ namespace cyviRix.Framework.Interfaces.Client
     /// Interfaces.Server.ISqlDataServiceTask), with each operation X in its sync and its Task form XAsync.
     /// </summary>
     [ServiceContract]
-    [ServiceKnownType(typeof(NeoWrapper.DataStoreContext)), ServiceKnownType(typeof(Neo.Database.DataStoreCommand)), ServiceKnownType(typeof(Neo.Database.DbObjectContextCommand))]
-    [ServiceKnownType(typeof(Neo.Database.DbDataParameter)), ServiceKnownType(typeof(NeoWrapper.PrmDataSetSerializer)), ServiceKnownType(typeof(NeoWrapper.PrmDataTableSerializer))]
-    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.FetchKnownTypes))]
+    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.DataServiceKnownTypes))]
     public interface ISqlDataServiceTask
     {
         [OperationContract]

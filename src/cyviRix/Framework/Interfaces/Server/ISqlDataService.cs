@@ -9,9 +9,7 @@ namespace cyviRix.Framework.Interfaces.Server
     /// same operations through Interfaces.Client.ISqlDataService, which adds their Task forms.
     /// </summary>
     [ServiceContract]
-    [ServiceKnownType(typeof(NeoWrapper.DataStoreContext)), ServiceKnownType(typeof(Neo.Database.DataStoreCommand)), ServiceKnownType(typeof(Neo.Database.DbObjectContextCommand))]
-    [ServiceKnownType(typeof(Neo.Database.DbDataParameter)), ServiceKnownType(typeof(NeoWrapper.PrmDataSetSerializer)), ServiceKnownType(typeof(NeoWrapper.PrmDataTableSerializer))]
-    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.FetchKnownTypes))]
+    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.DataServiceKnownTypes))]
     public interface ISqlDataService
     {
         [OperationContract]

@@ -9,9 +9,7 @@ namespace cyviRix.Framework.Interfaces.Server
     /// operations in their Task form through Interfaces.Client.ISqlDataServiceTask.
     /// </summary>
     [ServiceContract]
-    [ServiceKnownType(typeof(NeoWrapper.DataStoreContext)), ServiceKnownType(typeof(Neo.Database.DataStoreCommand)), ServiceKnownType(typeof(Neo.Database.DbObjectContextCommand))]
-    [ServiceKnownType(typeof(Neo.Database.DbDataParameter)), ServiceKnownType(typeof(NeoWrapper.PrmDataSetSerializer)), ServiceKnownType(typeof(NeoWrapper.PrmDataTableSerializer))]
-    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.FetchKnownTypes))]
+    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.DataServiceKnownTypes))]
     public interface ISqlDataServiceTask
     {
         [OperationContract]
