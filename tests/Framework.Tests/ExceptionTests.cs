@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Data.SqlClient;
+using System.Runtime.Serialization;
 using System.Net;
 using System.Threading.Tasks;
 using System.Xml;
@@ -30,6 +32,9 @@ namespace Framework.Tests
             Assert.Same(refused, RetryableOperationExceptionMapper.MapException(refused));
             Assert.True(RetryableWebExceptionMapper.IsRetryableException(new Exception("x", timeout)));
             Assert.False(RetryableSqlExceptionMapper.IsRetryableException(timeout));
+            // FrontEndSqlDatastore retries a deadlock, not a timeout, which may have saved already
+            Assert.True(ExceptionProcessor.IsSqlDeadlock(new Exception("save failed", SqlError(1205))));
+            Assert.False(ExceptionProcessor.IsSqlDeadlock(SqlError(-2)));
 
             int calls = 0;
             Assert.True(RetryExceptionUtility.CollectionEnumerationRetry(() => { if (calls++ == 0) throw new InvalidOperationException(); }));
@@ -39,6 +44,17 @@ namespace Framework.Tests
             var failed = Task.Run(() => throw new DeveloperException());
             ((IAsyncResult)failed).AsyncWaitHandle.WaitOne();
             Assert.Single(TaskException.GetAggregateException(failed, Task.CompletedTask).InnerExceptions);
+        }
+
+        static SqlException SqlError(int number)
+        {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+            var error = FormatterServices.GetUninitializedObject(typeof(SqlError));
+            typeof(SqlError).GetFields(all).First(f => f.Name.TrimStart('_') == "number").SetValue(error, number);
+            var errors = Activator.CreateInstance(typeof(SqlErrorCollection), true);
+            typeof(SqlErrorCollection).GetMethod("Add", all).Invoke(errors, new[] { error });
+            var create = typeof(SqlException).GetMethods(all).First(m => m.Name == "CreateException" && m.GetParameters().Length == 2);
+            return (SqlException)create.Invoke(null, new[] { errors, "" });
         }
 
         [Fact]

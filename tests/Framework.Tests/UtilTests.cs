@@ -88,6 +88,9 @@ namespace Framework.Tests
             ds.Relations.Add(parent.Columns["Id"], child.Columns["PatientId"]);
             parent.Rows.Add(1, "Doe");
             child.Rows.Add(1, "first");
+            var gone = parent.Rows.Add(2, "Gone");
+            ds.AcceptChanges();
+            gone.Delete();
 
             var xml = new DataSetXmlSerializer().GetXmlSerializedDataTable(parent, 1);
             Assert.Equal("<Patients><Patient Id=\"1\" Name=\"Doe\"><Visit PatientId=\"1\" Note=\"first\" /></Patient></Patients>", xml.OuterXml);

@@ -25,15 +25,9 @@ namespace Neo.Core
 
 		public static readonly DefaultEntityMapFactory SharedInstance = new DefaultEntityMapFactory();
 
-		/// <summary>Raised by OnCachedEntityMapChanged.</summary>
-		public static event Action<CacheTableInfo[]> CachedEntityMapChanged;
-
-		/// <summary>Tells the listeners that saves changed rows of cached tables.</summary>
+		/// <summary>Called after saves changed rows of cached tables; nothing in this build listens for it.</summary>
 		public static void OnCachedEntityMapChanged(CacheTableInfo[] tables)
 		{
-			Action<CacheTableInfo[]> handler = CachedEntityMapChanged;
-			if (handler != null && tables != null && tables.Length > 0)
-				handler(tables);
 		}
 
 		readonly object sync = new object();

@@ -308,11 +308,9 @@ namespace Neo.Core
 		public RetryEventArgs(Exception exception, int retryCount)
 		{
 			Exception = exception;
-			RetryCount = retryCount;
 		}
 
 		public Exception Exception { get; }
-		public int RetryCount { get; }
 		public bool Cancel { get; set; }
 	}
 }

@@ -325,7 +325,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
+                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
                             continue;
                         throw;
                     }
@@ -355,7 +355,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
+                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
                             continue;
                         throw;
                     }
@@ -384,7 +384,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
+                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
                             continue;
                         throw;
                     }
@@ -410,7 +410,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
+                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
                             continue;
                         throw;
                     }
@@ -538,7 +538,7 @@ namespace cyviRix.Framework.NeoWrapper
                         }
                         catch (NeoException ex)
                         {
-                            if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
+                            if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
                                 continue;
                             throw;
                         }
@@ -628,7 +628,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
+                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
                             continue;
                         throw;
                     }
@@ -1026,7 +1026,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
+                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
                             continue;
                         throw;
                     }
@@ -1056,7 +1056,7 @@ namespace cyviRix.Framework.NeoWrapper
                     }
                     catch (NeoException ex)
                     {
-                        if (retryCount < 2 && RetryableSqlExceptionMapper.IsRetryableException(ex))
+                        if (retryCount < 2 && ExceptionProcessor.IsSqlDeadlock(ex))
                             continue;
                         throw;
                     }

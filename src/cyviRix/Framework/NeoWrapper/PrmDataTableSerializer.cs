@@ -513,7 +513,7 @@ namespace cyviRix.Framework.NeoWrapper {
 
 		protected DataTable GetDataTable(IObjectStore os) {
 			DataTable dt;
-			var eMap = DefaultEntityMapFactory.SharedInstance.GetMap(this.TableName, false);
+			var eMap = NeoUtil.GetMap(this.TableName, false);
 			if (eMap != null) {
 				if (os == null) {
 					dt = new DataTable();

@@ -151,6 +151,7 @@ namespace cyviRix.Framework.NeoWrapper
                     pdts = null;
                     return false;
                 }
+                itemArray = null;
             }
 
             pdts = pdss.DataTables[tableIndex];

@@ -48,12 +48,15 @@ namespace cyviRix.Framework.Util
             _doc.LoadXml("<" + RootNodeName + "/>");
             foreach (object row in enumeration)
             {
+                XmlNode _xeDr = null;
                 if (row is DataRow)
-                    _doc.DocumentElement.AppendChild(GetXmlSerializedDataRow((DataRow) row, _doc, serializationDepth,
-                                                                             ItemNodeName));
+                    _xeDr = GetXmlSerializedDataRow((DataRow) row, _doc, serializationDepth,
+                                                                             ItemNodeName);
                 if (row is IEntityObject)
-                    _doc.DocumentElement.AppendChild(GetXmlSerializedDataRow(((IEntityObject) row).Row, _doc,
-                                                                             serializationDepth, ItemNodeName));
+                    _xeDr = GetXmlSerializedDataRow(((IEntityObject) row).Row, _doc,
+                                                                             serializationDepth, ItemNodeName);
+                if (_xeDr != null)
+                    _doc.DocumentElement.AppendChild(_xeDr);
             }
             return _doc.DocumentElement;
 
@@ -65,7 +68,9 @@ namespace cyviRix.Framework.Util
             _doc.LoadXml("<" + dt.TableName + "s/>");
             foreach (DataRow dr in dt.Rows)
             {
-                _doc.DocumentElement.AppendChild(GetXmlSerializedDataRow(dr, _doc, serializationDepth, null));
+                XmlNode _xeDr = GetXmlSerializedDataRow(dr, _doc, serializationDepth, null);
+                if (_xeDr != null)
+                    _doc.DocumentElement.AppendChild(_xeDr);
             }
             return _doc.DocumentElement;
         }

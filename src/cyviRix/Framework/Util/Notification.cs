@@ -58,8 +58,15 @@ namespace cyviRix.Framework.Util
 
         public static string AppendReasons(Notification notification, string separator = "\n")
         {
-            return string.Join(separator, new[] { Result.ResultType.Error, Result.ResultType.Warning, Result.ResultType.Info }
-                .Select(type => AppendReasonByType(notification, type, separator)).Where(reasons => reasons.Length > 0));
+            var sb = new StringBuilder();
+            foreach (var type in new[] { Result.ResultType.Error, Result.ResultType.Warning, Result.ResultType.Info })
+            {
+                var reasons = AppendReasonByType(notification, type, separator);
+                if (sb.Length > 0 && reasons.Length > 0)
+                    sb.Append(separator);
+                sb.Append(reasons);
+            }
+            return sb.ToString();
         }
 
         public void AddError(string reason)

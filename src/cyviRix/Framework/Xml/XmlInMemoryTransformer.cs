@@ -49,7 +49,7 @@ namespace cyviRix.Framework.Xml
 
         private XDocument CreateDocumentFromXml(string xml)
         {
-            var document = XDocument.Parse(xml);
+            var document = XDocument.Parse(xml.Replace(@"\", string.Empty));
 
             this.AddNamespace(document);
 

@@ -194,12 +194,6 @@ namespace Neo.Core.Util
 			return DataRowUtilities.GetPrimaryKeyValues(row);
 		}
 
-		/// <summary>True when both arrays hold the same values.</summary>
-		public static bool SameValues(object[] a, object[] b)
-		{
-			return CompareObjects(a, b);
-		}
-
 		/// <summary>"@name=value, …" of the parameters; with sqlLiterals the values are written as SQL literals.</summary>
 		public static string ConvertParametersToString(IEnumerable<IDataParameter> parameters, bool sqlLiterals)
 		{

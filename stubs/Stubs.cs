@@ -1,1 +1,0 @@
-// Stubs: replacements of outside code that no registry serves (see README).
