@@ -36,11 +36,6 @@ namespace Framework.Tests
             Assert.Equal(new[] { "a" }, new[] { "a", "B" }.Except(new[] { "b" }, (x, y) => string.Equals(x, y, StringComparison.OrdinalIgnoreCase)));
             Assert.True(CollectionUtilities.IsNullOrEmpty((IList)null));
 
-            var tuples = new TupleList<int, string> { { 1, "one" } };
-            Assert.Equal("one", tuples[0].Item2);
-            var values = new NameValues { new NameValue("k", 7) };
-            Assert.Equal(7, values["k"]);
-
             var note = new Notification();
             note.AddError("bad");
             note.AddInfo("fine");

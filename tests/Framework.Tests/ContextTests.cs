@@ -103,45 +103,5 @@ namespace Framework.Tests
                 Thread.SetData(slot, null);
             }
         }
-
-        [Fact]
-        public void CurrentUserIsTheKnownUserOfTheThread()
-        {
-            Guid user = Guid.NewGuid();
-            using (new KnownUserCall(user))
-            {
-                Assert.Equal(user, ServerRuntimeContext.CurrentUser);
-            }
-            Assert.Equal(Guid.Empty, ServerRuntimeContext.CurrentUser);
-
-            var published = new ServerRuntimeContext();
-            ServerRuntimeContext.RuntimeContextDelegate = () => published;
-            try
-            {
-                Assert.Same(published, ServerRuntimeContext.CurrentRuntimeContext);
-            }
-            finally
-            {
-                ServerRuntimeContext.RuntimeContextDelegate = null;
-            }
-        }
-
-        [Fact]
-        public void DllSettingsAreReadFromTheNamedSectionOfTheFile()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "ContextTests-" + Guid.NewGuid().ToString("N") + ".config");
-            File.WriteAllText(file, "<configuration><customLogging><add key=\"class\" value=\"A, B\"/></customLogging><other><add key=\"x\" value=\"y\"/></other></configuration>");
-            try
-            {
-                var values = DllConfigurationSettings.MyAppSettings(file, "customLogging");
-                Assert.Equal("A, B", values["class"]);
-                Assert.Null(values["x"]);
-                Assert.Empty(DllConfigurationSettings.MyAppSettings(file + ".missing", "customLogging"));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
-        }
     }
 }

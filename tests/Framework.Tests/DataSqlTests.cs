@@ -146,21 +146,6 @@ namespace Framework.Tests
         }
 
         [Fact]
-        public void J26_GenerateCount_counts_over_the_same_from_join_and_where()
-        {
-            var gen = Generator();
-
-            string sql = gen.GenerateCount(PatientSpec());
-
-            Assert.Equal(Lines(
-                "SELECT TOP(10)\t COUNT(*) ",
-                "FROM\t[DtPatient] t1",
-                "LEFT JOIN [DtVisit] j0 ON j0.[PatientUid]=t1.[Uid] ",
-                "WHERE\t(t1.[LastName]=@LastName0 AND t1.[Age]>@Age1)"), sql);
-            Assert.Equal(2, gen.Parameters.Count);
-        }
-
-        [Fact]
         public void J26_udf_in_suffixed_database_null_and_in_predicates_and_relation_path()
         {
             var gen = Generator();

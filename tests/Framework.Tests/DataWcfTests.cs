@@ -10,13 +10,6 @@ using Xunit;
 
 namespace Framework.Tests
 {
-    /// <summary>The AppServer's auditor as the composition root gives it to SqlDataService (the audit database is not here).</summary>
-    public class DataTestAuditor : IAppServerAuditor
-    {
-        public void SaveAuditDataSet(DataSet auditLog, string server, string database, string auditType, Guid lastModifiedByUid,
-            string clientMachineName, string auditDescription, Guid auditPatientUid) { }
-    }
-
     [Collection("WcfServer")]
     public class DataWcfTests
     {

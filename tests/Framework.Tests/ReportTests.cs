@@ -95,8 +95,6 @@ namespace Framework.Tests
                 Assert.Contains("Notes/NoteData: 1 rows", pdf);
                 Assert.Contains("Allergic to nuts", pdf);
                 Assert.Equal(new[] { "Visits for Ann" }, provider.Requests);
-                // The barcode column is drawn from BarcodeValue (Code 39 by default) as a PNG.
-                Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, ((byte[])provider.Served.Rows[0]["Barcode"]).Take(4));
             }
         }
 

@@ -39,15 +39,13 @@ namespace Framework.Tests
 
         public SecurityTests(WcfServerFixture server)
         {
-            // what the start does: the server's runtime context (for the test), its composition root and SecurityManager.Init (once)
+            // what the start does: the server's runtime context (for the test) and SecurityManager.Init (once); the fixture builds its composition root
             current = () => context;
             ServerRuntimeContext.RuntimeContextDelegate += current;
         }
 
         static SecurityTests()
         {
-            typeof(PRMServer).GetProperty(nameof(PRMServer.PrmAppServerCompositionRoot)).SetValue(null,
-                new CompositionRoot(new Container(c => { c.AddRegistry<FrameworkRegistry>(); c.For<IAppServerAuditor>().Use<AppServerAuditor>(); })));
             SecurityManager.Init((string)null);
             // Mono's HttpUtility (the authenticators parse the connection URI with it) looks up its encoder in the
             // web configuration, which then replaces the process configuration unless an encoder is set

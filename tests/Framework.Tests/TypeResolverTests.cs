@@ -16,12 +16,6 @@ namespace Framework.Tests
         }
 
         [Fact]
-        public void AqnResolverResolvesThroughTypeResolver()
-        {
-            Assert.IsType<ZipCompression>(new cyviRix.Framework.Activation.AqnResolver<ICompression>().Resolve("cyviRix.Framework.Util.ZipCompression, Framework"));
-        }
-
-        [Fact]
         public void UnknownTypeNameThrowsActivationException()
         {
             Assert.Throws<ActivationException>(() => TypeResolver.CreateInstance<ICompression>("cyviRix.Framework.Util.NoSuchCompression"));

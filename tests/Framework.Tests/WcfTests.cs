@@ -3,12 +3,14 @@ using System.Configuration;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using cyviRix.Framework;
 using cyviRix.Framework.Context;
 using cyviRix.Framework.CustomAttributes;
 using cyviRix.Framework.Exceptions;
 using cyviRix.Framework.Interfaces;
 using cyviRix.Framework.Net;
 using cyviRix.Framework.Service;
+using cyviRix.PrmAppServer;
 using Framework.Activation;
 using Framework.WCFExtensions;
 using Xunit;
@@ -48,14 +50,6 @@ namespace Framework.Tests
         }
     }
 
-    public class TestCompositionRoot : ICompositionRoot
-    {
-        private readonly StructureMap.Container container = new StructureMap.Container(c => { c.AddRegistry<cyviRix.Framework.FrameworkRegistry>(); c.For<IGreeting>().Use<Greeting>(); c.For<IAppServerAuditor>().Use<DataTestAuditor>(); });
-        public T GetInstance<T>() { return container.GetInstance<T>(); }
-        public object GetInstance(Type type) { return container.GetInstance(type); }
-        public void Dispose() { container.Dispose(); }
-    }
-
     public class WcfServerFixture : IDisposable
     {
         public static readonly PRMServerContext AppServer =
@@ -75,7 +69,15 @@ namespace Framework.Tests
             ServerRuntimeContext.RuntimeContextDelegate += current;
             try
             {
-                ServiceActivation.StartServer(new TestCompositionRoot(), new RelayServerSettings());
+                // the composition root as PRMServer.Start builds it, with what the test service adds
+                var root = new CompositionRoot(new StructureMap.Container(c =>
+                {
+                    c.AddRegistry<FrameworkRegistry>();
+                    c.For<IAppServerAuditor>().Use<AppServerAuditor>();
+                    c.For<IGreeting>().Use<Greeting>();
+                }));
+                typeof(PRMServer).GetProperty(nameof(PRMServer.PrmAppServerCompositionRoot)).SetValue(null, root);
+                ServiceActivation.StartServer(root, new RelayServerSettings());
             }
             finally
             {
