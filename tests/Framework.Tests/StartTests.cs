@@ -28,6 +28,7 @@ namespace Framework.Tests
                 uri = ServerRuntimeContext.CurrentRuntimeContext.GetURI;
                 Assert.Equal("net.tcp://127.0.0.1:" + ConfigurationManager.AppSettings["Port"], uri);
                 Assert.Contains(Environment.MachineName, WCFConnectionCache.Invoke((ITaskManager s) => s.PingMe(), uri));
+                Assert.Contains(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == ConfigurationManager.AppSettings["BusinessObjectAssemblies"]);
             }
             finally
             {
