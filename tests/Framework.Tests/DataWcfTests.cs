@@ -50,6 +50,10 @@ namespace Framework.Tests
                 var asyncEx = Record.Exception(() => store.ExecuteScalarAsync<object>(command).GetAwaiter().GetResult());
 
                 Assert.IsType<SqlException>(asyncEx);
+
+                // with UsePRMDataStream on, the fetch goes through the PDS operations to the same boundary
+                typeof(FrontEndSqlDatastore).GetField("usePrmDataStream", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(store, true);
+                Assert.IsType<SqlException>(Record.Exception(() => oc.GetObjects<DtPatient>(new Neo.Core.FetchSpecification(new DtPatientMap()))).GetBaseException());
             }
         }
     }

@@ -116,6 +116,9 @@ namespace Framework.Tests
             Assert.Equal("Offline", SecurityManager.GetSessionState(Session)["State"]);
             EndSession();
             Assert.Throws<NotAuthenticatedException>(() => Guarded());
+
+            // the directory search sends the server's DBContext and stops at SQL Server
+            Assert.IsType<SqlException>(Record.Exception(() => SecurityManagerClient.cyviRixDirectorySearch(WcfServerFixture.AppServer, new UserDirectoryEntry())));
         }
         [Fact]
         public void J35_access_control_user_validation_and_audit()

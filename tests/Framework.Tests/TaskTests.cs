@@ -42,6 +42,15 @@ namespace Framework.Tests
         {
             return dbContext.Database + ":" + parameters[0];
         }
+
+        public string Echo(IDBContext dbContext, string text) => dbContext.Database + ":" + text;
+
+        public Neo.Core.ObjectContext Patients(IDBContext dbContext, string lastName)
+        {
+            var context = new Neo.Core.ObjectContext((Neo.Core.IDataStore)null);
+            context.CreateObject(typeof(DtPatient), new object[] { Guid.NewGuid() }).SetProperty("LastName", lastName);
+            return context;
+        }
     }
 
     [Collection("WcfServer")]
@@ -83,6 +92,12 @@ namespace Framework.Tests
             int seconds;
             Assert.True(VersionCheck.CompareVersion("Framework", server, out local, out remote, out seconds));
             Assert.Throws<ActivationException>(() => SyncTaskManagerClient.StartSyncTask(server, "No.Such.SyncTask", "x"));
+            // The forms that send the server's context, their Task form and a DataSet that comes back.
+            LogOn("tasktester");
+            Assert.Equal("PRM:sync", SyncTaskManagerClient.StartSync(server, typeof(SecuredEcho), "Echo", "sync"));
+            Assert.Equal("PRM:task", SyncTaskManagerClient.StartAsync(server, typeof(SecuredEcho), "Echo", "task").Result);
+            var rows = ((cyviRix.Framework.NeoWrapper.PrmDataSetSerializer)SyncTaskManagerClient.GetDataFromServer(server, typeof(SecuredEcho), "Patients", "Ann")).LoadIntoNewDataSet();
+            Assert.Equal("Ann", rows.Tables["DtPatient"].Rows[0]["LastName"]);
         }
 
         private static void WaitForCompletion(IClientRuntimeContext ctx, Guid id)
@@ -113,6 +128,11 @@ namespace Framework.Tests
             WaitForCompletion(client, running);
             Assert.Equal("cancelled", ServiceTaskManagerClient.GetResult(client, running));
             ServiceTaskManagerClient.Dispose(client, running);
+
+            // Started by its Type, as by its name.
+            Guid byType = ServiceTaskManagerClient.StartPollingTask(client, typeof(CountingTask), 2);
+            WaitForCompletion(client, byType);
+            Assert.Equal("counted to 2", ServiceTaskManagerClient.GetResult(client, byType));
         }
 
         private class InlineTaskManager : ServiceTaskManager

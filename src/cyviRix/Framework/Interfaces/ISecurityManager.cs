@@ -4,6 +4,7 @@ using System.ServiceModel;
 namespace cyviRix.Framework.Interfaces
 {
     [ServiceContract]
+    [ServiceKnownType(typeof(Context.DBContext))]
     public interface ISecurityManager
     {
         [OperationContract]

@@ -6,6 +6,7 @@ namespace cyviRix.Framework.Interfaces
     [ServiceContract]
     [ServiceKnownType(typeof(Context.DBContext))]
     [ServiceKnownType(typeof(Context.ClientRuntimeContext))]
+    [ServiceKnownType("GetTypeKnownTypes", typeof(NeoWrapper.DataServiceKnownTypes))]
     public interface IServiceTaskManager
     {
         [OperationContract]

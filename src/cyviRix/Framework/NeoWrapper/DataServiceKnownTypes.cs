@@ -23,8 +23,14 @@ namespace cyviRix.Framework.NeoWrapper
 				{
 					typeof(System.Data.PropertyCollection), typeof(DataStoreContext), typeof(Neo.Database.DataStoreCommand),
 					typeof(Neo.Database.DbObjectContextCommand), typeof(Neo.Database.DbDataParameter),
-					typeof(PrmDataSetSerializer), typeof(PrmDataTableSerializer)
+					typeof(PrmDataSetSerializer), typeof(PrmDataTableSerializer), typeof(PrmDataStream)
 				});
+		}
+
+		/// <summary>A System.Type sent as a parameter: the runtime's class of it and the holder it serializes as.</summary>
+		public static IEnumerable<Type> GetTypeKnownTypes(ICustomAttributeProvider provider)
+		{
+			return new[] { typeof(Type).GetType(), Type.GetType("System.UnitySerializationHolder") };
 		}
 	}
 }

@@ -9,6 +9,7 @@ using Neo.Core.Util;
 using cyviRix.Framework.Interfaces;
 
 namespace cyviRix.Framework.NeoWrapper {
+	[Serializable]
 	public class PrmDataStream : IPrmDataStream, IDisposable {
 		MemoryStream _ms;
 

@@ -142,6 +142,11 @@ namespace cyviRix.Framework.Net
 			}
 		}
 
+		public static Task<R> InvokeAsync<T, R>(Func<T, Task<R>> func, string uri, EventHandler<RetryEventArgs> retryHandler) where T : class
+		{
+			return InvokeAsync(func, uri, null, retryHandler);
+		}
+
 		public static async Task<R> InvokeAsync<T, R>(Func<T, Task<R>> func, string uri, IDataStoreProfiler profiler = null, EventHandler<RetryEventArgs> retryHandler = null) where T : class
 		{
 			WCFClientChannel<T> client = null;

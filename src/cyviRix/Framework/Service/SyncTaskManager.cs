@@ -469,7 +469,7 @@ namespace cyviRix.Framework.Service
 
         public static async Task<T> StartSyncTaskWithMethodAsync<T>(PRMServerContext server, string typeName, string methodName, params object[] parameters)
         {
-            var returnResult = (T)(await Net.WCFConnectionCache.Invoke<cyviRix.Framework.Interfaces.Client.ISyncTaskManager, Task<object>>(
+            var returnResult = (T)(await Net.WCFConnectionCache.InvokeAsync<cyviRix.Framework.Interfaces.Client.ISyncTaskManager, object>(
                 (service) => service.StartServerSyncTaskWithMethodAsync(typeName, new string[] { server.PrmDatabase.Server, server.PrmDatabase.Database }, Environment.MachineName, methodName, parameters),
                 server.GetURI, CommunicationExceptionEvent));
 
@@ -498,7 +498,7 @@ namespace cyviRix.Framework.Service
         public static Task<object> StartAsync(PRMServerContext server, Type type, string method, params object[] parameters)
         {
             return
-                Net.WCFConnectionCache.Invoke<cyviRix.Framework.Interfaces.Client.ISyncTaskManager, Task<object>>(
+                Net.WCFConnectionCache.InvokeAsync<cyviRix.Framework.Interfaces.Client.ISyncTaskManager, object>(
                         (service) =>
                             service.StartServerSyncTaskContextAsync(type.AssemblyQualifiedName, server, Environment.MachineName,
                                 method, parameters),
@@ -535,7 +535,7 @@ namespace cyviRix.Framework.Service
 
         public static async Task GetDataFromServerAsync(PRMServerContext server, ObjectContext objectContext, Type type, string methodName, params object[] parms)
         {
-            using(var wrapPdss = await Net.WCFConnectionCache.Invoke<cyviRix.Framework.Interfaces.Client.ISyncTaskManager, Task<IPrmDataSetSerializer>>(
+            using(var wrapPdss = await Net.WCFConnectionCache.InvokeAsync<cyviRix.Framework.Interfaces.Client.ISyncTaskManager, IPrmDataSetSerializer>(
                 (service) =>
                 service.GetDataFromServerAsync(type.FullName,
                     new string[] { server.PrmDatabase.Server, server.PrmDatabase.Database },

@@ -9,6 +9,8 @@ namespace cyviRix.Framework.Interfaces.Client
     /// </summary>
     [ServiceContract]
     [ServiceKnownType(typeof(cyviRix.Framework.Util.VersionCheck.VersionCheckResult))]
+    [ServiceKnownType(typeof(Context.PRMServerContext)), ServiceKnownType(typeof(Service.EntityObjectSerializer))]
+    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.DataServiceKnownTypes))]
     public interface ISyncTaskManager
     {
         [OperationContract]

@@ -8,6 +8,8 @@ namespace cyviRix.Framework.Interfaces.Server
     /// </summary>
     [ServiceContract]
     [ServiceKnownType(typeof(cyviRix.Framework.Util.VersionCheck.VersionCheckResult))]
+    [ServiceKnownType(typeof(Context.PRMServerContext)), ServiceKnownType(typeof(Service.EntityObjectSerializer))]
+    [ServiceKnownType("GetKnownTypes", typeof(NeoWrapper.DataServiceKnownTypes))]
     public interface ISyncTaskManager
     {
         [OperationContract]
