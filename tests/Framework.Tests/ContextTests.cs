@@ -1,12 +1,9 @@
 using System;
 using System.Data.SqlClient;
-using System.IO;
 using System.Threading;
 using System.Xml;
-using cyviRix.Framework.Configuration;
 using cyviRix.Framework.Context;
 using cyviRix.Framework.Interfaces;
-using cyviRix.Framework.Security;
 using cyviRix.Framework.Util;
 using Xunit;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Configuration;
-using System.Data;
 using System.Data.SqlClient;
+using System.Reflection;
 using cyviRix.Framework.Context;
 using cyviRix.Framework.Interfaces;
 using cyviRix.Framework.NeoWrapper;
@@ -45,7 +45,7 @@ namespace Framework.Tests
                 Assert.IsType<SqlException>(asyncEx);
 
                 // with UsePRMDataStream on, the fetch goes through the PDS operations to the same boundary
-                typeof(FrontEndSqlDatastore).GetField("usePrmDataStream", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(store, true);
+                typeof(FrontEndSqlDatastore).GetField("usePrmDataStream", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(store, true);
                 Assert.IsType<SqlException>(Record.Exception(() => oc.GetObjects<DtPatient>(new Neo.Core.FetchSpecification(new DtPatientMap()))).GetBaseException());
             }
         }

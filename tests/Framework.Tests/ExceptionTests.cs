@@ -48,13 +48,12 @@ namespace Framework.Tests
 
         static SqlException SqlError(int number)
         {
-            const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.NonPublic;
+            var ex = (SqlException)FormatterServices.GetUninitializedObject(typeof(SqlException));
             var error = FormatterServices.GetUninitializedObject(typeof(SqlError));
             typeof(SqlError).GetFields(all).First(f => f.Name.TrimStart('_') == "number").SetValue(error, number);
-            var errors = Activator.CreateInstance(typeof(SqlErrorCollection), true);
-            typeof(SqlErrorCollection).GetMethod("Add", all).Invoke(errors, new[] { error });
-            var create = typeof(SqlException).GetMethods(all).First(m => m.Name == "CreateException" && m.GetParameters().Length == 2);
-            return (SqlException)create.Invoke(null, new[] { errors, "" });
+            typeof(SqlErrorCollection).GetMethod("Add", all).Invoke(ex.Errors, new[] { error });
+            return ex;
         }
 
         [Fact]

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using cyviRix.Framework;
 using cyviRix.Framework.Context;
 using cyviRix.Framework.Exceptions;
 using cyviRix.Framework.Interfaces;
@@ -13,9 +12,7 @@ using cyviRix.Framework.Net;
 using cyviRix.Framework.NeoWrapper;
 using cyviRix.Framework.Security;
 using cyviRix.Framework.Service;
-using cyviRix.PrmAppServer;
 using Framework.WCFExtensions;
-using StructureMap;
 using Xunit;
 
 namespace Framework.Tests

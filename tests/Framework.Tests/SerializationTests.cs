@@ -96,17 +96,13 @@ namespace Framework.Tests
             }
 
             var two = new DataSet();
-            foreach (var start in new[] { 1, 100 })
-            {
-                var t = two.Tables.Add("T" + start);
-                t.Columns.Add("V", typeof(int));
-                for (int i = start; i < start + 3; i++)
-                    t.Rows.Add(i);
-            }
+            two.Tables.Add("A").Columns.Add("V", typeof(int));
+            two.Tables.Add("B").Columns.Add("V", typeof(int));
+            foreach (int v in new[] { 1, 2 }) { two.Tables[0].Rows.Add(v); two.Tables[1].Rows.Add(v * 100); }
             var reader = new PrmSerializerDataReader(new PrmDataSetSerializer(two));     // UseBusinessObjects off
             var read = new List<object>();
             do { while (reader.Read()) read.Add(reader.GetValue(0)); read.Add("|"); } while (reader.NextResult());
-            Assert.Equal(new object[] { 1, 2, 3, "|", 100, 101, 102, "|" }, read);
+            Assert.Equal(new object[] { 1, 2, "|", 100, 200, "|" }, read);
         }
 
         [Fact]
