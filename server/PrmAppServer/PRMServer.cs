@@ -57,7 +57,7 @@ namespace cyviRix.PrmAppServer
 			var database = new DBContext(Setting("DatabaseServer", "localhost"), Setting("Database", "PRM"));
 
 			// the program's business-object assemblies, so that their entity maps and task types are found
-			foreach (string name in Setting("BusinessObjectAssemblies", "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+			foreach (string name in Setting("BusinessObjectAssemblies", "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 				Assembly.Load(name.Trim());
 
 			PrmAppServerCompositionRoot = new CompositionRoot(new Container(c =>
