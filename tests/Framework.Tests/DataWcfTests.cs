@@ -47,6 +47,12 @@ namespace Framework.Tests
                 // with UsePRMDataStream on, the fetch goes through the PDS operations to the same boundary
                 typeof(FrontEndSqlDatastore).GetField("usePrmDataStream", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(store, true);
                 Assert.IsType<SqlException>(Record.Exception(() => oc.GetObjects<DtPatient>(new Neo.Core.FetchSpecification(new DtPatientMap()))).GetBaseException());
+                // a save puts the changes into the stream; the client program publishes its runtime context
+                AppDomain.CurrentDomain.SetData("RuntimeContext", new ClientRuntimeContext(appServer));
+                oc.CreateObject(typeof(DtPatient), new object[] { Guid.NewGuid() });
+                var saveEx = Record.Exception(() => oc.SaveChanges(true, 30));
+                AppDomain.CurrentDomain.SetData("RuntimeContext", null);
+                Assert.IsType<SqlException>(saveEx.GetBaseException());
             }
         }
     }

@@ -30,8 +30,8 @@ namespace cyviRix.Framework.Interfaces
         Task<IPrmDataStream> PDSFetchRowsAsync(IFetchSpecification fetchSpec, int timeout, IDataStoreContext ctx);
         IPrmDataStream PDSFetchStoredProcedure(bool useBusinessObjects, string storedProcedure, object[] args, IDataStoreContext ctx, int timeout);
         Task<IPrmDataStream> PDSFetchStoredProcedureAsync(bool useBusinessObjects, string storedProcedure, object[] args, IDataStoreContext ctx, int timeout);
-        Tuple<SyncRowData, DateTime, IPrmDataStream> PDSSaveChangesInDataSet(IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize);
-        Task<Tuple<SyncRowData, DateTime, IPrmDataStream>> PDSSaveChangesInDataSetAsync(IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize);
+        Tuple<SyncRowData, DateTime, IPrmDataStream> PDSSaveChangesInDataSet(IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize);
+        Task<Tuple<SyncRowData, DateTime, IPrmDataStream>> PDSSaveChangesInDataSetAsync(IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize);
         Tuple<SyncRowData, DateTime> SaveChangesInDataSet(IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs, IDataStoreContext ctx, int timeout);
         Task<Tuple<SyncRowData, DateTime>> SaveChangesInDataSetAsync(IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs, IDataStoreContext ctx, int timeout);
         bool VerifyDelete(string tableName, object[] primaryKeys, IDataStoreContext ctx);

@@ -265,7 +265,7 @@ namespace cyviRix.Framework.NeoWrapper
                         long len;
                         if (usePrmDataStream)
                         {
-                            var result = sqlDataService.PDSSaveChangesInDataSet(dscs, context, prmDataStreamSize);
+                            var result = sqlDataService.PDSSaveChangesInDataSet(pds, dscs, context, prmDataStreamSize);
                             syncData = result.Item1;
                             lastMod = result.Item2;
                             len = result.Item3.Length;
@@ -978,7 +978,7 @@ namespace cyviRix.Framework.NeoWrapper
                         long len;
                         if (usePrmDataStream)
                         {
-                            var result = await sqlDataService.PDSSaveChangesInDataSetAsync(dscs, context, prmDataStreamSize);
+                            var result = await sqlDataService.PDSSaveChangesInDataSetAsync(pds, dscs, context, prmDataStreamSize);
                             syncData = result.Item1;
                             lastMod = result.Item2;
                             len = result.Item3.Length;

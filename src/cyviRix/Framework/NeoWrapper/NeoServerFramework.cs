@@ -274,18 +274,20 @@ namespace cyviRix.Framework.NeoWrapper
 			return sdsc.PDSFetchStoredProcedureAsync(useBusinessObjects, storedProcedure, args, ctx, timeout);
 		}
 
-		public Tuple<SyncRowData, DateTime, IPrmDataStream> PDSSaveChangesInDataSet(IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize)
+		public Tuple<SyncRowData, DateTime, IPrmDataStream> PDSSaveChangesInDataSet(IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize)
 		{
 			IPrmDataStream pds = this.sdsc.GetPDS();		// this should not block!
+			PDSUtility.PutObject(pds, pdss, prmDataStreamSize);
 			Tuple<SyncRowData, DateTime> result = sdsc.PDSSaveChangesInDataSet(pds, dscs, ctx, prmDataStreamSize);
 			
 			Tuple < SyncRowData, DateTime, IPrmDataStream > retval = new Tuple<SyncRowData, DateTime, IPrmDataStream>(result.Item1, result.Item2, pds);
 			return retval;
 		}
 
-		public async System.Threading.Tasks.Task<Tuple<SyncRowData, DateTime, IPrmDataStream>> PDSSaveChangesInDataSetAsync(IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize)
+		public async System.Threading.Tasks.Task<Tuple<SyncRowData, DateTime, IPrmDataStream>> PDSSaveChangesInDataSetAsync(IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs, IDataStoreContext ctx, int prmDataStreamSize)
 		{
 			IPrmDataStream pds = this.sdsc.GetPDS();        // this should not block!
+			PDSUtility.PutObject(pds, pdss, prmDataStreamSize);
 			Tuple<SyncRowData, DateTime> result = await sdsc.PDSSaveChangesInDataSetAsync(pds, dscs, ctx, prmDataStreamSize).ConfigureAwait(false);
 
 			Tuple<SyncRowData, DateTime, IPrmDataStream> retval = new Tuple<SyncRowData, DateTime, IPrmDataStream>(result.Item1, result.Item2, pds);

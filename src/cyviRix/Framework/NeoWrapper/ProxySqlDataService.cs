@@ -155,13 +155,14 @@ namespace cyviRix.Framework.NeoWrapper
 				ProxyDataStore?.GetCommunicationExceptionEventHandler());
 		}
 
-		public Tuple<SyncRowData, DateTime, IPrmDataStream> PDSSaveChangesInDataSet( IDataStoreCommand[] dscs
+		public Tuple<SyncRowData, DateTime, IPrmDataStream> PDSSaveChangesInDataSet( IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs
 							, IDataStoreContext ctx, int prmDataStreamSize )
 		{
 			return WCFConnectionCache.Invoke<ISqlDataService, Tuple<SyncRowData, DateTime, IPrmDataStream>>(
 				service =>
 				{
 					var pdstream = service.GetPDS();
+					PDSUtility.PutObject( pdstream, pdss, prmDataStreamSize );
 					var tuple = service.PDSSaveChangesInDataSet( pdstream, dscs, ctx, prmDataStreamSize );
 					return new Tuple<SyncRowData, DateTime, IPrmDataStream>( tuple.Item1, tuple.Item2, pdstream );
 				},
@@ -515,7 +516,7 @@ namespace cyviRix.Framework.NeoWrapper
 		}
 
 		public async Task<Tuple<SyncRowData, DateTime, IPrmDataStream>>
-					PDSSaveChangesInDataSetAsync( IDataStoreCommand[] dscs,
+					PDSSaveChangesInDataSetAsync( IPrmDataSetSerializer pdss, IDataStoreCommand[] dscs,
 					IDataStoreContext ctx , int prmDataStreamSize )
 		{
 			Tuple<SyncRowData, DateTime, IPrmDataStream> result = null;
@@ -524,6 +525,7 @@ namespace cyviRix.Framework.NeoWrapper
 				async ( service ) =>
 				{
 					var pdstream = service.GetPDS();
+					PDSUtility.PutObject( pdstream, pdss, prmDataStreamSize );
 					var tuple = await service.PDSSaveChangesInDataSetAsync( pdstream, dscs, ctx, prmDataStreamSize ).ConfigureAwait(false);
 					result = new Tuple<SyncRowData, DateTime, IPrmDataStream>( tuple.Item1, tuple.Item2, pdstream );
 					return null;
