@@ -447,30 +447,56 @@ namespace Framework.Activation
 
             fileInfo = new FileInfo(fileNames[0]);
 
-            if (dependentLibraryNames != null)
+            try
             {
-                dependentLibraries = new IntPtr[dependentLibraryNames.Length];
-                for (int i = 0; i < dependentLibraries.Length; i++)
+                if (dependentLibraryNames != null)
                 {
-                    string dependentLibraryName = dependentLibraryNames[i];
-                    dependentLibraries[i] = GetLibrary(fileInfo.DirectoryName + "\\" + dependentLibraryName);
-                }
-            }
-
-            comLibraries = new IntPtr[fileNames.Length];
-            for (int i = 0; i < comLibraries.Length; i++)
-            {
-                FileInfo fi = new FileInfo(fileNames[i]);
-                comLibraries[i] = GetLibrary(fi.FullName);
-
-                if (CallWindowProc(comLibraries[i], "DllRegisterServer") != IntPtr.Zero)
-                {
-                    int err = Marshal.GetLastWin32Error();
-                    if (err != 0)
+                    dependentLibraries = new IntPtr[dependentLibraryNames.Length];
+                    for (int i = 0; i < dependentLibraries.Length; i++)
                     {
-                        throw new ApplicationException("Failed to register the file " + fileInfo.FullName + " because of error " + err.ToString());
+                        string dependentLibraryName = dependentLibraryNames[i];
+                        dependentLibraries[i] = GetLibrary(fileInfo.DirectoryName + "\\" + dependentLibraryName);
                     }
                 }
+
+                comLibraries = new IntPtr[fileNames.Length];
+                for (int i = 0; i < comLibraries.Length; i++)
+                {
+                    FileInfo fi = new FileInfo(fileNames[i]);
+                    comLibraries[i] = GetLibrary(fi.FullName);
+
+                    IntPtr result = CallWindowProc(comLibraries[i], "DllRegisterServer");
+                    if (result != IntPtr.Zero)
+                    {
+                        int err = Marshal.GetLastWin32Error();
+                        throw new ApplicationException("Failed to register the file " + fi.FullName + " because of error " + (err != 0 ? err.ToString() : result.ToString()));
+                    }
+                }
+            }
+            catch
+            {
+                if (dependentLibraries != null)
+                {
+                    for (int i = 0; i < dependentLibraries.Length; i++)
+                    {
+                        if (dependentLibraries[i] != IntPtr.Zero)
+                        {
+                            FreeLibrary(dependentLibraries[i]);
+                        }
+                    }
+                }
+
+                if (comLibraries != null)
+                {
+                    for (int i = 0; i < comLibraries.Length; i++)
+                    {
+                        if (comLibraries[i] != IntPtr.Zero)
+                        {
+                            FreeLibrary(comLibraries[i]);
+                        }
+                    }
+                }
+                throw;
             }
         }
 
