@@ -13,6 +13,7 @@ namespace Framework.Tests
         {
             Assert.IsType<ZipCompression>(TypeResolver.CreateInstance<ICompression>("cyviRix.Framework.Util.zipcompression"));
             Assert.IsType<ZipCompression>(TypeResolver.CreateInstance<ICompression>("cyviRix.Framework.Util.ZipCompression, Framework"));
+            Assert.Equal(typeof(TypeResolver), TypeResolver.GetTypeWithPartialName("Activation.TypeResolver", false)); // scoped below the assembly "Framework"
         }
 
         [Fact]

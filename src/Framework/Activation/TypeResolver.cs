@@ -83,7 +83,7 @@ namespace Framework.Activation
 
             if (partialTypeName.IndexOf(',') > 0)
             {
-                result = Type.GetType(partialTypeName, false, true);
+                result = Type.GetType(partialTypeName, false, ignoreCase);
             }
             else
             {
@@ -107,7 +107,7 @@ namespace Framework.Activation
 
                     if (isFullName)
                         result = loadedAssemblies[i].GetType(partialTypeName, false, ignoreCase);
-                    else
+                    if (result == null)
                         result = loadedAssemblies[i].GetType(assemblyName + "." + partialTypeName, false, ignoreCase);
                 }
 
