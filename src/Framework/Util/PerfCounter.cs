@@ -104,7 +104,7 @@ namespace Framework.Util
 
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("GC Snapshot taken:");
-			sb.AppendFormat("MB    start: {0,2:0.00} diff: {1,2:0.00}", (PhyMem / BYTESPERMEGABYTE), (phyDiff / BYTESPERMEGABYTE));
+			sb.AppendFormat("MB    start: {0,2:0.00} diff: {1,2:0.00}", (PhyMem / BYTESPERMEGABYTE), (phyDiff / FLOATBYTESPERMEGABYTE));
 			sb.AppendLine("");
 			sb.AppendFormat("Gen 0 start: {0,2:0.00} diff: {1,2:0.00}", (genZero / FLOATBYTESPERMEGABYTE), (genZeroDiff / FLOATBYTESPERMEGABYTE));
 			sb.AppendLine("");
