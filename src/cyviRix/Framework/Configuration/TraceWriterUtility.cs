@@ -134,6 +134,7 @@ namespace cyviRix.Framework.Configuration
 
         public void CheckRollover(TextWriterTraceListener listener)
         {
+            bool writerClosed = false;
             try
             {
                 if (!readAttributes)
@@ -154,6 +155,7 @@ namespace cyviRix.Framework.Configuration
                 // FileInfo.Length throw, and the catch below swallows that.
                 if (fi.Length < maxSize) return;
                 // time to roll over
+                writerClosed = true;
                 listener.Writer.Close();
                 listener.Writer.Dispose();
 
@@ -188,6 +190,8 @@ namespace cyviRix.Framework.Configuration
             catch (Exception)
             {
                 // Swallow;
+                if (writerClosed)
+                    SetWriter(listener);
             }
         }
     }
