@@ -117,6 +117,7 @@ namespace cyviRix.Framework.Context
 			this.mobileToken = mobileToken;
 			this.mobileDeviceId = mobileDeviceId;
 			this.mobileAPIKey = mobileAPIKey;
+			this.mobileUrl = null;
 		}
 
 		#region Properties
@@ -283,7 +284,16 @@ namespace cyviRix.Framework.Context
 			set;
 		}
 
-		public bool UseRelayServer { get; set; }
+		private bool useRelayServer;
+		public bool UseRelayServer
+		{
+			get { return useRelayServer; }
+			set
+			{
+				useRelayServer = value;
+				mobileUrl = null;
+			}
+		}
 		#endregion
 	}
 }
