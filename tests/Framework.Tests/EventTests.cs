@@ -33,6 +33,14 @@ namespace Framework.Tests
                 Assert.Throws<ArgumentNullException>(() => events.Publish<Saved>(null));
             }
             Assert.Equal(new[] { "1:a", "2:a", "2:b", "closed" }, got);
+
+            using (IEventAggregator events = new Aggregator())
+            {
+                events.Subscribe<Closed>(m => events.Publish(new Saved { Name = "published by a subscriber" }));
+                events.Subscribe<Saved>(m => got.Add(m.Name));
+                events.Publish(new Closed());
+            }
+            Assert.Equal("published by a subscriber", got[got.Count - 1]);
         }
 
         [Fact]

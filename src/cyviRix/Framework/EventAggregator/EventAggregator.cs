@@ -85,22 +85,26 @@ namespace cyviRix.Framework.EventAggregator
                 throw new ArgumentNullException("message");
 
             var eventType = typeof(TMessage);
+            Action<TMessage>[] eventDelegates = null;
             this.readWriteLock.EnterWriteLock();
             try
             {
                 if (eventSubscriptions.ContainsKey(eventType))
                 {
-                    var eventDelegates = eventSubscriptions[eventType].Cast<Action<TMessage>>();
-
-                    foreach (var eventDelegate in eventDelegates)
-                    {
-                        eventDelegate(message);
-                    }
+                    eventDelegates = eventSubscriptions[eventType].Cast<Action<TMessage>>().ToArray();
                 }
             }
             finally
             {
                 this.readWriteLock.ExitWriteLock();
+            }
+
+            if (eventDelegates != null)
+            {
+                foreach (var eventDelegate in eventDelegates)
+                {
+                    eventDelegate(message);
+                }
             }
         }
 
