@@ -148,7 +148,10 @@ namespace cyviRix.Framework.Events
         /// </summary>
         public void Clear()
         {
-            warnings.Clear();
+            lock (this)
+            {
+                warnings.Clear();
+            }
             OnUpdated();
         }
 
@@ -213,6 +216,7 @@ namespace cyviRix.Framework.Events
 
         private void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            bool warningRemoved = false;
             // Added a lock so that collection is not changed between timer updates which can result in an exception.
             lock (this)
             {
@@ -229,7 +233,7 @@ namespace cyviRix.Framework.Events
                             if (info.WarningTime == 0)
                             {
                                 removedKey.Add(key);
-                                OnUpdated();
+                                warningRemoved = true;
                             }
                             else
                             {
@@ -246,6 +250,8 @@ namespace cyviRix.Framework.Events
                 if (!warningFound)
                     timer.Stop();
             }
+            if (warningRemoved)
+                OnUpdated();
         }
 
         #region Properties (1)
