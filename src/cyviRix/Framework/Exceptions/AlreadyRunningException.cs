@@ -13,7 +13,13 @@ namespace cyviRix.Framework.Exceptions
 
 		public AlreadyRunningException( string message, bool onApplicationServer ) : base( message ) { this.onApplicationServer = onApplicationServer; }
 		public AlreadyRunningException( string message, Exception innerException , bool onApplicationServer) : base( message, innerException ) { this.onApplicationServer = onApplicationServer; }
-		protected AlreadyRunningException( SerializationInfo info, StreamingContext context ) : base( info, context ) {}
+		protected AlreadyRunningException( SerializationInfo info, StreamingContext context ) : base( info, context ) { this.onApplicationServer = info.GetBoolean( "OnApplicationServer" ); }
+
+		public override void GetObjectData( SerializationInfo info, StreamingContext context )
+		{
+			base.GetObjectData( info, context );
+			info.AddValue( "OnApplicationServer", onApplicationServer );
+		}
 
 		public bool OnApplicationServer
 		{
