@@ -49,7 +49,7 @@ namespace cyviRix.Framework.Exceptions
 						{
 							if (dr.HasErrors)
 							{
-								sb.AppendFormat(" Row {0}: ", i++, dr.ItemArray.Length > 0 ? dr[0].ToString() : string.Empty);
+								sb.AppendFormat(" Row {0} {1}: ", i++, dr.ItemArray.Length > 0 ? dr[0].ToString() : string.Empty);
 								foreach (DataColumn dc in dr.GetColumnsInError())
 									sb.AppendFormat(" Col {0} {1}", dc.ColumnName, dr.GetColumnError(dc));
 							}
