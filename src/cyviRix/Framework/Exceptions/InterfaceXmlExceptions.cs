@@ -39,7 +39,7 @@ namespace cyviRix.Framework.Exceptions
 			}
 			else
 			{
-				exceptionNode = node.OwnerDocument.CreateElement("exception");
+				exceptionNode = (node as XmlDocument ?? node.OwnerDocument).CreateElement("exception");
 			}
 
 			exceptionNode.SetAttribute("message", ex.Message);
