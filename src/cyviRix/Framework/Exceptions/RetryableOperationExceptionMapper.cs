@@ -34,7 +34,8 @@ namespace cyviRix.Framework.Exceptions
 			if (mapper == null)
 				return exception;
 
-			return mapper.MapException(ex);
+			Exception mapped = mapper.MapException(ex);
+			return object.ReferenceEquals(mapped, ex) ? exception : mapped;
 		}
 
 		/// <summary>
