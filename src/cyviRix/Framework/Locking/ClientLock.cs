@@ -21,6 +21,7 @@ namespace cyviRix.Framework.Locking
 		protected System.Timers.Timer RenewLockTimer;
 		private ILockManager _client;
 		private Control owner = null;
+		private readonly object lockSync = new object();
 
 		protected ILockInfo lockInfo = null;
 		protected IPRMServerPairContext ctx = null;
@@ -81,6 +82,7 @@ namespace cyviRix.Framework.Locking
 			if (RenewLockTimer != null)
 				RenewLockTimer.Enabled = false;
 
+			lock (lockSync)
 			if (lockInfo != null)
 			{
 				if (_client != null)
@@ -114,6 +116,7 @@ namespace cyviRix.Framework.Locking
 				}
 			}
 
+			lock (lockSync)
 			try
 			{
 				// Avoids cross-thread processing
@@ -138,7 +141,9 @@ namespace cyviRix.Framework.Locking
 			}
 			catch (Exception ex)
 			{
+				ILockInfo heldLock = lockInfo;
 				ResetClient();
+				lockInfo = heldLock;
 				Logging.LogException("LockManager::RenewLockTimer_Elapsed", ex);
 			}
 		}
