@@ -174,6 +174,8 @@ namespace Framework.Tests
             Assert.Equal(user, info.LockBy);
             Assert.Equal(Guid.Empty, info.LockInstance);
             Assert.IsType<LockInfo>(info); // the type a save's "VerifyLock" property holds
+            // whether another holds it is not known without SQL Server: that is an error, not "free"
+            Assert.IsType<System.Data.SqlClient.SqlException>(Record.Exception(() => LockManagerClient.IsLocked(new PRMServerPairContext(WcfServerFixture.AppServer), oid, out info)).GetBaseException());
         }
 
         // Stands for the lock manager's stored procedure, which needs SQL Server: grants every lock.

@@ -88,7 +88,7 @@ namespace cyviRix.Framework.Locking
 								if (logger.IsDebugEnabled)
 									logger.Debug(string.Format("Object {0} is locked by {1} - caller {2}", lockInfo.OidToLock, lockBy, _lockManagerHelper.UserName));
 
-								return new LockInfo(lockInfo.OidToLock, lockBy, lockInstance, _lockManagerHelper.HostName, lockType, lastReadDate, true, null, false, false);
+								return new LockInfo(lockInfo.OidToLock, lockBy, lockInstance, hostName, lockType, lastReadDate, true, null, false, false);
 							}
 						}
 					}
@@ -97,7 +97,7 @@ namespace cyviRix.Framework.Locking
 			catch (SqlException ex)
 			{
 				Util.Logging.LogException(logger, "LockManager - IsLocked exception - caller: " + _lockManagerHelper.UserName, ex);
-				return new LockInfo(lockInfo.OidToLock, lockInfo.LockBy, lockInfo.LockInstance, _lockManagerHelper.HostName, lockInfo.LockType, null, false, null, false, false);
+				throw;
 			}
 		}
 
