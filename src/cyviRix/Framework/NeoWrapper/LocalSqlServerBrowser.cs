@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Security;
 using System.ServiceProcess;
 using System.Threading;
 using System.Xml;
@@ -69,7 +70,7 @@ namespace cyviRix.Framework.NeoWrapper
             {
                 document.LoadXml("<sqlserver>" +
                                   "<error>" +
-                                  ErrorMessage.FullErrorMessage(ex) +
+                                  SecurityElement.Escape(ErrorMessage.FullErrorMessage(ex)) +
                                   "</error>" +
                                   "</sqlserver>");
             }
@@ -126,7 +127,10 @@ namespace cyviRix.Framework.NeoWrapper
         {
             get
             {
-                return document.SelectSingleNode("//sqlserver/instance") != null;
+                lock (_lockObject)
+                {
+                    return document.SelectSingleNode("//sqlserver/instance") != null;
+                }
             }
         }
 
@@ -134,12 +138,15 @@ namespace cyviRix.Framework.NeoWrapper
         {
             get
             {
-                var instance = document.SelectSingleNode("//sqlserver/instance") as XmlElement;
-                if (instance == null)
+                lock (_lockObject)
                 {
-                    return null;
+                    var instance = document.SelectSingleNode("//sqlserver/instance") as XmlElement;
+                    if (instance == null)
+                    {
+                        return null;
+                    }
+                    return instance.GetAttribute("name");
                 }
-                return instance.GetAttribute("name");
             }
         }
 
@@ -225,8 +232,8 @@ namespace cyviRix.Framework.NeoWrapper
                                               ex.Message);
                         instance.SetAttribute("status",
                                                  "Stopped");
-                        OnUpdated();
                     }
+                    OnUpdated();
                 } 
             }
         }
