@@ -127,22 +127,31 @@ namespace Framework.Tests
             // a user is validated by the SID of the caller's session: there is none outside a service call
             Assert.Throws<NotAuthenticatedException>(() => new ValidateUserTask().Start(Db));
 
-            // the start runs the audit queue as a background service task; the audit reaches Auditing, which stops at SQL Server
+            // the start runs the audit queue as a background service task; the audit reaches Auditing, which stops at SQL Server,
+            // and the queue goes on with the next item
             var tasks = new ServiceTaskManager();
             Guid id = tasks.StartServerAsyncTask(new ASyncNeoTasks(), new object[0], false, new cyviRix.Framework.Interfaces.IContext[] { Db }, Environment.MachineName);
+            var log = new log4net.Appender.MemoryAppender();
+            var appLogger = (log4net.Repository.Hierarchy.Logger)cyviRix.Framework.Util.Logging.MyAppLogger.Logger;
+            appLogger.AddAppender(log);
             try
             {
                 Assert.True(SpinWait.SpinUntil(() => { tasks.GetStatus(id, out _, out string status, out _); return status == "Waiting for item in queue"; }, 10000));
                 SecurityAudit.WriteAuditEntry(Db, user, "J35 audit", "j35");
-                Assert.True(SpinWait.SpinUntil(() => Record.Exception(() => tasks.IsComplete(id)) != null, 30000));
-                var sql = Assert.IsType<SqlException>(Record.Exception(() => tasks.IsComplete(id)).GetBaseException());
-                Assert.Contains("cyviRix.Framework.Audit.Auditing.SecurityAudit", sql.StackTrace);
+                ASyncNeoTasks.AddItem(typeof(SecurityTests).FullName, nameof(QueuedAfterTheAudit));
+                Assert.True(SpinWait.SpinUntil(() => queuedAfterTheAuditRan, 30000));
+                Assert.False(tasks.IsComplete(id));
+                Assert.Contains(log.GetEvents(), e => e.ExceptionObject?.GetBaseException() is SqlException sql && sql.StackTrace.Contains("cyviRix.Framework.Audit.Auditing.SecurityAudit"));
             }
             finally
             {
+                appLogger.RemoveAppender(log);
                 tasks.Dispose(id);
             }
         }
+
+        static volatile bool queuedAfterTheAuditRan;
+        public static void QueuedAfterTheAudit() => queuedAfterTheAuditRan = true;
 
         [Fact]
         public void Known_user_calls_nest_and_the_outer_one_frees_the_thread_slot_of_the_user()

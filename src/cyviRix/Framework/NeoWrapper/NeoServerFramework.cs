@@ -53,11 +53,19 @@ namespace cyviRix.Framework.NeoWrapper
                         artp = workQueue.Dequeue();
                     }
 
-                    Type myType = global::Framework.Activation.TypeResolver.GetTypeWithPartialName(artp.TypeName, true);
+					try
+					{
+						Type myType = global::Framework.Activation.TypeResolver.GetTypeWithPartialName(artp.TypeName, true);
 
-					status = string.Format("Processing an item in the queue of {0} items via {1}.{2}", workQueue.Count, myType.Name, artp.Method);
+						status = string.Format("Processing an item in the queue of {0} items via {1}.{2}", workQueue.Count, myType.Name, artp.Method);
 
-					VirtualStaticMethodCall.Invoke(myType, artp.Method, artp.Parameters);	// invoke the method call
+						VirtualStaticMethodCall.Invoke(myType, artp.Method, artp.Parameters);	// invoke the method call
+					}
+					catch (Exception ex)
+					{
+						status = string.Format("Error processing an item in the queue: {0}", ex.Message);
+						Logging.LogException("ASyncNeoTasks::ProcessQueue", ex);
+					}
 				}
 			}
 		}
