@@ -223,7 +223,7 @@ namespace cyviRix.Framework.NeoWrapper
                 {
                     sb.Append(",");
                 }
-                if (items[j] == null)
+                if (items[j] == null || items[j] == DBNull.Value)
                 {
                     sb.Append("NULL");
                 }
