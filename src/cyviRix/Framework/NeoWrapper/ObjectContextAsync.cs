@@ -71,28 +71,36 @@ namespace cyviRix.Framework.NeoWrapper
 		protected void GetObjectAsync(object spName)
 		{
 			T results;
-			if (spName is Neo.Core.IFetchSpecification)
+			try
 			{
-				Neo.Core.IFetchSpecification fs = spName as Neo.Core.IFetchSpecification;
-				results = (T)(object)childObjectContext.GetObject(fs, GetObjectsRules.Both);
-			}
-			else
-			{
-				string myspName = spName.ToString();
-				if (parameters == null)
+				if (spName is Neo.Core.IFetchSpecification)
 				{
-					if (pkvalues.Length != 1 || !(pkvalues[0] is Guid))
-					{
-						throw new ApplicationException("You must have only one primary key parameter and it must be a Guid");
-					}
-					results = childObjectContext.FetchObjectGraph<T>(myspName, (Guid)pkvalues[0]);
+					Neo.Core.IFetchSpecification fs = spName as Neo.Core.IFetchSpecification;
+					results = (T)(object)childObjectContext.GetObject(fs, GetObjectsRules.Both);
 				}
 				else
 				{
-					results = childObjectContext.FetchObjectGraph<T>(myspName, parameters);
+					string myspName = spName.ToString();
+					if (parameters == null)
+					{
+						if (pkvalues.Length != 1 || !(pkvalues[0] is Guid))
+						{
+							throw new ApplicationException("You must have only one primary key parameter and it must be a Guid");
+						}
+						results = childObjectContext.FetchObjectGraph<T>(myspName, (Guid)pkvalues[0]);
+					}
+					else
+					{
+						results = childObjectContext.FetchObjectGraph<T>(myspName, parameters);
+					}
 				}
+				WaitForUI(results);
 			}
-			WaitForUI(results);
+			catch (Exception ex)
+			{
+				loadException = ex;
+				WaitForUI(null);
+			}
 		}
 		#endregion
 	}
