@@ -141,6 +141,7 @@ namespace cyviRix.Framework.NeoWrapper
 			else
 			{
 				idleResults = results;
+				timer.SynchronizingObject = (ISynchronizeInvoke)objectLoaded.Target;
 				timer.Start();
 				if (ctlTarget == null || ctlTarget.IsHandleCreated)
 				{
@@ -188,7 +189,7 @@ namespace cyviRix.Framework.NeoWrapper
 		{
 			try
 			{
-				if (childObjectContext.IsDisposed && results != null)
+				if ((childObjectContext == null || childObjectContext.IsDisposed) && results != null)
 				{
 					ObjectContextAsyncBase<T>.logger.Debug("The childObjectContext was disposed, so must be the 2nd event, so ignore");
 					return;
@@ -225,7 +226,7 @@ namespace cyviRix.Framework.NeoWrapper
 				}
 				else
 				{
-					if (!childObjectContext.IsDisposed)
+					if (childObjectContext != null && !childObjectContext.IsDisposed)
 					{
 						childObjectContext.SaveChanges(false, 30);
 					}
@@ -233,7 +234,7 @@ namespace cyviRix.Framework.NeoWrapper
 			}
 			finally
 			{
-				if (!childObjectContext.IsDisposed)
+				if (childObjectContext != null && !childObjectContext.IsDisposed)
 				{
 					childObjectContext.CommunicationExceptionEvent -= new EventHandler<RetryEventArgs>(childObjectContext_CommunicationExceptionEvent);
 					childObjectContext.Dispose();
