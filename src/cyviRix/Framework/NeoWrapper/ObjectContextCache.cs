@@ -101,6 +101,10 @@ namespace cyviRix.Framework.NeoWrapper {
         #endregion
 
         public ObjectContextCache Clone() {
+            Dictionary<FetchSpecificationCompareClass, IEntityObjectList> queriesCopy;
+            lock (this.loadedQueries) {
+                queriesCopy = new Dictionary<FetchSpecificationCompareClass, IEntityObjectList>(this.loadedQueries);
+            }
             lock (this.objectTable) {
                 IDataStore dataStoreClone = (IDataStore)((ICloneable)this.dataStore).Clone();
                 ObjectContextCache cloneObject = new ObjectContextCache(dataStoreClone);
@@ -109,7 +113,7 @@ namespace cyviRix.Framework.NeoWrapper {
                     cloneObject.MergeData(this.dataSet, false, true);
                 }
 
-                cloneObject.loadedQueries = new Dictionary<FetchSpecificationCompareClass, IEntityObjectList>(this.loadedQueries);
+                cloneObject.loadedQueries = queriesCopy;
                 return cloneObject;
             }
         }
