@@ -21,6 +21,11 @@ namespace cyviRix.Framework.NeoWrapper {
         private static void objectContext_Disposed(object sender, EventArgs e) {
             ObjectContext objContext = sender as ObjectContext;
             resourceTracker.DisposeResource(objContext);
+            lock (objectContextCacheLock) {
+                if (ReferenceEquals(objContext, objectContextCache)) {
+                    objectContextCache = null;
+                }
+            }
             objContext.Disposed -= new EventHandler(objectContext_Disposed);
         }
         #endregion
@@ -157,24 +162,26 @@ namespace cyviRix.Framework.NeoWrapper {
             LocalDataStoreSlot slot = Thread.GetNamedDataSlot("PRMServerContext");
             Thread.SetData(slot, server);
 
-            if (StaticObjectContextCache) {
-                if (objectContextCache != null) {
-                    return objectContextCache;
+            lock (objectContextCacheLock) {
+                if (StaticObjectContextCache) {
+                    if (objectContextCache != null) {
+                        return objectContextCache;
+                    }
+                    else {
+                        caller = "StaticObjectContextCache";
+                    }
                 }
-                else {
-                    caller = "StaticObjectContextCache";
+
+                IRemoteFrontEndDbDataStore dataStore = NeoUtil.CreateClientFrontEndDbDataStore(runtimeContext.Server);
+
+                ObjectContextCache ocCache = new ObjectContextCache(dataStore);
+
+                if (StaticObjectContextCache) {
+                    objectContextCache = ocCache;
                 }
+
+                return ObjectContextFactory.TrackObjectContext(ocCache, caller);
             }
-
-            IRemoteFrontEndDbDataStore dataStore = NeoUtil.CreateClientFrontEndDbDataStore(runtimeContext.Server);
-
-            ObjectContextCache ocCache = new ObjectContextCache(dataStore);
-
-            if (StaticObjectContextCache) {
-                objectContextCache = ocCache;
-            }
-
-            return ObjectContextFactory.TrackObjectContext(ocCache, caller);
         }
 
         public static ObjectContext CreateServerObjectContext(string dbServer, string db, string applicationComponent) {
@@ -246,6 +253,7 @@ namespace cyviRix.Framework.NeoWrapper {
 
         private static ResourceTracker<ObjectContext> resourceTracker = new ResourceTracker<ObjectContext>("ObjectContext", true);
         private static ObjectContextCache objectContextCache;    //!! This must never be used if there can be more than one db connection at any one time (e.g. web server host)
+        private static readonly object objectContextCacheLock = new object();
 
         public static ResourceTracker<ObjectContext> ResourceTracker {
             get {
