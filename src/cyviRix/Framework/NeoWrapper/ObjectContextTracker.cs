@@ -34,6 +34,10 @@ namespace cyviRix.Framework.NeoWrapper
                         activeContexts.Remove(pair.Key);
                     }
                 }
+                if (activeContexts.Count == 0)
+                {
+                    return;
+                }
                 ObjectContextTrackerException exception = new ObjectContextTrackerException(activeContexts);
                 Logging.LogMessage(Logger, "ObjectContextTracker:Dispose Found Leak - " + exception.Message);
                 exception = null;
