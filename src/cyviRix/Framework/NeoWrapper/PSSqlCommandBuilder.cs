@@ -10,6 +10,7 @@ using Neo.SqlClient;
 using System.Linq;
 using cyviRix.Framework.Util;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 using cyviRix.Framework;
 using cyviRix.Framework.Exceptions;
@@ -256,7 +257,9 @@ namespace cyviRix.Framework.NeoWrapper
                     else if (parm is System.Guid)
                         fVal = "'" + parm.ToString() + "'";
                     else if (parm is System.DateTime || parm is NeoDate || parm is DateTime?)
-                        fVal = "'" + parm.ToString() + "'";
+                        fVal = "'" + (parm is System.DateTime
+                            ? ((System.DateTime)parm).ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture)
+                            : Convert.ToString(parm, CultureInfo.InvariantCulture)) + "'";
                     else if (parm is string || parm is String)
                     {
                         fVal = (String)parm;
