@@ -51,7 +51,7 @@ namespace cyviRix.Framework.NeoWrapper
             {
                 IDataParameter dparm = dataParameters[i];
                 info.AddValue("N" + i, dparm.ParameterName);
-                info.AddValue("T" + i, dparm.Value.GetType());
+                info.AddValue("T" + i, dparm.Value == null ? typeof(object) : dparm.Value.GetType());
                 info.AddValue("V" + i, dparm.Value);
                 info.AddValue("D" + i, dparm.Direction);
             }
