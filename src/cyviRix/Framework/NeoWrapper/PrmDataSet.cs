@@ -28,7 +28,7 @@ namespace cyviRix.Framework.NeoWrapper {
 		private void Init(string caller) {
 
 			if (String.IsNullOrEmpty(caller)) {
-				StackFrame sf = new StackFrame(1);
+				StackFrame sf = new StackFrame(2);
 				caller = sf.GetMethod().Name;
 				if (caller == ".ctor") {
 					caller = sf.GetMethod().DeclaringType.Name;
