@@ -318,7 +318,7 @@ namespace cyviRix.Framework.NeoWrapper {
 			dt.Columns.Add(dc);
 			dc = new DataColumn("BaseColumnName", typeof(String));
 			dt.Columns.Add(dc);
-			dc = new DataColumn("BaeSchemaName", typeof(String));
+			dc = new DataColumn("BaseSchemaName", typeof(String));
 			dt.Columns.Add(dc);
 			dc = new DataColumn("BaseTableName", typeof(String));
 			dt.Columns.Add(dc);
@@ -489,7 +489,7 @@ namespace cyviRix.Framework.NeoWrapper {
 								if (dc.DataType == typeof(String)) {
 									dc.MaxLength = eMap.GetPropertyMaxSize(columnName);
 								}
-								dc.AllowDBNull = eMap.IsRequired(columnName);
+								dc.AllowDBNull = !eMap.IsRequired(columnName);
 								dataColumns[ct] = dc;
 							}
 						}
