@@ -334,7 +334,7 @@ namespace cyviRix.Framework.NeoWrapper
         {
             if (pdss.UseBusinessObjects && readingTableName)
             {
-                values[0] = pdts.TableName;
+                values[0] = itemArray[0];
                 return 1;
             }
 
@@ -343,7 +343,7 @@ namespace cyviRix.Framework.NeoWrapper
                 values[i] = itemArray[i];
             }
 
-            return values.Length;
+            return Math.Min(values.Length, itemArray.Length);
         }
 
         public bool IsDBNull(int i)
