@@ -30,7 +30,7 @@ namespace cyviRix.Framework.NeoWrapper
         public static XmlDocument GetReplicationRuleConfig(IDBContext context = null,
             bool reload = false)
         {
-            if (replicationRuleConfig == null ||
+            if (reload || replicationRuleConfig == null ||
                 (context != null && !checkedDatabaseForReplicationRuleConfig))
             {
                 LoadOverrideConfig(context, out replicationRuleConfig);
