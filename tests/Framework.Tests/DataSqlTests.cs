@@ -143,6 +143,10 @@ namespace Framework.Tests
                 "ORDER BY\tt1.[LastName] DESC"), sql);
             Assert.Equal(new object[] { "Smith", 30 }, gen.Parameters.Select(p => p.Value).ToArray());
             Assert.Equal(new[] { SqlDbType.NVarChar, SqlDbType.Int }, gen.Parameters.Select(p => ((System.Data.SqlClient.SqlParameter)p).SqlDbType).ToArray());
+
+            var withOption = PatientSpec();
+            withOption.Option = "RECOMPILE";
+            Assert.EndsWith(Lines("ORDER BY\tt1.[LastName] DESC", "OPTION(RECOMPILE)"), Generator().GenerateSelect(withOption));
         }
 
         [Fact]

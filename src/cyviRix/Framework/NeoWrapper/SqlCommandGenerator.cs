@@ -151,11 +151,11 @@ namespace cyviRix.Framework.NeoWrapper {
 				command.AppendLine();
 			}
 
+			WriteSortOrderings(emap, tableAliases, sorts);
+
 			if (!String.IsNullOrEmpty(option)) {
 				command.AppendFormat("OPTION({0})", option).AppendLine();
 			}
-			
-			WriteSortOrderings(emap, tableAliases, sorts);
 		}
 
 		protected void WriteCountQuery(int limit, bool distinct, string[] columns, IEntityMap emap, object[] eMapArgs,
@@ -347,7 +347,7 @@ namespace cyviRix.Framework.NeoWrapper {
 					} else if (o is Guid) {
 						s = "'" + s + "'";
 					} else if (o is DateTime || o is DateTime?) {
-						s = "'" + s + "'";
+						s = "'" + ((DateTime)o).ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + "'";
 					} else if (o is NeoDate) {
 						s = "'" + o.ToString() + "'";
 					} else if (o is string || o is string) {
