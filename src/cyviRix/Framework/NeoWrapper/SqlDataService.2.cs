@@ -328,17 +328,22 @@ namespace cyviRix.Framework.NeoWrapper
 		{
 			this.connection = this.implFactory.CreateConnection(this.connectionString);
 			
-			EnsureOpen();
-			ValidateLock(ds);
-			VerifyRowUnchanged(ds);
-			
-			SyncRowData returnValue = base.SaveChanges(ds, dataStoreCommands, deletedOids, timeout, true);
-			
-			UpdateRowChanges(ds, returnValue);
-			
-			this.Close();
-			
-			return returnValue;
+			try
+			{
+				EnsureOpen();
+				ValidateLock(ds);
+				VerifyRowUnchanged(ds);
+				
+				SyncRowData returnValue = base.SaveChanges(ds, dataStoreCommands, deletedOids, timeout, true);
+				
+				UpdateRowChanges(ds, returnValue);
+				
+				return returnValue;
+			}
+			finally
+			{
+				this.Close();
+			}
 		}
 		
 		public override List<DataTable> GetOrderedTableList(DataTableCollection dtc)
@@ -481,7 +486,8 @@ namespace cyviRix.Framework.NeoWrapper
 									}
 								}
 
-								DateTime lastModifiedDate = reader.GetDateTime(0);
+								DateTime lastModifiedDate = reader.IsDBNull(0) ? DateTime.MinValue : reader.GetDateTime(0);
+								DateTime lastModifiedDateMem = dr["LastModifiedDate"] == DBNull.Value || dr["LastModifiedDate"] == null ? DateTime.MinValue : (DateTime)dr["LastModifiedDate"];
 								Guid lastModifiedBy = reader.IsDBNull(1) ? Guid.Empty : reader.GetGuid(1);
 								Guid lastModifiedByMem = dr["LastModifiedByUid"] == DBNull.Value || dr["LastModifiedByUid"] == null ? Guid.Empty : (Guid)dr["LastModifiedByUid"]; 
 								
@@ -493,7 +499,7 @@ namespace cyviRix.Framework.NeoWrapper
 									DbDataStore.traceDataStore.TraceInformation(diffOutput);
 								}
 								
-								if (Math.Abs(lastModifiedDate.Subtract((DateTime)dr["LastModifiedDate"]).TotalMilliseconds) > 1000
+								if (Math.Abs(lastModifiedDate.Subtract(lastModifiedDateMem).TotalMilliseconds) > 1000
 								    && lastModifiedByMem != lastModifiedBy)
 								{
 									throw new SaveException("The item was locked by a different user than the one trying to save it:"
