@@ -137,7 +137,7 @@ namespace cyviRix.Framework.NeoWrapper
 					retval += await store.ExecuteNonQueryAsync(dsc);
 				}
 
-				return new Tuple<int, int>(retval, -1);
+				return new Tuple<int, int>(retval, tm.Duration);
 			}
 		}
 
@@ -419,7 +419,7 @@ namespace cyviRix.Framework.NeoWrapper
 			int timeout = -1
 		)
 		{
-			var prmDataSetSerializer = await FetchStoredProcedureAsync(useBusinessObjects, storedProcedure, args, ctx, -1);
+			var prmDataSetSerializer = await FetchStoredProcedureAsync(useBusinessObjects, storedProcedure, args, ctx, timeout);
 			using (prmDataSetSerializer)
 			{
 				return new PrmDataStream(prmDataSetSerializer);
@@ -541,7 +541,7 @@ namespace cyviRix.Framework.NeoWrapper
 							} // try
 							catch (Exception ex)
 							{
-								if (retryCnt < MaxRetryCnt && RetryableSqlExceptionMapper.IsRetryableException(ex))
+								if (!ctx.DisableRetry && retryCnt < MaxRetryCnt && RetryableSqlExceptionMapper.IsRetryableException(ex))
 								{
 									if (firstException == null)
 										firstException = ex;
@@ -1041,7 +1041,7 @@ namespace cyviRix.Framework.NeoWrapper
 			int timeout = -1
 		)
 		{
-			using (IPrmDataSetSerializer dataset = FetchStoredProcedure(useBusinessObjects, storedProcedure, args, ctx))
+			using (IPrmDataSetSerializer dataset = FetchStoredProcedure(useBusinessObjects, storedProcedure, args, ctx, timeout))
 			{
 				return new PrmDataStream(dataset);
 			}
@@ -1613,6 +1613,10 @@ namespace cyviRix.Framework.NeoWrapper
 												  null,
 												  timeout,
 												  true);
+								}
+								catch (DataStoreSaveException ex)
+								{
+									throw new DataStoreSaveException(ex.Message, ex.Errors, dsseException);
 								}
 								catch (Exception ex)
 								{
