@@ -234,7 +234,7 @@ namespace cyviRix.Framework.RTF
                 return s;
 
             int pensStart = s.IndexOf("{\\pict\\wmetafile8", ink);
-            int pensEnd = s.IndexOf("}", pensStart);
+            int pensEnd = pensStart == -1 ? s.Length : s.IndexOf("}", pensStart);
 
             // Keeps the text before \v and resumes at the closing brace of the first picture after
             // the marker.
@@ -289,7 +289,7 @@ namespace cyviRix.Framework.RTF
                         break;
                 }
                 int pensStart = strRtf.IndexOf("{\\pict\\wmetafile8", ink);
-                int pensEnd = strRtf.IndexOf("}", pensStart);
+                int pensEnd = pensStart == -1 ? strRtf.Length : strRtf.IndexOf("}", pensStart);
 
                 strText = strRtf.Substring(0, pos);
                 strText += strRtf.Substring(pensEnd, strRtf.Length - pensEnd);
