@@ -30,8 +30,8 @@ namespace cyviRix.Framework.RTF
             RtfToken token = new RtfToken();
 
             car = rtf.Read();
-            // These characters are dropped only before a token starts; parseText keeps them inside
-            // a text run.
+            // These characters are dropped before a token starts; inside a text run parseText drops
+            // only the line breaks.
             while (car == '\r' || car == '\n' || car == '\t' || car == '\0')
             {
                 car = rtf.Read();
@@ -140,7 +140,8 @@ namespace cyviRix.Framework.RTF
             while (cars != '\\' && cars != '}' && cars != '{' && cars != EOF)
             {
                 rtf.Read();
-                sbuilder += ((char)cars).ToString();
+                if (cars != '\r' && cars != '\n')
+                    sbuilder += ((char)cars).ToString();
                 cars = rtf.Peek();
             }
             token.key = sbuilder;
