@@ -56,6 +56,7 @@ namespace cyviRix.Framework.RTF
             // as an exception from StreamReader instead.
             int      err;
             err       = 0;
+            if (rtf != null) rtf.Close();
             rtf       = new StreamReader(path);
             lex       = new RtfLex((StreamReader)rtf);
             return err;
@@ -70,6 +71,7 @@ namespace cyviRix.Framework.RTF
         {
             int err;
             err       = 0;
+            if (rtf != null) rtf.Close();
             rtf       = new StringReader(text);
             lex       = new RtfLex((StringReader)rtf);
             return err;
@@ -124,6 +126,7 @@ namespace cyviRix.Framework.RTF
                 }
             }
             reader.EndRtfDocument();
+            rtf.Close();
             return err;
         }
     }
