@@ -160,7 +160,7 @@ namespace cyviRix.Framework.Reporting
       foreach (var step in _steps)
       {
         var workflowLog = step as WorkflowLog;
-        sb.Append("<tr><td></td><td>" + (workflowLog != null ? workflowLog.ToHTML() : step.Text) + "</td></tr>");
+        sb.Append("<tr><td></td><td>" + (workflowLog != null ? workflowLog.toHTML() : step.Text) + "</td></tr>");
       }
       sb.Append("<tr><td>Ending:</td><td>" + Text + "</td></tr>");
       sb.Append("</table>");
