@@ -24,6 +24,7 @@ namespace cyviRix.Framework.Security {
 			}
 			else {
 				//There is an authentication challenge waiting.
+				SecurityManager.SessionSetData("authenticationChallenge", null);
 				string authToken;
 				if (GetAuthToken(userCred, out authToken)) { 
 					//We have successfully retrieved the authentication token from a trusted source.
