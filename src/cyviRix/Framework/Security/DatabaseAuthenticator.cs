@@ -57,9 +57,9 @@ namespace cyviRix.Framework.Security {
         protected static void loginAssistanceRequestFailed(ObjectContext occ, string sUsername, string sHostName, string sHostIPAddress) {
             string auditXML = "<Audit>";
             auditXML = auditXML + "<Date>[" + System.DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt") + "]</Date>";
-            auditXML = auditXML + "<UserName>[" + sUsername + "]</UserName>";
-            auditXML = auditXML + "<HostName>[" + sHostName + "]</HostName>";
-            auditXML = auditXML + "<HostIPAddress>[" + sHostIPAddress + "]</HostIPAddress>";
+            auditXML = auditXML + "<UserName>[" + HttpUtility.HtmlEncode(sUsername) + "]</UserName>";
+            auditXML = auditXML + "<HostName>[" + HttpUtility.HtmlEncode(sHostName) + "]</HostName>";
+            auditXML = auditXML + "<HostIPAddress>[" + HttpUtility.HtmlEncode(sHostIPAddress) + "]</HostIPAddress>";
             auditXML = auditXML + "<Description>Password reset failed for a Patient Portal user.  UserName was not found by AuthenticateWebUser.</Description>";
             auditXML = auditXML + "</Audit>";
 
@@ -79,10 +79,10 @@ namespace cyviRix.Framework.Security {
         protected static void anonymousLoginRequestGranted(ObjectContext occ, string sUsername, string sPassword, string sHostName, string sHostIPAddress) {
             string auditXML = "<Audit>";
             auditXML = auditXML + "<Date>[" + System.DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt") + "]</Date>";
-            auditXML = auditXML + "<UserName>[" + sUsername + "]</UserName>";
+            auditXML = auditXML + "<UserName>[" + HttpUtility.HtmlEncode(sUsername) + "]</UserName>";
             auditXML = auditXML + "<PassWord>[" + (string.IsNullOrEmpty(sPassword) ? string.Empty : "********") + "]</PassWord>";
-            auditXML = auditXML + "<HostName>[" + sHostName + "]</HostName>";
-            auditXML = auditXML + "<HostIPAddress>[" + sHostIPAddress + "]</HostIPAddress>";
+            auditXML = auditXML + "<HostName>[" + HttpUtility.HtmlEncode(sHostName) + "]</HostName>";
+            auditXML = auditXML + "<HostIPAddress>[" + HttpUtility.HtmlEncode(sHostIPAddress) + "]</HostIPAddress>";
             auditXML = auditXML + "<Description>Anonymous Patient Portal login request granted.</Description>";
             auditXML = auditXML + "</Audit>";
 
