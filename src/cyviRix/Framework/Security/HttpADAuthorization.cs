@@ -100,15 +100,23 @@ namespace cyviRix.Framework.Security {
 			if (gp == null)
 				return false;
 
-			PrincipalSearchResult<Principal> groupMembers = gp.GetMembers(true);
-
-			var item = groupMembers.Where(u => u.Sid == up.Sid).FirstOrDefault();
-			if (item != null) {
-				trace.TraceInformation(gp.Name + " Group validated for " + up.Name);
-				return true;
+			using (PrincipalSearchResult<Principal> groupMembers = gp.GetMembers(true)) {
+				Principal item = null;
+				foreach (Principal u in groupMembers) {
+					using (u) {
+						if (u.Sid == up.Sid) {
+							item = u;
+							break;
+						}
+					}
+				}
+				if (item != null) {
+					trace.TraceInformation(gp.Name + " Group validated for " + up.Name);
+					return true;
+				}
+				else
+					return false;
 			}
-			else
-				return false;
 		}
 
 	}
