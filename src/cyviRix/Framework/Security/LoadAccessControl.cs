@@ -90,11 +90,9 @@ namespace cyviRix.Framework.Security
 
 
 
-                        using (PrmDataSetSerializer ser = new PrmDataSetSerializer(objectContext, false))
-                        {
-                            ser.UseBusinessObjects = true;
-                            return ser;
-                        }
+                        PrmDataSetSerializer ser = new PrmDataSetSerializer(objectContext, false);
+                        ser.UseBusinessObjects = true;
+                        return ser;
                     }
                 }   
             }        
