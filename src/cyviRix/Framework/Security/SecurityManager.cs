@@ -287,7 +287,7 @@ namespace cyviRix.Framework.Security
             }
            if (OperationContext.Current != null && OperationContext.Current.IncomingMessageHeaders != null)
            {
-               string remoteSessionId = OperationContext.Current.IncomingMessageHeaders.GetHeader<string>("CustomSessionId", "");
+               string remoteSessionId = GetRemoteSessionId();
                if (!string.IsNullOrEmpty(remoteSessionId) && GetSessionState(remoteSessionId) == null)
                {
                    if (OperationContext.Current.IncomingMessageHeaders.FindHeader("PRM_SID", "" ) >= 0 &&
@@ -295,9 +295,14 @@ namespace cyviRix.Framework.Security
                    {
                        string clientUserSID = OperationContext.Current.IncomingMessageHeaders.GetHeader<string>("PRM_SID", "");
                        string clientUserName = OperationContext.Current.IncomingMessageHeaders.GetHeader<string>("PRM_UserName", "");
-                       SessionSetData(remoteSessionId, "UserSID", clientUserSID);
-                       SessionSetData(remoteSessionId, "UserName", clientUserName);
-                       SessionSetData(remoteSessionId, "IP", CallingClientIPAddress);
+                       WindowsIdentity callerIdentity = ServiceSecurityContext.Current != null ? ServiceSecurityContext.Current.WindowsIdentity : null;
+                       if (callerIdentity != null && callerIdentity.User != null &&
+                           string.Equals(callerIdentity.User.Value, clientUserSID, StringComparison.OrdinalIgnoreCase))
+                       {
+                           SessionSetData(remoteSessionId, "UserSID", clientUserSID);
+                           SessionSetData(remoteSessionId, "UserName", clientUserName);
+                           SessionSetData(remoteSessionId, "IP", CallingClientIPAddress);
+                       }
                    }
                }
            }
