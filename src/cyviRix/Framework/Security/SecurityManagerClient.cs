@@ -176,7 +176,10 @@ namespace cyviRix.Framework.Security
 		{
 			using (WCFClientChannel<ISecurityManager> proxy = WCFConnectionCache.GetClient<ISecurityManager>(server.GetURI))
 			{
-				return proxy.Call.SetUserPRMLocalData(server.PrmDatabase, System.Security.Principal.WindowsIdentity.GetCurrent().User.ToString(), System.Security.Principal.WindowsIdentity.GetCurrent().Name);
+				using (System.Security.Principal.WindowsIdentity identity = System.Security.Principal.WindowsIdentity.GetCurrent())
+				{
+					return proxy.Call.SetUserPRMLocalData(server.PrmDatabase, identity.User.ToString(), identity.Name);
+				}
 			}
 		}
 
