@@ -56,10 +56,12 @@ namespace cyviRix.Framework.Security {
 		}
 
 		public void SetSessionData(string id, SessionData sd) {
-			if (sessions.ContainsKey(id))
-				sessions[id] = sd;
-			else
-				sessions.Add(id, sd);
+			lock (sessions) {
+				if (sessions.ContainsKey(id))
+					sessions[id] = sd;
+				else
+					sessions.Add(id, sd);
+			}
 		}
 
 		public void RemoveSessionData(string id) {
