@@ -32,11 +32,9 @@ namespace cyviRix.Framework.Security
 						SecurityManager.SessionSetData("UserPRMUid", KnownUser.FirstUser);
 					}
 
-					using (var prmDataSetSerializer = new PrmDataSetSerializer(oc, false))
-					{
-						prmDataSetSerializer.UseBusinessObjects = true;
-						return prmDataSetSerializer;
-					}
+					var prmDataSetSerializer = new PrmDataSetSerializer(oc, false);
+					prmDataSetSerializer.UseBusinessObjects = true;
+					return prmDataSetSerializer;
 				}
 			}
 		}
