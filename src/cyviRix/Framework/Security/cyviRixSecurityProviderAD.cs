@@ -46,6 +46,7 @@ namespace cyviRix.Framework.Security
 			bool logonSuccess = false;
 			bool isTryLogonUser = false;
 			string sLogonReport = "";
+			WindowsIdentity wiCreated = null;
 			try
 			{ 
 				sLogonReport = "Logon start - get wi2. ";
@@ -62,7 +63,7 @@ namespace cyviRix.Framework.Security
 						if (pc.ValidateCredentials(userCred.UserName, userCred.Password, System.DirectoryServices.AccountManagement.ContextOptions.Negotiate))
 						{
 							sLogonReport += "ValidateCredentials for user:" + userCred.UserName + ". ";
-							wi2 = new WindowsIdentity(userCred.UserName + "@" + userCred.Domain);
+							wi2 = wiCreated = new WindowsIdentity(userCred.UserName + "@" + userCred.Domain);
 						}
 					}
 				}
@@ -83,6 +84,9 @@ namespace cyviRix.Framework.Security
 					{
 						using (var up = System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(pc, userCred.UserName))
 						{
+							if (up == null)
+								throw new cyviRix.Framework.Exceptions.DeveloperException("The User Prinicipal could not be created");
+
 							using (var deUser = up.GetUnderlyingObject() as DirectoryEntry)
 							{
 								if (deUser == null)
@@ -124,6 +128,10 @@ namespace cyviRix.Framework.Security
 				if (userCred.ForceChangePassword)
 					throw;
 			}
+			finally
+			{
+				wiCreated?.Dispose();
+			}
 
 
 			// Fallback logon test
@@ -143,7 +151,7 @@ namespace cyviRix.Framework.Security
 					{
 						sLogonReport += $"LogonUser success! ";
 
-						WindowsIdentity wiLogonUser = new WindowsIdentity(userToken);
+						using (WindowsIdentity wiLogonUser = new WindowsIdentity(userToken))
 						if (wiLogonUser != null)
 						{
 							sLogonReport += $"WILogonUser is NOT null. ";
@@ -281,11 +289,11 @@ namespace cyviRix.Framework.Security
 						}
 						if (!string.IsNullOrEmpty(searchParms.Email))
 						{
-							filter.AppendFormat("(sAMAccountName={0}*)", EscapeLdapFilterValue(searchParms.Email));
+							filter.AppendFormat("(mail={0}*)", EscapeLdapFilterValue(searchParms.Email));
 						}
 						if (!string.IsNullOrEmpty(searchParms.Guid))
 						{
-							filter.AppendFormat("(objectGUID={0})", EscapeLdapFilterValue(searchParms.Guid.ToString()));
+							filter.AppendFormat("(objectGUID={0})", string.Concat(Array.ConvertAll(new System.Guid(searchParms.Guid).ToByteArray(), b => "\\" + b.ToString("x2"))));
 						}
 						if (!string.IsNullOrEmpty(searchParms.SID))
 						{
@@ -429,7 +437,7 @@ namespace cyviRix.Framework.Security
 					domain = Environment.UserDomainName;
 				}
 
-				path += Environment.UserDomainName;
+				path += domain;
 			}
 			else
 			{
