@@ -101,7 +101,7 @@ namespace cyviRix.Framework.Security
 							}
 						}
 						#pragma warning disable 168
-						catch (Exception ex)
+						catch (System.Runtime.InteropServices.COMException ex)
 						#pragma warning restore 168
 						{
 							//not found...
@@ -110,6 +110,7 @@ namespace cyviRix.Framework.Security
 
 					// try soft lookup
 					foreach (DirectoryEntry entryUser in entryDir.Children)
+					using (entryUser)
 					{
 						string schemaClassName = entryUser.SchemaClassName;
 
