@@ -103,6 +103,10 @@ namespace cyviRix.Framework.Service
             {
                 task = GetTask(taskID) as AsyncTask;
             }
+            if (task == null)
+            {
+                throw new ObjectDisposedException(taskID.ToString());
+            }
             if (!task.IsCompleted)
             {
                 percentComplete = task.Instance.StatusPercentComplete;
