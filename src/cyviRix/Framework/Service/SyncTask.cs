@@ -29,6 +29,10 @@ namespace cyviRix.Framework.Service
             dbContext = new DBContext(connectionString);
             int machineStart = dbContext.ConnectString.IndexOf("Workstation ID=") + 15;
             int machineEnd = dbContext.ConnectString.IndexOf(";", machineStart);
+            if (machineEnd < 0)
+            {
+                machineEnd = dbContext.ConnectString.Length;
+            }
             if (machineStart >= 15 && machineEnd > 0)
             {
                 machineName = dbContext.ConnectString.Substring(machineStart, machineEnd - machineStart);
