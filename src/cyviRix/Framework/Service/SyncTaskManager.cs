@@ -139,7 +139,13 @@ namespace cyviRix.Framework.Service
             if (results is PrmDataSetSerializer)
                 return results as IPrmDataSetSerializer;
             else if (results is ObjectContext)
-                return new PrmDataSetSerializer(results as ObjectContext, false);
+            {
+                // Make sure the object context is disposed
+                using (ObjectContext objectContext = results as ObjectContext)
+                {
+                    return new PrmDataSetSerializer(objectContext, false);
+                }
+            }
             else if (results is System.Data.DataSet)
                 return new PrmDataSetSerializer(results as System.Data.DataSet);
             return null;
@@ -347,6 +353,8 @@ namespace cyviRix.Framework.Service
         [STAOperationBehavior()]
         string ISyncTaskManager.LoadSpreadXml(string typeName, string machineName)
         {
+            SecurityManager.VerifyAuthenticated();
+
             Type type = TypeResolver.GetTypeWithPartialName(typeName, true);
             SyncTask task = new SyncTask(type, null, machineName);
             AddTask(task);
