@@ -46,12 +46,12 @@ namespace cyviRix.Framework.Service
         {
             this.dbContext = dbContext;
 
-            if (this.machineName == null)
+            if (dbContext is IDataStoreContext)
             {
                 IDataStoreContext dsc = dbContext as IDataStoreContext;
                 if (dsc != null)
                 {
-                    this.machineName = dsc.ClientMachineName;
+                    this.machineName = dsc.ClientMachineName ?? this.machineName;
                 }
             }
         }
