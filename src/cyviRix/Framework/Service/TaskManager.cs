@@ -213,7 +213,7 @@ namespace cyviRix.Framework.Service {
                 properties.Add("MaxCompletionPortThreads", maxC.ToString());
                 properties.Add("Private Memory Size", myProcess.PrivateMemorySize64.ToString("###,###,##0"));
                 properties.Add("Virtual Memory Size", myProcess.VirtualMemorySize64.ToString("###,###,##0"));
-                properties.Add("ProcessAffinity", myProcess.ProcessorAffinity.ToInt32().ToString());
+                properties.Add("ProcessAffinity", myProcess.ProcessorAffinity.ToInt64().ToString());
 
                 global::Framework.Activation.ServiceActivation.GetServerDataStats(ref properties);
 
