@@ -6,8 +6,8 @@ namespace cyviRix.Framework.Util
     public class CodeParser
     {
         private string _codes = "";
-        private string[] individualCodes;
-        private string[] rangeCodes;
+        private string[] individualCodes = new string[0];
+        private string[] rangeCodes = new string[0];
 
         public CodeParser()
         {
