@@ -56,7 +56,7 @@ namespace Framework.Tests
             using (var shrunk = new Bitmap(new MemoryStream(jpeg)))
             {
                 Assert.True(ImageFormat.Jpeg.Equals(shrunk.RawFormat));
-                Assert.Equal(844, shrunk.Width);
+                Assert.Equal(new Size(841, 1098), shrunk.Size); // within 844 x 1098
                 var pixel = shrunk.GetPixel(10, 10);
                 Assert.True(Math.Abs(pixel.R - pixel.G) < 8 && Math.Abs(pixel.G - pixel.B) < 8); // made grey
             }

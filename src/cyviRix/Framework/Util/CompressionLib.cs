@@ -277,12 +277,12 @@ namespace cyviRix.Framework.Util {
                     // image and we can shrink at most the longer side (11/1098)
                     double ratioMax = maxWidth / maxHeight;
                     double ratioReal = map.Width / (double)map.Height;
-                    if (ratioMax > ratioReal && map.Width > maxWidth) {
+                    if (ratioMax <= ratioReal && map.Width > maxWidth) {
                         resizedWidth = maxWidth;
                         resizedHeight = maxWidth / ratioReal;
                         updatedHeight = true;
                     }
-                    else if (ratioMax <= ratioReal && map.Height > maxHeight) {
+                    else if (ratioMax > ratioReal && map.Height > maxHeight) {
                         resizedHeight = maxHeight;
                         resizedWidth = maxHeight * ratioReal;
                         updatedHeight = true;
@@ -291,13 +291,12 @@ namespace cyviRix.Framework.Util {
                     if (updatedHeight) {
                         int newWidth = Convert.ToInt32(resizedWidth);
                         int newHeight = Convert.ToInt32(resizedHeight);
-                        resized = new Bitmap(newWidth, newHeight);
                         resized = ResizeImage(map, newWidth, newHeight);
                     }
                     else {
-                        resized = new Bitmap(map.Width, map.Height);
                         resized = ResizeImage(map, map.Width, map.Height);
                     }
+                    map.Dispose();
                     for (int width = 0; width < resized.Width; width++) {
                         for (int height = 0; height < resized.Height; height++) {
                             Color pix = resized.GetPixel(width, height);
@@ -306,6 +305,7 @@ namespace cyviRix.Framework.Util {
                         }
                     }
                     resized.Save(os, ImageFormat.Jpeg);
+                    resized.Dispose();
                     outBytes = os.ToArray();
                 }
             }
