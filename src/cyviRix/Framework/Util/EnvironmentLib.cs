@@ -247,7 +247,7 @@ namespace cyviRix.Framework.Util
                 if (showPath)
                 {
                     msg.AppendLine("    --  ");
-                    msg.Append(assembly.GetName().CodeBase.ToString());
+                    msg.Append(assembly.GetName().CodeBase);
                 }
                 if (!s_assemblies.ContainsKey(assembly.GetName().Name))
                 {
