@@ -56,6 +56,7 @@ namespace cyviRix.Framework.Util
                         // to cyviRix.JobEngine.Jobs.JobBase. So we getting the real caller stuff.
                         var st = new StackTrace();
                         caller = st.GetFrame(3).GetMethod();
+                        fullClassName = caller.DeclaringType?.FullName ?? fullClassName;
                     }
 
                     string callerName = fullClassName + "." + caller.Name;
@@ -166,23 +167,30 @@ namespace cyviRix.Framework.Util
                 return logger;
             }
 
-            logger = LogManager.GetLogger(name);
-            bool useRootLoggerAppender = true;
-            foreach (IAppender appender in ((Logger)logger.Logger).Appenders) {
-                if (appender is RollingFileAppender) {
-                    useRootLoggerAppender = false;
-                    _logFolder = Path.GetDirectoryName(((RollingFileAppender)appender).File) + Path.DirectorySeparatorChar;
+            lock (loggers) {
+                logger = (ILog)loggers[name];
+                if (logger != null)
+                {
+                    return logger;
                 }
+                logger = LogManager.GetLogger(name);
+                bool useRootLoggerAppender = true;
+                foreach (IAppender appender in ((Logger)logger.Logger).Appenders) {
+                    if (appender is RollingFileAppender) {
+                        useRootLoggerAppender = false;
+                        _logFolder = Path.GetDirectoryName(((RollingFileAppender)appender).File) + Path.DirectorySeparatorChar;
+                    }
+                }
+                if (useRootLoggerAppender)
+                {
+                    RollingFileAppender rollingLogAppender = CreateRollingFileAppender(name);
+                    ((Logger)logger.Logger).AddAppender(rollingLogAppender);
+                }
+                ((Logger)logger.Logger).Additivity = false;
+                // Add to loggers
+                loggers[name] = logger;
+                return logger;
             }
-            if (useRootLoggerAppender)
-            {
-                RollingFileAppender rollingLogAppender = CreateRollingFileAppender(name);
-                ((Logger)logger.Logger).AddAppender(rollingLogAppender);
-            }
-            ((Logger)logger.Logger).Additivity = false;
-            // Add to loggers
-            loggers[name] = logger;
-            return logger;
         }
 
         public static void LogMessage(ILog logger, String msg, Exception exception = null) {
@@ -244,7 +252,7 @@ namespace cyviRix.Framework.Util
         }
 
         public static string ApplicationName {
-            get { return EnvironmentLib.ApplicationName(); }
+            get { return AppName ?? EnvironmentLib.ApplicationName(); }
             set { AppName = value; }
         }
 
@@ -275,7 +283,7 @@ namespace cyviRix.Framework.Util
         }
 
         public static void ChangeAppLogLevel(log4net.Core.Level level) {
-            ((Logger)appLogger.Logger).Level = level;
+            ((Logger)MyAppLogger.Logger).Level = level;
             ((Hierarchy)LogManager.GetRepository()).Root.Level = log4net.Core.Level.Debug;
         }
 
