@@ -1,9 +1,16 @@
 using System;
 using System.Collections;
+using System.Runtime.Serialization;
 
 namespace cyviRix.Framework.Util {
 	[Serializable()]
 	public class NameValues:Hashtable{
+		public NameValues() {
+		}
+
+		protected NameValues(SerializationInfo info, StreamingContext context):base(info,context) {
+		}
+
 		public void Add(NameValue pair) {
 			base.Add(pair.Name,pair.Value);
 		}
