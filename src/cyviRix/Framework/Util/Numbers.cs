@@ -60,6 +60,9 @@ namespace cyviRix.Framework.Util {
             catch (FormatException) {
                 return true;
             }
+            catch (OverflowException) {
+                return false;
+            }
             return false;
         }
 
