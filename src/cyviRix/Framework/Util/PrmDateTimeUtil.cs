@@ -26,6 +26,8 @@ namespace cyviRix.Framework.Util
             int age = GetAge(birthDate, deathDate, out units);
             if (units == AgeUnits.Year)
                 return age;
+            if (units == AgeUnits.Month)
+                return age / 12;
             return 0;
         }
 
