@@ -87,7 +87,8 @@ namespace cyviRix.Framework.Util
                 }
             }
 
-            resourceStream = thisAssembly.GetManifestResourceStream(resourceName);
+            if (resourceStream == null)
+                resourceStream = thisAssembly.GetManifestResourceStream(resourceName);
 			if (resourceStream == null)
 			{
                 throw new ApplicationException("The embedded resource called " + resourceName + " could not be loaded.");
@@ -105,16 +106,16 @@ namespace cyviRix.Framework.Util
         {
             // compound key, just in case the same resource file is in multiple assemblies
             string compoundKey = resourceName + ", " + assemblyName;
-            if (images.ContainsKey(compoundKey))
+            lock (lockObject)
             {
-                lock (lockObject)
+                if (images.ContainsKey(compoundKey))
                 {
                     return images[compoundKey];
                 }
             }
 
             // Get the embedded image first
-            Stream normalStream = GetEmbeddedResource(resourceName, assemblyName);
+            using (Stream normalStream = GetEmbeddedResource(resourceName, assemblyName))
 
             // In the case of png's, if they have transparency (the replace color is transparent), we need
             // to bring back the color into the image otherwise it will appear black.
@@ -136,7 +137,7 @@ namespace cyviRix.Framework.Util
                 lock (lockObject)
                 {
                     if (cacheImage)
-                        images.Add(compoundKey, newBmp);
+                        images[compoundKey] = newBmp;
                     return newBmp;
                 }
             }            
@@ -167,7 +168,7 @@ namespace cyviRix.Framework.Util
 			{
 				byte[] bytes = new byte[stream.Length];
 				stream.Read(bytes, 0, bytes.Length);
-				return Encoding.ASCII.GetString(bytes);
+				return Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
 			}
 
 		}
