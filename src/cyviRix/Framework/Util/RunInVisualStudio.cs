@@ -31,15 +31,19 @@ namespace cyviRix.Framework.Util
 
         public static ProcessWaitHandle ExecuteWaitCommand(params string [] cmd)
         {
-            return new ProcessWaitHandle(ExecuteCommand(cmd));
+            Process process = ExecuteCommand(cmd);
+            return process == null ? null : new ProcessWaitHandle(process);
         }
     }
 
     public class ProcessWaitHandle : System.Threading.WaitHandle
     {
+        private readonly Process process;
+
         public ProcessWaitHandle(Process ProcessToWaitFor)
         {
-            this.SafeWaitHandle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(ProcessToWaitFor.Handle, true);
+            this.process = ProcessToWaitFor;
+            this.SafeWaitHandle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(ProcessToWaitFor.Handle, false);
         }
     }
 }
