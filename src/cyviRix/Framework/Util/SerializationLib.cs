@@ -51,7 +51,7 @@ namespace cyviRix.Framework.Util
         public static void SaveToFile(object obj, string path)
         {
 
-            using (FileStream fs = new FileStream(Environment.ExpandEnvironmentVariables(path), FileMode.OpenOrCreate))
+            using (FileStream fs = new FileStream(Environment.ExpandEnvironmentVariables(path), FileMode.Create))
             {
                 Serialize(fs, obj);
             }
