@@ -45,7 +45,7 @@ namespace cyviRix.Framework.Util
                 return;
             }
 
-            var fileList = directory.GetFiles("*." + printContext.FileExtension);
+            var fileList = directory.GetFiles("*." + printContext.FileExtension.TrimStart('.'));
 
             DeleteAgedFiles(fileList, printContext.PurgeTempFilesIfOlderThanHours);
         }
@@ -90,6 +90,11 @@ namespace cyviRix.Framework.Util
                         + (!String.IsNullOrEmpty(printContext.TempPathSuffix)
                                 ? printContext.TempPathSuffix
                                 : TempPathBase);
+
+            if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()) && !path.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+            {
+                path += Path.DirectorySeparatorChar;
+            }
 
             Directory.CreateDirectory(path);
 
