@@ -150,7 +150,7 @@ namespace cyviRix.Framework.Util
                         {
                             return t2.AddDays(Convert.ToDouble(DataXmlQuantity * 7m) - 1.0);
                         }
-                        return t.AddDays((Convert.ToDouble(DataXmlQuantity) + 1.0) * 7.0 - 1.0 - Convert.ToDouble(t.DayOfWeek));
+                        return t2.AddDays((Convert.ToDouble(DataXmlQuantity) + 1.0) * 7.0 - 1.0);
                     }
                     if (DataXmlUnitUid == TimespanMonth)
                     {
@@ -164,7 +164,7 @@ namespace cyviRix.Framework.Util
                     {
                         if (!DataXmlInclude)
                         {
-                            return t2.AddMonths(3).AddDays(-1.0);
+                            return t2.AddMonths((int)DataXmlQuantity * 3).AddDays(-1.0);
                         }
                         return t2.AddMonths((int)(((int)DataXmlQuantity + 1) * 3)).AddDays(-1.0);
                     }
