@@ -96,9 +96,11 @@ namespace cyviRix.Framework.Util
             MethodInfo methodInfo = type.GetMethod(method, ToTypes(args));
             if (methodInfo == null)
             {
+                object[] originalArgs = (args != null) ? (object[])args.Clone() : null;
                 methodInfo = type.GetMethod(method, ToParamsTypesWith(ref args));
                 if (methodInfo == null)
                 {
+                    args = originalArgs;
                     methodInfo = type.GetMethod(method, ToParamsTypesWithout(ref args));
                     if (methodInfo == null)
                     {
@@ -128,7 +130,7 @@ namespace cyviRix.Framework.Util
             {
                 return true;
             }
-            return obj.GetType().IsSubclassOf(classType);
+            return obj.GetType() == classType || obj.GetType().IsSubclassOf(classType);
         }
 
         public static bool IsConvertible(object obj, string classPartialTypeName)
@@ -217,7 +219,7 @@ namespace cyviRix.Framework.Util
         protected static Type[] ToParamsTypesWith(ref object[] args)
         {
             Type[] array = null;
-            if (args != null)
+            if (args != null && args.Length > 0)
             {
                 array = new Type[args.Length];
                 for (int i = 0; i < args.Length - 1; i++)
@@ -231,7 +233,7 @@ namespace cyviRix.Framework.Util
                 };
                 return array;
             }
-            return null;
+            return Type.EmptyTypes;
         }
 
         protected static Type[] ToParamsTypesWithout(ref object[] args)
