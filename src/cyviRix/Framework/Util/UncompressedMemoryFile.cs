@@ -46,7 +46,7 @@ namespace cyviRix.Framework.Util
             List<UncompressedMemoryFile> list = new List<UncompressedMemoryFile>();
             while (nextEntry != null)
             {
-                UncompressedMemoryFile uncompressedMemoryFile = CreateUncompressedFile(zipInputStream, nextEntry);
+                UncompressedMemoryFile uncompressedMemoryFile = nextEntry.IsDirectory ? null : CreateUncompressedFile(zipInputStream, nextEntry);
                 if (uncompressedMemoryFile != null)
                 {
                     list.Add(uncompressedMemoryFile);
