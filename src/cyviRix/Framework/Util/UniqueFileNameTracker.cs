@@ -97,7 +97,7 @@ namespace cyviRix.Framework.Util
 
         private string AppendFileNameAndExtension(string fileName, string extension)
         {
-            var fileNameWithExtension = fileName;
+            var fileNameWithExtension = fileName ?? string.Empty;
             if (!fileNameWithExtension.EndsWith(extension))
             {
                 fileNameWithExtension += extension;
