@@ -85,8 +85,7 @@ namespace cyviRix.Framework.Util
                 {
                     if (!checkMajorOnly)
                     {
-                        if (aVersionParts[i].Length < bVersionParts[i].Length && bVersionParts[i].StartsWith(aVersionParts[i]) ||
-                            aVersionParts[i].Length > bVersionParts[i].Length && aVersionParts[i].StartsWith(bVersionParts[i]) ||
+                        if (aVersionParts[i].TrimStart('0') == bVersionParts[i].TrimStart('0') ||
                             (allowHFDifference && i == 3 && String.CompareOrdinal(aVersionParts[i], 0, bVersionParts[i], 0, Math.Max(aVersionParts[i].Length - 2, 1)) == 0)
                             )
                         {
