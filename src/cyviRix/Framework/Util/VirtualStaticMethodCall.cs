@@ -69,7 +69,7 @@ namespace cyviRix.Framework.Util
                 var p = new Type[parms.Length];
                 for (var i = 0; i < parms.Length; ++i)
                 {
-                    if (parms == null)
+                    if (parms[i] == null)
                     {
                         throw;
                     }
@@ -110,6 +110,7 @@ namespace cyviRix.Framework.Util
         {
             PropertyInfo result = null;
 
+            var requestedType = type;
             //Its ok to ask a derived type for an inherited static property
             while (type != null && type != typeof(object) && type != null)
             {
@@ -125,7 +126,7 @@ namespace cyviRix.Framework.Util
 
             if (result == null)
             {
-                throw new DeveloperException("The type of " + type.Name + " does not contain the property " + name);
+                throw new DeveloperException("The type of " + requestedType.Name + " does not contain the property " + name);
             }
 
             return result.GetValue(null, null);
