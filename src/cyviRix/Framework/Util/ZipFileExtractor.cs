@@ -58,7 +58,7 @@ namespace cyviRix.Framework.Util
 
             public static ExtractedDocument CreateTextDocument(string text, string contentType, string fileName, bool replaceCarriageReturnWithNewLine)
             {
-                var t = (!string.IsNullOrEmpty(text) & replaceCarriageReturnWithNewLine) ? text.Replace("\n", Environment.NewLine) : text;
+                var t = (!string.IsNullOrEmpty(text) & replaceCarriageReturnWithNewLine) ? text.Replace("\r\n", "\n").Replace("\n", Environment.NewLine) : text;
 
                 return new ExtractedDocument
                 {
