@@ -23,11 +23,17 @@ namespace cyviRix.Framework.Xml
             XmlTextReader xmlTextReader = new XmlTextReader(System.Environment.ExpandEnvironmentVariables(path));
             xmlTextReader.WhitespaceHandling = WhitespaceHandling.None;
             xmlTextReader.XmlResolver = null;
-            xmlTextReader.Read();
-            node.Load(xmlTextReader);
+            try
+            {
+                xmlTextReader.Read();
+                node.Load(xmlTextReader);
+            }
+            finally
+            {
+                xmlTextReader.Close();
+            }
             XmlDoc xml = new XmlDoc();
             xml.node = node;
-            xmlTextReader.Close();
             return xml;
         }
     }
