@@ -35,7 +35,7 @@ namespace cyviRix.Framework.Xml
         /// <returns>A string.</returns>
         public static string GetValueFromXml(this XmlElement element, string node)
         {
-            XmlElement xmlNode = (XmlElement)element.SelectSingleNode("//" + node);
+            XmlElement xmlNode = (XmlElement)element.SelectSingleNode(".//" + node);
             if (xmlNode == null)
             {
                 return string.Empty;
