@@ -132,7 +132,7 @@ namespace cyviRix.Framework.Xml
             {
                 element = document.DocumentElement;
             }
-            return GetElement(element,
+            return element == null ? null : GetElement(element,
                               path,
                               create);
         }
@@ -254,7 +254,7 @@ namespace cyviRix.Framework.Xml
             }
             else if (typeof(T) == typeof(bool))
             {
-                return (T)(object)(value == "1" || Convert.ToBoolean(value));
+                return (T)(object)(value == "1" || (value != "0" && Convert.ToBoolean(value)));
             }
             else if (typeof(T) == typeof(Type))
                 return (T)(object)Type.GetType(value);
