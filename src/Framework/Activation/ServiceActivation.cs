@@ -124,9 +124,8 @@ namespace Framework.Activation
                 }
 
             }
-            catch (Exception exception)
+            catch (Exception)
             {
-                string t = exception.Message;
             }
             return host;
         }

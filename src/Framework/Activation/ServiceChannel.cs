@@ -57,11 +57,10 @@ namespace Framework.Activation
 
         public static string SpeedCheck(PRMServerContext server)
         {
-            string speed = "Unknown";
             Stopwatch sw = System.Diagnostics.Stopwatch.StartNew(  );
             using (var prox = WCFConnectionCache.GetClient<ITaskManager>(server.GetURI, null, null, true))
             {
-                speed = prox.Call.PingMe();
+                prox.Call.PingMe();
             }
             return string.Format("{0} ms", sw.ElapsedMilliseconds.ToString());
         }

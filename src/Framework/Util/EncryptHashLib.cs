@@ -58,7 +58,7 @@ namespace Framework.Util
 				zip.Encryption = EncryptionAlgorithm.WinZipAes128;
 				zip.Password = pswd;
 
-				ZipEntry e = zip.AddEntry(entryName, input);
+				zip.AddEntry(entryName, input);
 
 				zip.Save(zipFileName);
 			}

@@ -1,5 +1,5 @@
 // Stands in for the Neo ORM (Neo.SqlClient.SqlDataStore), which no package registry serves.
-// Written from the calls that src makes (NeoWrapper/SqlDataService.2.cs derives from it; SqlDataServiceCommon.cs
+// Written from the calls that src makes (NeoWrapper/SqlDataServiceTask.cs derives from it; SqlDataServiceCommon.cs
 // calls it): runs commands through System.Data.SqlClient with parameters, in its transaction; fetches through its
 // command builder; saves a DataSet table by table.
 using System;

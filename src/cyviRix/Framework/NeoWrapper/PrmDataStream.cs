@@ -35,7 +35,7 @@ namespace cyviRix.Framework.NeoWrapper {
 			if (_ms.Length > size) {  // not last packet
 				size = (int)Math.Min(_ms.Length - _ms.Position, size);
 				byte[] by = new byte[size];
-				int read = _ms.Read(by, 0, size);	// discard
+				_ms.Read(by, 0, size);
 				bytesLeftToRead = (int)(_ms.Length - _ms.Position);
 				return by;
 			}

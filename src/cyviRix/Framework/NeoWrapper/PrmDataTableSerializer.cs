@@ -157,7 +157,6 @@ namespace cyviRix.Framework.NeoWrapper {
 				StoreSchemaTable(reader);
 			}
 			if (eMap.LargeProperties != null && eMap.LargeProperties.Length > 0) {
-				List<string> largeProperties = new List<string>();
 				DataTable dt = reader.GetSchemaTable();
 				ignoreLargeProperties = dt.Rows
 					.Cast<DataRow>()

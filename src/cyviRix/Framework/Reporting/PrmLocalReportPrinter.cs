@@ -1189,9 +1189,6 @@ namespace cyviRix.Framework.Reporting
 			int xResolution, yResolution;
 			Metafile pageImage = new Metafile(m_streams[m_currentPageIndex]);
 
-			int imageWidth = pageImage.Width;
-			int imageHeight = pageImage.Height;
-
 			GetResolution(e.PageSettings, out xResolution, out yResolution);
 
 			if (reportDefinitionProvider.Modifier == (int)ModifierTypes.PrePrinted)
@@ -1234,9 +1231,6 @@ namespace cyviRix.Framework.Reporting
 				int pointX = (e.PageBounds.Left - (int)(e.PageSettings.HardMarginX / 2)) / 2 + _offsetLeft;
 				int pointY = (e.PageBounds.Top - (int)(e.PageSettings.HardMarginY / 2)) / 2 + _offsetTop;
 
-				int aw = (int)e.PageBounds.Width - (int)e.PageSettings.HardMarginX - 1;
-				int ah = (int)e.PageBounds.Height - (int)e.PageSettings.HardMarginY - 1;
-
 				float originResolutionX, originResolutionY;
 				MetafileHeader loadedHeader = pageImage.GetMetafileHeader();
 				originResolutionX = loadedHeader.DpiX;
@@ -1250,8 +1244,8 @@ namespace cyviRix.Framework.Reporting
 				// Then scales so the page fills the printable area. In landscape the printable
 				// height is used as the width. Example: a 2550-unit page at 300 dpi is 850
 				// hundredths, so a printable width of 800 gives a factor near 0.94.
-				pic.X = (landscape ? (float)Math.Floor((float)e.PageSettings.PrintableArea.Height) : (float)Math.Floor((float)e.PageSettings.PrintableArea.Width)) / pic.X;
-				pic.Y = (landscape ? (float)Math.Floor((float)e.PageSettings.PrintableArea.Width) : (float)Math.Floor((float)e.PageSettings.PrintableArea.Height)) / pic.Y;
+				pic.X = (landscape ? (float)Math.Floor(e.PageSettings.PrintableArea.Height) : (float)Math.Floor(e.PageSettings.PrintableArea.Width)) / pic.X;
+				pic.Y = (landscape ? (float)Math.Floor(e.PageSettings.PrintableArea.Width) : (float)Math.Floor(e.PageSettings.PrintableArea.Height)) / pic.Y;
 				e.Graphics.ScaleTransform(pic.X, pic.Y, System.Drawing.Drawing2D.MatrixOrder.Append);
 
 				Point[] points = { new Point(pointX, pointY) };

@@ -306,7 +306,7 @@ namespace cyviRix.Framework.Security
                    }
                }
            }
-           string username = GetSessionUserName();
+           GetSessionUserName();
            SessionSetData("Refresh", DateTime.Now);
            SessionSetData("State", "Online");
            

@@ -70,7 +70,7 @@ namespace cyviRix.Framework.Service
 
         public static void RunAsyncTask(IClientRuntimeContext ctx, string typeName, IContext[] contexts, params object[] parameters)
         {
-            var taskId = WCFConnectionCache.Invoke((IServiceTaskManager service) =>
+            WCFConnectionCache.Invoke((IServiceTaskManager service) =>
             {
                 return service.StartServerAsyncTask(typeName, parameters, true, contexts, System.Environment.MachineName);
             }, ctx.Server.GetURI, poolable: true );

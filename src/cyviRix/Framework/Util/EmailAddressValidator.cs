@@ -24,7 +24,7 @@ namespace cyviRix.Framework.Util
                     return false;
                 }
 
-                var mailAddress = new MailAddress(unicodeTranslatedAddress);
+                new MailAddress(unicodeTranslatedAddress);
 
                 return true;
             }

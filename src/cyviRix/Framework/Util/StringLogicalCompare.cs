@@ -6,8 +6,6 @@ namespace cyviRix.Framework.Util
     {
         public static int Compare(string s1, string s2)
         {
-            int iReturn = 0;
-
             if( s1 == null && s2 == null )
             {
                 return 0;

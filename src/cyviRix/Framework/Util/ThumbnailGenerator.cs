@@ -14,9 +14,7 @@ namespace cyviRix.Framework.Util
 
         public static Image CreateThumbnail(Image image)
         {
-            float zoomFacter = 1;
-
-            return CreateThumbnail(image, out zoomFacter);
+            return CreateThumbnail(image, out _);
         }
 
         public static Image CreateThumbnail(Image image, out float zoomFactor)

@@ -334,8 +334,6 @@ namespace cyviRix.Framework.Xml
         /// <returns>String Name of the </returns>
         public static string FirstElementName(this XmlElement root)
         {
-            string result = string.Empty;
-
             foreach (XmlElement element in root.SelectNodes("./*"))
             {
                 // Return the first one we find
