@@ -351,7 +351,7 @@ namespace cyviRix.Framework.NeoWrapper {
 					} else if (o is NeoDate) {
 						s = "'" + o.ToString() + "'";
 					} else if (o is string || o is string) {
-						s = System.Text.RegularExpressions.Regex.Replace((string)s, "'", "''");
+						s = System.Text.RegularExpressions.Regex.Replace(s, "'", "''");
 						s = "'" + s + "'";
 					}
 					if (f > 0) {

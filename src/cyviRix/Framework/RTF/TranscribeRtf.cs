@@ -269,7 +269,7 @@ namespace cyviRix.Framework.RTF
             string ret = "";
             // Size is the fs value divided by 8 in integer division: \fs24 gives size 3, and
             // anything under \fs8 gives 0.
-            ret += "<font face='" + WebUtility.HtmlEncode(Actual._font) + "' size='" + ((int)(Actual._size / 8)).ToString() + "' color='" + this.toHTMLColor(Actual.color) + "'>";
+            ret += "<font face='" + WebUtility.HtmlEncode(Actual._font) + "' size='" + (Actual._size / 8).ToString() + "' color='" + this.toHTMLColor(Actual.color) + "'>";
             if (Actual._bold)
             {
                 ret += "<b>";
@@ -431,7 +431,7 @@ namespace cyviRix.Framework.RTF
             // positions aligned with the table.
             for (int i = 1; i < nd.ChildNodes.Count; i++)
             {
-                RtfTreeNode fuente = (RtfTreeNode)nd.ChildNodes[i];
+                RtfTreeNode fuente = nd.ChildNodes[i];
                 string fText = null;
                 foreach (RtfTreeNode ak in fuente.ChildNodes)
                 {

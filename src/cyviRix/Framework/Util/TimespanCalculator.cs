@@ -166,7 +166,7 @@ namespace cyviRix.Framework.Util
                         {
                             return t2.AddMonths((int)DataXmlQuantity * 3).AddDays(-1.0);
                         }
-                        return t2.AddMonths((int)(((int)DataXmlQuantity + 1) * 3)).AddDays(-1.0);
+                        return t2.AddMonths(((int)DataXmlQuantity + 1) * 3).AddDays(-1.0);
                     }
                     if (DataXmlUnitUid == TimespanYear)
                     {

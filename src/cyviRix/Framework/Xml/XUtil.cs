@@ -62,7 +62,7 @@ namespace cyviRix.Framework.Xml
 				return new NeoDate(value);
 			}
 			else if (type == typeof(string))
-				return (string)value;
+				return value;
 			else if (type == typeof(bool))
 				// try to read a boolean for different representations of boolean
 				// example: 1, true
