@@ -345,10 +345,10 @@ namespace Framework.Activation
         /// We support V4 CLR Networking Counters
         /// </summary>
         /// 
-        /// <param name="sPermonCategoryName">
+        /// <param name="sPerfmonCategoryName">
         /// A string represents name of the counter category to query foor the instance name
         /// </param>
-        private static string GetInstanceNameByQueryingPerfmonCategory(string sPermonCategoryName)
+        private static string GetInstanceNameByQueryingPerfmonCategory(string sPerfmonCategoryName)
         {
             // return empty string if this method is unable to find the instance name based on process name and appdomain name
             // The calling methods have to formulate the instance name themselves in this case
@@ -362,8 +362,8 @@ namespace Framework.Activation
                 nPID = Process.GetCurrentProcess().Id;
                 sAssemblyName = GetAssemblyName();
 
-                // get an list of all instances for "sPermonCategoryName" performance category
-                PerformanceCounterCategory performanceCounterCategory = new PerformanceCounterCategory(sPermonCategoryName);
+                // get an list of all instances for "sPerfmonCategoryName" performance category
+                PerformanceCounterCategory performanceCounterCategory = new PerformanceCounterCategory(sPerfmonCategoryName);
                 string[] arrayOfInstanceNames = performanceCounterCategory.GetInstanceNames();
 
                 // We will search the instance corresponding to the current app domain of the current process. 

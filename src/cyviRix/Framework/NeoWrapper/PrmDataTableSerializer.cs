@@ -533,7 +533,7 @@ namespace cyviRix.Framework.NeoWrapper {
 					XmlDocument doc = new XmlDocument();
 					doc.LoadXml(schema);
 
-					List<DataColumn> pkmaker = new List<DataColumn>();
+					List<DataColumn> primaryKeyColumns = new List<DataColumn>();
 					foreach (XmlElement node in doc.SelectNodes("./tableschema/column")) {
 						DataColumn dc = dt.Columns.Add();
 						dc.ColumnName = node.GetAttribute("ColumnName");
@@ -544,10 +544,10 @@ namespace cyviRix.Framework.NeoWrapper {
 						}
 						var isKey = XmlUtil.GetAttributeValue<bool>(node, "IsKey", false);
 						if (isKey) {
-							pkmaker.Add(dc);
+							primaryKeyColumns.Add(dc);
 						}
 					}
-					dt.PrimaryKey = pkmaker.ToArray();
+					dt.PrimaryKey = primaryKeyColumns.ToArray();
 				} else {
 					using (StringReader sr = new StringReader(schema)) {
 						dt.ReadXmlSchema(sr);

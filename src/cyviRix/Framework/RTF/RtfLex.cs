@@ -83,11 +83,11 @@ namespace cyviRix.Framework.RTF
                 // gives param 233.
                 if (token.key == "'")
                 {
-                    string kk = "";
-                    kk += ((char)rtf.Read()).ToString();
-                    kk += ((char)rtf.Read()).ToString();
+                    string hexDigits = "";
+                    hexDigits += ((char)rtf.Read()).ToString();
+                    hexDigits += ((char)rtf.Read()).ToString();
                     token.hasParam = true;
-                    token.param = System.Convert.ToInt32(kk, 16);
+                    token.param = System.Convert.ToInt32(hexDigits, 16);
                 }
                 return;
             }
@@ -133,7 +133,7 @@ namespace cyviRix.Framework.RTF
         private void parseText(int car, RtfToken token)
         {
             int cars = car;
-            string sbuilder = ((char)cars).ToString();
+            string text = ((char)cars).ToString();
             cars = rtf.Peek();
             // The run stops before a backslash, a brace or the end of input, leaving that
             // character for the next call.
@@ -141,10 +141,10 @@ namespace cyviRix.Framework.RTF
             {
                 rtf.Read();
                 if (cars != '\r' && cars != '\n')
-                    sbuilder += ((char)cars).ToString();
+                    text += ((char)cars).ToString();
                 cars = rtf.Peek();
             }
-            token.key = sbuilder;
+            token.key = text;
         }
         private bool isLower(int c)
         {

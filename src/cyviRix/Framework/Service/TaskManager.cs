@@ -201,7 +201,7 @@ namespace cyviRix.Framework.Service {
 
         public AppServerStatistics GetAppServerStatisticsServer() {
             using (Process myProcess = Process.GetCurrentProcess()) {
-                AppServerStatistics ass = new AppServerStatistics();
+                AppServerStatistics statistics = new AppServerStatistics();
                 Hashtable properties = new Hashtable();
                 int avW, avC;
                 System.Threading.ThreadPool.GetAvailableThreads(out avW, out avC);
@@ -217,7 +217,7 @@ namespace cyviRix.Framework.Service {
 
                 global::Framework.Activation.ServiceActivation.GetServerDataStats(ref properties);
 
-                ass.PropertyValues = properties;
+                statistics.PropertyValues = properties;
 
                 DataTable table = new DataTable("ThreadTable");
                 table.Columns.Add("ID", typeof(string));
@@ -234,9 +234,9 @@ namespace cyviRix.Framework.Service {
 
                     table.Rows.Add(row);
                 }
-                ass.ThreadTable = table;
+                statistics.ThreadTable = table;
 
-                return ass;
+                return statistics;
             }
         }
 

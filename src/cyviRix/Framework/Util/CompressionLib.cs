@@ -131,7 +131,7 @@ namespace cyviRix.Framework.Util {
             using (MemoryStream ms = new MemoryStream()) {
                 using (ZipOutputStream outputStream = new ZipOutputStream(ms)) {
                     outputStream.SetLevel(6);
-                    byte[] iteration;
+                    byte[] zipBytes;
                     for (int i = 0; i < buffers.Length; ++i) {
                         byte[] currentBuffer = buffers[i];
                         ZipEntry entry = new ZipEntry("stream " + i);
@@ -145,10 +145,10 @@ namespace cyviRix.Framework.Util {
                         outputStream.CloseEntry();
                     }
                     outputStream.Finish();
-                    iteration = new byte[(int)ms.Length];
+                    zipBytes = new byte[(int)ms.Length];
                     ms.Position = 0;
-                    ms.Read(iteration, 0, (int)ms.Length);
-                    return iteration;
+                    ms.Read(zipBytes, 0, (int)ms.Length);
+                    return zipBytes;
                 }
             }
         }

@@ -70,9 +70,9 @@ namespace cyviRix.Framework.Util
                     {
                         return logger;
                     }
-                    string namepsacename = fullClassName.Substring(0, fullClassName.LastIndexOf("."));
+                    string namespaceName = fullClassName.Substring(0, fullClassName.LastIndexOf("."));
                     // Is there a logger for this namespace
-                    if (CheckLogger(namepsacename, out logger))
+                    if (CheckLogger(namespaceName, out logger))
                     {
                         return logger;
                     }
@@ -332,37 +332,37 @@ namespace cyviRix.Framework.Util
         {
             NameValueCollection values =DllConfigurationSettings.MyAppSettings(file, "customLogging");
 
-            var df = values["class"];
-            if (df != null)
+            var keys = values["class"];
+            if (keys != null)
             {
-                var typeslist = df.Split(',');
+                var typeslist = keys.Split(',');
                 foreach (var item in typeslist)
                 {
                     customLoggerKeys.Add(item.Trim());
                 }
             }
-            df = values["assembly"];
-            if (df != null)
+            keys = values["assembly"];
+            if (keys != null)
             {
-                var typeslist = df.Split(',');
+                var typeslist = keys.Split(',');
                 foreach (var item in typeslist)
                 {
                     customLoggerKeys.Add(item.Trim());
                 }
             }
-            df = values["namespace"];
-            if (df != null)
+            keys = values["namespace"];
+            if (keys != null)
             {
-                var typeslist = df.Split(',');
+                var typeslist = keys.Split(',');
                 foreach (var item in typeslist)
                 {
                     customLoggerKeys.Add(item.Trim());
                 }
             }
-            df = values["method"];
-            if (df != null)
+            keys = values["method"];
+            if (keys != null)
             {
-                var typeslist = df.Split(',');
+                var typeslist = keys.Split(',');
                 foreach (var item in typeslist)
                 {
                     customLoggerKeys.Add(item.Trim());

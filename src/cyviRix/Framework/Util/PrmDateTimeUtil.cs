@@ -221,7 +221,7 @@ namespace cyviRix.Framework.Util
             // calculate months
             int years = now.Year - birthDate.Year;
             int nTmpMonths = 0;
-            int nWeeks;
+            int nDays;
             int nYears = years;
             int nMonths = 0;
             if (now.Month < birthDate.Month || (now.Month == birthDate.Month && now.Day < birthDate.Day))
@@ -239,8 +239,8 @@ namespace cyviRix.Framework.Util
                 if (nMonths < 3)
                 {
                     timeDiff = now.Subtract(birthDate);
-                    nWeeks = timeDiff.Days;
-                    return String.Format("{0} {1}", (nWeeks/7).ToString(), "Weeks");
+                    nDays = timeDiff.Days;
+                    return String.Format("{0} {1}", (nDays/7).ToString(), "Weeks");
                 }
                 return String.Format("{0} {1}", nMonths.ToString(), "Months");
             }

@@ -56,8 +56,8 @@ namespace cyviRix.Framework.Util
 
             do 
             {
-                bool num1 = Char.IsDigit(s1, i1);
-                bool num2 = Char.IsDigit(s2, i2);
+                bool isDigit1 = Char.IsDigit(s1, i1);
+                bool isDigit2 = Char.IsDigit(s2, i2);
 
                 // all alphanumeric check is case sensitive it seems
                 // with the function I use here IsDigit() and IsLetter(),
@@ -67,7 +67,7 @@ namespace cyviRix.Framework.Util
 
                 // defined a own comparison using ToLower() method
                 // isDigit(), isLetter() is used with the Char class now
-                if( !num1 && !num2 ) // two letters?
+                if( !isDigit1 && !isDigit2 ) // two letters?
                 {
                     bool letter1 = Char.IsLetter(s1, i1);
                     bool letter2 = Char.IsLetter(s2, i2);
@@ -100,7 +100,7 @@ namespace cyviRix.Framework.Util
                         }
                     }           
                 } 
-                else if( num1 & num2 ) 
+                else if( isDigit1 & isDigit2 ) 
                 {                    
                     iDifference = CompareNum(s1, ref i1, s2, ref i2);                     
                     if( iDifference != 0 ) 
@@ -110,11 +110,11 @@ namespace cyviRix.Framework.Util
                 } 
                 else 
                 {
-                    if (num1) 
+                    if (isDigit1) 
                     {
                         return - 1;
                     } 
-                    else if (num2) 
+                    else if (isDigit2) 
                     {
                         return 1;
                     }
