@@ -42,17 +42,17 @@ namespace cyviRix.Framework.Util
                     }
                     if (DataXmlUnitUid == TimespanQuarter)
                     {
-                        int num = DateTime.Today.Month;
-                        switch (num % 3)
+                        int quarterStartMonth = DateTime.Today.Month;
+                        switch (quarterStartMonth % 3)
                         {
                             case 0:
-                                num -= 2;
+                                quarterStartMonth -= 2;
                                 break;
                             case 2:
-                                num--;
+                                quarterStartMonth--;
                                 break;
                         }
-                        return new DateTime(DateTime.Today.Year, num, 1);
+                        return new DateTime(DateTime.Today.Year, quarterStartMonth, 1);
                     }
                     if (DataXmlUnitUid == TimespanYear)
                     {
@@ -84,18 +84,18 @@ namespace cyviRix.Framework.Util
                 {
                     return null;
                 }
-                DateTime t = DateTime.Today.AddDays(1.0).AddMilliseconds(-1.0);
+                DateTime endOfLastDay = DateTime.Today.AddDays(1.0).AddMilliseconds(-1.0);
                 if (!DataXmlInclude)
                 {
-                    t = t.AddDays(-1.0);
+                    endOfLastDay = endOfLastDay.AddDays(-1.0);
                 }
-                DateTime t2 = startDate.Value.AddDays(1.0).AddMilliseconds(-1.0);
+                DateTime endOfStartDay = startDate.Value.AddDays(1.0).AddMilliseconds(-1.0);
                 if (DataXmlOldThan)
                 {
-                    DateTime? startDate2 = GetStartDate();
-                    if (startDate2.HasValue)
+                    DateTime? oldestStartDate = GetStartDate();
+                    if (oldestStartDate.HasValue)
                     {
-                        return startDate2.Value.AddDays(1.0).AddMilliseconds(-1.0);
+                        return oldestStartDate.Value.AddDays(1.0).AddMilliseconds(-1.0);
                     }
                     return null;
                 }
@@ -103,23 +103,23 @@ namespace cyviRix.Framework.Util
                 {
                     if (DataXmlUnitUid == TimespanDay)
                     {
-                        return t2;
+                        return endOfStartDay;
                     }
                     if (DataXmlUnitUid == TimespanWeek)
                     {
-                        double num = 6.0;
-                        return t.AddDays(num - Convert.ToDouble(DateTime.Today.DayOfWeek));
+                        double saturday = 6.0;
+                        return endOfLastDay.AddDays(saturday - Convert.ToDouble(DateTime.Today.DayOfWeek));
                     }
                     if (DataXmlUnitUid == TimespanMonth)
                     {
-                        return new DateTime(t.Year, t.Month, 1).AddMonths(1).AddMilliseconds(-1.0);
+                        return new DateTime(endOfLastDay.Year, endOfLastDay.Month, 1).AddMonths(1).AddMilliseconds(-1.0);
                     }
                     if (DataXmlUnitUid == TimespanQuarter)
                     {
-                        int num2 = t.Month;
-                        num2 -= num2 % 3 - ((num2 % 3 == 0) ? (-2) : 1);
-                        DateTime dateTime = new DateTime(t.Year, num2, 1);
-                        return dateTime.AddMonths(3).AddMilliseconds(-1.0);
+                        int quarterStartMonth = endOfLastDay.Month;
+                        quarterStartMonth -= quarterStartMonth % 3 - ((quarterStartMonth % 3 == 0) ? (-2) : 1);
+                        DateTime quarterStart = new DateTime(endOfLastDay.Year, quarterStartMonth, 1);
+                        return quarterStart.AddMonths(3).AddMilliseconds(-1.0);
                     }
                     if (DataXmlUnitUid == TimespanYear)
                     {
@@ -134,47 +134,47 @@ namespace cyviRix.Framework.Util
                 {
                     if (DataXmlPrevious && DataXmlUnitUid == TimespanDay)
                     {
-                        return t;
+                        return endOfLastDay;
                     }
                     if (DataXmlUnitUid == TimespanDay)
                     {
                         if (DataXmlInclude || DataXmlOldThan)
                         {
-                            return t2.AddDays((double)DataXmlQuantity);
+                            return endOfStartDay.AddDays((double)DataXmlQuantity);
                         }
-                        return t2.AddDays((double)DataXmlQuantity - 1.0);
+                        return endOfStartDay.AddDays((double)DataXmlQuantity - 1.0);
                     }
                     if (DataXmlUnitUid == TimespanWeek)
                     {
                         if (!DataXmlInclude)
                         {
-                            return t2.AddDays(Convert.ToDouble(DataXmlQuantity * 7m) - 1.0);
+                            return endOfStartDay.AddDays(Convert.ToDouble(DataXmlQuantity * 7m) - 1.0);
                         }
-                        return t2.AddDays((Convert.ToDouble(DataXmlQuantity) + 1.0) * 7.0 - 1.0);
+                        return endOfStartDay.AddDays((Convert.ToDouble(DataXmlQuantity) + 1.0) * 7.0 - 1.0);
                     }
                     if (DataXmlUnitUid == TimespanMonth)
                     {
                         if (!DataXmlInclude)
                         {
-                            return t2.AddMonths((int)DataXmlQuantity).AddDays(-1.0);
+                            return endOfStartDay.AddMonths((int)DataXmlQuantity).AddDays(-1.0);
                         }
-                        return t2.AddMonths((int)DataXmlQuantity + 1).AddDays(-1.0);
+                        return endOfStartDay.AddMonths((int)DataXmlQuantity + 1).AddDays(-1.0);
                     }
                     if (DataXmlUnitUid == TimespanQuarter)
                     {
                         if (!DataXmlInclude)
                         {
-                            return t2.AddMonths((int)DataXmlQuantity * 3).AddDays(-1.0);
+                            return endOfStartDay.AddMonths((int)DataXmlQuantity * 3).AddDays(-1.0);
                         }
-                        return t2.AddMonths(((int)DataXmlQuantity + 1) * 3).AddDays(-1.0);
+                        return endOfStartDay.AddMonths(((int)DataXmlQuantity + 1) * 3).AddDays(-1.0);
                     }
                     if (DataXmlUnitUid == TimespanYear)
                     {
                         if (!DataXmlInclude)
                         {
-                            return t2.AddYears((int)DataXmlQuantity).AddDays(-1.0);
+                            return endOfStartDay.AddYears((int)DataXmlQuantity).AddDays(-1.0);
                         }
-                        return t2.AddYears((int)DataXmlQuantity + 1).AddDays(-1.0);
+                        return endOfStartDay.AddYears((int)DataXmlQuantity + 1).AddDays(-1.0);
                     }
                     if (DataXmlUnitUid == TimespanCustom)
                     {
@@ -309,85 +309,85 @@ namespace cyviRix.Framework.Util
             }
             if (DataXmlUnitUid == TimespanWeek)
             {
-                DateTime dateTime;
+                DateTime weekDay;
                 if (DataXmlNext)
                 {
-                    dateTime = DateTime.Today;
+                    weekDay = DateTime.Today;
                     if (DataXmlInclude)
                     {
-                        return dateTime.AddDays(0.0 - Convert.ToDouble(DateTime.Today.DayOfWeek));
+                        return weekDay.AddDays(0.0 - Convert.ToDouble(DateTime.Today.DayOfWeek));
                     }
-                    return dateTime.AddDays(7.0 - Convert.ToDouble(DateTime.Today.DayOfWeek));
+                    return weekDay.AddDays(7.0 - Convert.ToDouble(DateTime.Today.DayOfWeek));
                 }
-                dateTime = DateTime.Today.AddDays(0.0 - Convert.ToDouble(DataXmlQuantity * 7m));
-                return dateTime.AddDays(0.0 - Convert.ToDouble(DateTime.Today.DayOfWeek));
+                weekDay = DateTime.Today.AddDays(0.0 - Convert.ToDouble(DataXmlQuantity * 7m));
+                return weekDay.AddDays(0.0 - Convert.ToDouble(DateTime.Today.DayOfWeek));
             }
             if (DataXmlUnitUid == TimespanMonth)
             {
-                DateTime dateTime2;
+                DateTime monthDay;
                 if (DataXmlNext)
                 {
                     if (DataXmlInclude)
                     {
-                        dateTime2 = DateTime.Today;
+                        monthDay = DateTime.Today;
                     }
                     else
                     {
-                        dateTime2 = DateTime.Today.AddMonths(1);
+                        monthDay = DateTime.Today.AddMonths(1);
                     }
                 }
                 else
                 {
-                    dateTime2 = DateTime.Today.AddMonths(-Convert.ToInt32(DataXmlQuantity));
+                    monthDay = DateTime.Today.AddMonths(-Convert.ToInt32(DataXmlQuantity));
                 }
-                return new DateTime(dateTime2.Year, dateTime2.Month, 1);
+                return new DateTime(monthDay.Year, monthDay.Month, 1);
             }
             if (DataXmlUnitUid == TimespanQuarter)
             {
-                int num = DateTime.Today.Month;
-                switch (num % 3)
+                int quarterStartMonth = DateTime.Today.Month;
+                switch (quarterStartMonth % 3)
                 {
                     case 0:
-                        num -= 2;
+                        quarterStartMonth -= 2;
                         break;
                     case 2:
-                        num--;
+                        quarterStartMonth--;
                         break;
                 }
-                DateTime dateTime3 = new DateTime(DateTime.Today.Year, num, 1);
+                DateTime quarterStart = new DateTime(DateTime.Today.Year, quarterStartMonth, 1);
                 if (DataXmlNext)
                 {
                     if (!DataXmlInclude)
                     {
-                        return dateTime3.AddMonths(Convert.ToInt32(DataXmlQuantity * 3m));
+                        return quarterStart.AddMonths(Convert.ToInt32(DataXmlQuantity * 3m));
                     }
-                    return dateTime3;
+                    return quarterStart;
                 }
                 if (DataXmlPrevious)
                 {
-                    return dateTime3.AddMonths(-Convert.ToInt32(DataXmlQuantity * 3m));
+                    return quarterStart.AddMonths(-Convert.ToInt32(DataXmlQuantity * 3m));
                 }
-                return dateTime3;
+                return quarterStart;
             }
             if (DataXmlUnitUid == TimespanYear)
             {
-                DateTime dateTime4;
+                DateTime yearDay;
                 if (DataXmlNext)
                 {
                     if (DataXmlInclude)
                     {
-                        dateTime4 = DateTime.Today;
+                        yearDay = DateTime.Today;
                     }
                     else
                     {
-                        dateTime4 = DateTime.Today.AddYears(1);
+                        yearDay = DateTime.Today.AddYears(1);
                     }
                 }
                 else
                 {
-                    dateTime4 = DateTime.Today.AddYears(-Convert.ToInt32(DataXmlQuantity));
+                    yearDay = DateTime.Today.AddYears(-Convert.ToInt32(DataXmlQuantity));
                 }
-                return new DateTime(dateTime4.Year, 1, 1);
+                return new DateTime(yearDay.Year, 1, 1);
             }
             if (DataXmlUnitUid == Guid.Empty)
             {
