@@ -25,7 +25,7 @@ namespace cyviRix.Framework.Exceptions
         DIRECTORY_NOT_FOUND_EXCEPTION = -14,    //Directory/Folder not found
         CYVIRIX_SERVICE_NOT_RUNNING = -15,      //HL7 Service not running
         CONFIGURATION_ERROR = -16,              //HL7 Service configuration error
-        RETRYABLE_SQLEXCEPTION = -17,           // A SQL Exception that we will retry X number of times then finally  throw a SQLExpection with an appropriated error message. 
+        RETRYABLE_SQLEXCEPTION = -17,           // A SQL Exception that we will retry X number of times then finally  throw a SqlException with an appropriated error message. 
     }
 
 }

@@ -76,7 +76,7 @@ namespace cyviRix.Framework.NeoWrapper
             }
         }
 
-        /// <summary> Clones this IF rontEndDbDataStore. </summary>
+        /// <summary> Clones this IFrontEndDbDataStore. </summary>
         /// <returns> . </returns>
         public abstract object Clone();
 
@@ -419,7 +419,7 @@ namespace cyviRix.Framework.NeoWrapper
         }
 
         /// <summary> Fetch data set. </summary>
-        /// <param name="fetchSpec"> IF etchSpecification . </param>
+        /// <param name="fetchSpec"> IFetchSpecification. </param>
         /// <param name="timeout"></param>
         /// <returns> . </returns>
         public DataSet FetchDataSet(IFetchSpecification fetchSpec, int timeout)
@@ -1118,7 +1118,7 @@ namespace cyviRix.Framework.NeoWrapper
         }
 
         /// <summary> Is used to profile NeoRemoting. </summary>
-        /// <remarks> IDispose is solely being used to profile. </remarks>
+        /// <remarks> IDisposable is solely being used to profile. </remarks>
         protected class NeoRemotingProfiler : IDataStoreProfiler, IDisposable
         {
             #region private members

@@ -221,7 +221,7 @@ namespace cyviRix.Framework.Util {
     }
 
     /// <summary>
-    /// This class contains routines to aid in JEPG compression.
+    /// This class contains routines to aid in JPEG compression.
     /// </summary>
     public abstract class JEPGCompressionLib {
         /// <summary>

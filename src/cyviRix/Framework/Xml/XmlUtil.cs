@@ -70,7 +70,7 @@ namespace cyviRix.Framework.Xml
         }
 
         /// <summary>
-        /// Gets the inner text for an XmlElenent and converts it to T
+        /// Gets the inner text for an XmlElement and converts it to T
         /// </summary>
         public static T GetElementValue<T>(this XmlNode node, T defaultValue = default(T))
         {
