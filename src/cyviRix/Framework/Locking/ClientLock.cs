@@ -141,9 +141,7 @@ namespace cyviRix.Framework.Locking
 			}
 			catch (Exception ex)
 			{
-				ILockInfo heldLock = lockInfo;
-				ResetClient();
-				lockInfo = heldLock;
+				_client = null;
 				Logging.LogException("LockManager::RenewLockTimer_Elapsed", ex);
 			}
 		}
