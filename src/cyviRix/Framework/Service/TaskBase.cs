@@ -46,13 +46,10 @@ namespace cyviRix.Framework.Service
         {
             this.dbContext = dbContext;
 
-            if (dbContext is IDataStoreContext)
+            IDataStoreContext dsc = dbContext as IDataStoreContext;
+            if (dsc != null)
             {
-                IDataStoreContext dsc = dbContext as IDataStoreContext;
-                if (dsc != null)
-                {
-                    this.machineName = dsc.ClientMachineName ?? this.machineName;
-                }
+                this.machineName = dsc.ClientMachineName ?? this.machineName;
             }
         }
 
