@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using cyviRix.Framework;
 using cyviRix.Framework.Context;
 using cyviRix.Framework.Interfaces;
@@ -100,6 +102,27 @@ namespace Framework.Tests
             public void ReportException(Exception ex, string source) => Reports.Add(Tuple.Create(ex, source));
         }
 
+        /// <summary>A data store whose first save fails and later ones go through, as a database that comes back.</summary>
+        class FlakyStore : IDataStore
+        {
+            public int Saves;
+            public string Database => "PrmTest";
+            public string DatabaseServer => "127.0.0.1";
+            public PropertyCollection ExtendedProperties { get; } = new PropertyCollection();
+            public SyncRowData SaveChanges(DataSet dataset, IDataStoreCommand[] dscs = null, ICollection<ObjectId> deleteOids = null, int timeout = 30, bool changesOnly = true) =>
+                Interlocked.Increment(ref Saves) == 1 ? throw new InvalidOperationException("database gone") : (SyncRowData)null;
+            public bool Exists(string tableName, params object[] primaryKeys) => false;
+            public IEntityObject FetchRow(IObjectStore os, string tableName, object[] pkvalues, object[] eMapArgs = null) => throw new NotSupportedException();
+            public IEntityObjectList FetchRows(IObjectStore os, IFetchSpecification fetchSpec, bool removeRowsNotReturned, int timeout) => throw new NotSupportedException();
+            public IEntityObjectList FetchStoredProcedure(IObjectStore os, string storedProcedure, bool useBusinessObjects = false, int timeout = -1, bool removeRowsNotReturned = false, params object[] parameters) => throw new NotSupportedException();
+            public int CountRows(IObjectStore objectStore, IFetchSpecification fetchSpec, int timeout) => throw new NotSupportedException();
+            public DataSet FetchDataSet(IFetchSpecification fetchSpec, int timeout) => throw new NotSupportedException();
+            public DataSet FetchDataSet(string storedProcedure, params object[] parameters) => throw new NotSupportedException();
+            public DataSet FetchDataSet(string storedProcedure, int timeout, params object[] parameters) => throw new NotSupportedException();
+            public int ExecuteNonQuery(params IDataStoreCommand[] dscs) => throw new NotSupportedException();
+            public object ExecuteScalar(IDataStoreCommand dsc) => throw new NotSupportedException();
+        }
+
         [Fact]
         public void J28_BackgroundSave_saves_on_its_thread_and_reports_the_failure()
         {
@@ -117,6 +140,49 @@ namespace Framework.Tests
             var report = Assert.Single(reporter.Reports);
             Assert.StartsWith("FNCBackgroundSave", report.Item2);
             Assert.NotNull(report.Item1);
+            Assert.Equal(DataRowState.Added, patient.RowState);  // not saved, so still to save
+        }
+
+        [Fact]
+        public async Task J28_BackgroundSave_without_a_reporter_goes_on_after_a_failed_save()
+        {
+            var context = new ObjectContext(new FlakyStore());
+            var first = context.CreateObject(typeof(DtPatient), new object[] { Guid.NewGuid() });
+            var second = context.CreateObject(typeof(DtPatient), new object[] { Guid.NewGuid() });
+
+            using (var save = new BackgroundSave(context, null))
+            {
+                save.Add(first);
+                Assert.IsType<InvalidOperationException>(await Record.ExceptionAsync(save.WaitTillDoneAsync));
+                save.Add(second);
+                for (int i = 0; i < 100 && await Record.ExceptionAsync(save.WaitTillDoneAsync) != null; i++)
+                    await Task.Delay(50);
+            }
+
+            Assert.Equal(DataRowState.Added, first.RowState);
+            Assert.Equal(DataRowState.Unchanged, second.RowState);
+        }
+
+        [Fact]
+        public void J28_BackgroundSave_waited_for_on_its_control_thread_accepts_the_saved_rows()
+        {
+            var context = new ObjectContext(new FlakyStore { Saves = 1 });
+            var patient = context.CreateObject(typeof(DtPatient), new object[] { Guid.NewGuid() });
+            var ui = new Thread(() =>
+            {
+                using (var control = new System.Windows.Forms.Control())
+                using (var save = new BackgroundSave(context, new Reporter(), control))
+                {
+                    Assert.NotEqual(IntPtr.Zero, control.Handle);
+                    save.Add(patient);
+                    save.WaitTillDone();
+                }
+            }) { IsBackground = true };
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+
+            Assert.True(ui.Join(20000));
+            Assert.Equal(DataRowState.Unchanged, patient.RowState);
         }
 
         [Fact]

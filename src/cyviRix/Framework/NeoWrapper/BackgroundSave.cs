@@ -144,7 +144,11 @@ namespace cyviRix.Framework.NeoWrapper {
 
 			ManualResetEvent done = new ManualResetEvent(false);
 			Task.Run(() => WaitTillDoneInternal(done));
-			done.WaitOne();
+			// ..on the control's own thread the changes are accepted through its messages, so they are let run meanwhile...
+			while (!done.WaitOne(10)) {
+				if (control != null && !control.InvokeRequired)
+					Application.DoEvents();
+			}
 		}
 
 		public async Task WaitTillDoneAsync() {
@@ -224,9 +228,14 @@ namespace cyviRix.Framework.NeoWrapper {
 				// ..let nobody add to taskProcessQueue while this block is being executed...
 				lock (lockTaskProcessQueue) {
 
-					// Wait in case the task completes in between...
-					if (taskProcessQueue != null)
-						taskProcessQueue.Wait();
+					// Wait in case the task completes in between; a save that failed with no reporter ends the task with
+					// its error and leaves it here, so it is cleared...
+					try {
+						taskProcessQueue?.Wait();
+					}
+					catch (AggregateException) {
+						taskProcessQueue = null;
+					}
 
 					// Again, check to be sure nobody else is running this...
 					if (taskProcessQueue == null) {
@@ -237,7 +246,9 @@ namespace cyviRix.Framework.NeoWrapper {
 								if (trace.IsTraceInformationEnabled)
 									trace.TraceInformation("BackgroundSave: Starting the ProcessQueue loop with count of " + queue.Count);
 
-								taskProcessQueue = Task.Run(() => ProcessQueue());
+								// ..the field is set before the task starts, so the task's own clearing of it comes after...
+								taskProcessQueue = new Task(() => ProcessQueue());
+								taskProcessQueue.Start();
 							}
 						}
 					}
@@ -270,6 +281,7 @@ namespace cyviRix.Framework.NeoWrapper {
 
 				// Save...
 				using (NeoB newContext = sourceObjectContext.CreateSiblingContext()) {
+					bool saved = false;
 					try {
 						// Copy the extended properties...
 						foreach (object o in sourceObjectContext.ExtendedProperties.Keys) {
@@ -302,6 +314,7 @@ namespace cyviRix.Framework.NeoWrapper {
 						if (trace.IsTraceInformationEnabled)
 							trace.TraceInformation("BackgroundSave: ProcessQueue: SaveChanges");
 						NeoUtil.SaveChangesRetry(newContext);
+						saved = true;
 
 						if (verifyRowUnchanged != null) {
 							foreach (StoreEntityObject seo in bsd.BusinessObjectsToSave) {
@@ -331,8 +344,12 @@ namespace cyviRix.Framework.NeoWrapper {
 					}
 
 					// This thread needs to stay in sync with the main thread that owns the ObjectContext so the accept changes is calls right now is simulating a
-					// non-accept changes database call...
-					if (control != null && !bsd.IgnoreInvoke) {
+					// non-accept changes database call. A failed save leaves the rows changed there...
+					if (!saved) {
+						if (bsd.DisplayStatusObject != null)
+							bsd.DisplayStatusObject.Dispose();
+					}
+					else if (control != null && !bsd.IgnoreInvoke) {
 						AsyncManualResetEvent mre = new AsyncManualResetEvent(false);
 						lock (listAcceptChanges) {
 							listAcceptChanges.Add(mre);
