@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Threading;
 using cyviRix.Framework.NeoWrapper;
 using Neo.Core;
@@ -22,6 +24,16 @@ namespace Framework.Tests
                 Thread = System.Threading.Thread.CurrentThread.ManagedThreadId;
                 Done.Set();
             }
+        }
+
+        // a target with a thread of its own, as a form is: it runs what it is handed at once and names it
+        class SyncLoaded : Loaded, ISynchronizeInvoke
+        {
+            public readonly List<string> Calls = new List<string>();
+            public bool InvokeRequired => true;
+            public IAsyncResult BeginInvoke(Delegate method, object[] args) { lock (Calls) Calls.Add(method.Method.Name); method.DynamicInvoke(args); return null; }
+            public object EndInvoke(IAsyncResult result) => null;
+            public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
         }
 
         [Fact]
@@ -58,6 +70,21 @@ namespace Framework.Tests
 
             Assert.Null(loaded.Result);
             Assert.IsType<NeoException>(loaded.Error);
+        }
+
+        [Fact]
+        public void J28_ObjectContextAsync_with_a_maximum_wait_delivers_when_the_target_is_idle()
+        {
+            var loaded = new SyncLoaded();
+
+            using (var oca = new ObjectContextAsync<DtPatient>(new ObjectContext((IDataStore)null), false, 50))
+            {
+                oca.GetObject(loaded.OnLoaded, Guid.NewGuid());
+                Assert.True(loaded.Done.WaitOne(10000));
+            }
+
+            // the result waits for the target's idle time, or the maximum wait, before it is handed over
+            Assert.Contains("SubscribeApplicationIdle", loaded.Calls);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace cyviRix.Framework.NeoWrapper
 		}
 
 		public ObjectContextAsyncList(ObjectContext objectContext, bool waitForUICreated, int maxWait)
-            : base(objectContext, waitForUICreated)
+            : base(objectContext, waitForUICreated, maxWait)
         {
 		}
 
