@@ -79,6 +79,9 @@ namespace Framework.Tests
             var db = (FailToConnectToDatabaseException)SerializationLib.Clone(new FailToConnectToDatabaseException("db1", "main", new Exception("refused")));
             Assert.Equal("Failed to connect to db1/main :refused.", db.ErrorMessage);
             Assert.Equal("refused", db.InnerException.Message);
+            // the message and the cause reach Exception's own members, which logs and GetBaseException read
+            Assert.Equal(db.ErrorMessage, db.Message);
+            Assert.Equal("refused", db.GetBaseException().Message);
         }
     }
 }

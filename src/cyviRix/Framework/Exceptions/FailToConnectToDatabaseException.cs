@@ -16,20 +16,20 @@ namespace cyviRix.Framework.Exceptions
 		{
 		}
 
-		public FailToConnectToDatabaseException(string msg)
+		public FailToConnectToDatabaseException(string msg) : base(msg)
 		{
 			this.msg = msg;
 		}
 
-		public FailToConnectToDatabaseException(Exception ex)
+		public FailToConnectToDatabaseException(Exception ex) : base("Failed to connect to Database:" + ex.Message, ex)
 		{
-			this.msg = "Failed to connect to Database:" + ex.Message;
+			this.msg = Message;
 			this.innerException = ex;
 		}
 
-		public FailToConnectToDatabaseException(string dbHost, string db, Exception ex)
+		public FailToConnectToDatabaseException(string dbHost, string db, Exception ex) : base(String.Format("Failed to connect to {0}/{1} :{2}.", dbHost, db, ex.Message), ex)
 		{
-			this.msg = String.Format("Failed to connect to {0}/{1} :{2}.", dbHost, db, ex.Message);
+			this.msg = Message;
 			this.innerException = ex;
 		}
 
