@@ -112,6 +112,15 @@ namespace Framework.Tests
         }
     }
 
+    /// <summary>A table keyed by text.</summary>
+    public class DtCodeMap : DataTestMap
+    {
+        public DtCodeMap() : base("DtCode", ("Code", typeof(string)), ("PatientUid", typeof(Guid)))
+        {
+            AddRelation("Patient", "DtPatient", "Uid", "DtCode", "PatientUid");
+        }
+    }
+
     public class DataSqlTests
     {
         static IEntityMap Map(string table) => ObjectContext.EntityMapFactory.GetMap(table);
@@ -168,6 +177,14 @@ namespace Framework.Tests
             gen = Generator();
             sql = gen.GenerateSelect(new FetchSpecification(Map("DtPatient"), Qualifier.Format("Visits.VisitDate > {0}", new DateTime(2020, 1, 1))));
             Assert.Contains("WHERE\tt1.[Uid] IN ( SELECT sq.[PatientUid] FROM [DtVisit] sq WHERE sq.[VisitDate]>@VisitDate0 )", sql);
+        }
+
+        [Fact]
+        public void J26_span_fetch_keeps_text_keys_whole()
+        {
+            string sql = Generator().GenerateSelect(new FetchSpecification(Map("DtCode"), null) { Spans = new[] { "Patient" } });
+
+            Assert.Contains("DECLARE @primaryKeys_DtCode TABLE ([Code] NVarChar(450) PRIMARY KEY);", sql);
         }
     }
 }

@@ -598,7 +598,9 @@ namespace cyviRix.Framework.NeoWrapper {
 		protected PrimaryKeyTable CreatePrimaryKeyTable(int fetchLimit, IEntityMap emap, PropertyComparer[] sortOrderings, bool requiresSortInPrimaryKeyTable) {
 			string primaryKeyTableName = string.Format("@primaryKeys_{0}", emap.TableName);
 			command.AppendFormat("DECLARE {0} TABLE ", primaryKeyTableName);
-			command.AppendFormat("([{0}] {1} PRIMARY KEY", emap.PrimaryKeyColumns[0], implFactory.ConvertToSqlDbType(emap.GetPropertyType(emap.PrimaryKeyColumns[0])).ToString());
+			SqlDbType keyType = implFactory.ConvertToSqlDbType(emap.GetPropertyType(emap.PrimaryKeyColumns[0]));
+			// a text key gets a length (450 characters fit SQL Server's 900-byte key); without one it would be a single character
+			command.AppendFormat("([{0}] {1}{2} PRIMARY KEY", emap.PrimaryKeyColumns[0], keyType.ToString(), keyType == SqlDbType.VarChar || keyType == SqlDbType.NVarChar ? "(450)" : "");
 			
 			if (requiresSortInPrimaryKeyTable) {
 				foreach (PropertyComparer sortOrdering in sortOrderings ?? Enumerable.Empty<PropertyComparer>()) {
