@@ -31,8 +31,9 @@ namespace Framework.Tests
         [Fact]
         public void J21_Rtf2htmlGivesFormattedHtml()
         {
-            string rtf = @"{\rtf1\ansi\deff0{\fonttbl{\f0\fnil Arial;}{\f1\fswiss Courier;}}{\colortbl ;\red255\green0\blue0;}" +
-                         @"\viewkind4\pard\f1\fs24\cf1\b\i\ul Hi\ulnone\b0\i0  there\par}";
+            // font numbers as word processors write them, with gaps: \f2 is the table's second entry
+            string rtf = @"{\rtf1\ansi\deff0{\fonttbl{\f0\fnil Arial;}{\f2\fswiss Courier;}}{\colortbl ;\red255\green0\blue0;}" +
+                         @"\viewkind4\pard\f2\fs24\cf1\b\i\ul Hi\ulnone\b0\i0  there\par}";
             Assert.Equal("<font face='Arial' size='10' color='#000000'>" +
                          "<font face='Courier' size='3' color='#FF0000'><b><i><u>Hi</u></i></b></font>" +
                          "<font face='Courier' size='3' color='#FF0000'> there</font><br/></font>",

@@ -174,9 +174,9 @@ namespace cyviRix.Framework.RTF
                     switch (nd.NodeKey)
                     {
                         case "f":
-                            // f and cf index the tables by position, so \f1 selects the second
-                            // font read from the font table; a number past the end makes the
-                            // ArrayList indexer throw.
+                            // f indexes the fonts by their number in the font table and cf the
+                            // colors by position; a number past the end makes the ArrayList
+                            // indexer throw.
                             this.Actual._font = (string)this.t_fonts[nd.Parameter];
                             break;
                         case "cf":
@@ -427,8 +427,9 @@ namespace cyviRix.Framework.RTF
 
             // Child 0 is the fonttbl keyword itself, and each later child is taken as one font
             // entry. The entry's last text node, minus its final character (the terminating
-            // semicolon), becomes the name. An entry with no text adds null, which keeps list
-            // positions aligned with the table.
+            // semicolon), becomes the name. It is stored at the entry's font number (its first
+            // keyword, \fN), so \f2 finds it though the table skips \f1; a number missing from
+            // the table, like an entry with no text, leaves null at its place.
             for (int i = 1; i < nd.ChildNodes.Count; i++)
             {
                 RtfTreeNode fuente = nd.ChildNodes[i];
@@ -437,7 +438,9 @@ namespace cyviRix.Framework.RTF
                 {
                     if (ak.NodeType == RTF_NODE_TYPE.TEXT) { fText = ak.NodeKey.Substring(0, ak.NodeKey.Length - 1); }
                 }
-                ret.Add(fText);
+                int number = fuente.FirstChild.NodeKey == "f" ? fuente.FirstChild.Parameter : ret.Count;
+                while (ret.Count <= number) { ret.Add(null); }
+                ret[number] = fText;
             }
             // With no table, or an empty one, the list falls back to Times New Roman, so index 0
             // always exists.
