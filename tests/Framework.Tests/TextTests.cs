@@ -17,7 +17,7 @@ namespace Framework.Tests
             names.Sort(new StringLogicalComparer());
             Assert.Equal(new[] { "File1", "file9", "file10" }, names);
 
-            Assert.Equal("2", StringLib.GetQueryParameters("?a=1&b=2")["b"]);
+            Assert.Equal("QQ==", StringLib.GetQueryParameters("?a=1&b=QQ==")["b"]);
             Assert.Equal("I have a Levi with Winco", StringLib.ReplaceFirst("I have a Winco with Winco", "Winco", "Levi"));
             Assert.Equal(1, "1.10".CompareVersions("1.9"));
             Assert.Equal("hello", EncodingUtil.BytesToString(EncodingUtil.StringToBytes("hello")));

@@ -319,7 +319,7 @@ namespace cyviRix.Framework.Util
             string[] paramsArray = parameters.Split('&');
             foreach (string keyValue in paramsArray)
             {
-                string[] keyValueArray = keyValue.Split('=');
+                string[] keyValueArray = keyValue.Split(new[] { '=' }, 2);
                 nvc.Add(keyValueArray[0], keyValueArray.Length > 1 ? keyValueArray[1] : String.Empty);
             }
 
