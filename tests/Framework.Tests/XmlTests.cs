@@ -36,6 +36,7 @@ namespace Framework.Tests
             Assert.Equal(new Guid("3fa85f64-5717-4562-b3fc-2c963f66afa6"), root.GetAttributeValue<Guid>("id"));
             Assert.Equal(Kind.Order, root.GetAttributeValue<Kind>("kind"));
             Assert.True(root.GetAttributeValue<bool>("urgent"));
+            Assert.False(XElement.Parse("<order urgent='0'/>").GetAttributeValue<bool>("urgent"));
             Assert.Equal(12, XUtil.GetElementValue<int>(root, "lines/count"));
             Assert.Equal(System.Drawing.Color.Red, XUtil.GetElementValue<System.Drawing.Color>(root, "lines/color"));
             Assert.Equal(5, XUtil.GetElementValue(root, "lines/missing", 5));
@@ -68,6 +69,8 @@ namespace Framework.Tests
             var fixedOne = XUtil.TryParse("<notes>\n  <note author=\"A<B\">fish & chips</note>\n</notes>");
             Assert.Equal("A<B", fixedOne.Element("note").Attribute("author").Value);
             Assert.Equal("fish & chips", fixedOne.Element("note").Value);
+            // a quote in element text after a quoted attribute: the text is repaired, not the span between the quotes
+            Assert.Equal("fish & \"chips\"", XUtil.TryParse("<notes><note author=\"A\">fish & \"chips\"</note></notes>").Element("note").Value);
         }
 
         const string Xsl = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +

@@ -44,8 +44,8 @@ namespace cyviRix.Framework.Xml
 			if (string.IsNullOrEmpty(value))
 				return null;
 
-			// Branches are tested in order and the first match returns. Bool accepts "1" as well
-			// as whatever Convert.ToBoolean takes. Int maps "true" and "false" to 1 and 0, and
+			// Branches are tested in order and the first match returns. Bool accepts "1" and "0"
+			// as well as whatever Convert.ToBoolean takes. Int maps "true" and "false" to 1 and 0, and
 			// other text drops through to Convert.ChangeType at the end. The int?, double? and
 			// short? types are parsed directly because Convert.ChangeType does not accept Nullable
 			// target types. Enums parse by name or by number.
@@ -65,8 +65,8 @@ namespace cyviRix.Framework.Xml
 				return value;
 			else if (type == typeof(bool))
 				// try to read a boolean for different representations of boolean
-				// example: 1, true
-				return value == "1" || Convert.ToBoolean(value);
+				// example: 1, true, 0
+				return value == "1" || (value != "0" && Convert.ToBoolean(value));
 			else if (type == typeof(Type))
 				return Type.GetType(value);
 			else if (type == typeof(int))
@@ -914,9 +914,10 @@ namespace cyviRix.Framework.Xml
 							}
 						}
 
-						// If the position falls on a quote, start and end are the same index and
-						// false is returned, so TryParse falls back to FixValue.
-						if (start != -1 && end != -1 && start != end)
+						// If the position falls on a quote, start and end are the same index, and if
+						// the quote before it doesn't follow '=' the position lies in element text; both
+						// return false, so TryParse falls back to FixValue.
+						if (start != -1 && end != -1 && start != end && value.Substring(0, start).TrimEnd().EndsWith("="))
 						{
 							value = string.Format("{0}{1}{2}", value.Substring(0, start + 1),
 								@ReplaceXmlSpecialCharacters(value.Substring(start + 1, end - start - 1)),
