@@ -108,13 +108,14 @@ namespace cyviRix.Framework.Security
 						}
 					}
 
-					// try soft lookup
+					// try soft lookup: the users whose account name starts with the one searched for, as the AD provider does
 					foreach (DirectoryEntry entryUser in entryDir.Children)
 					using (entryUser)
 					{
 						string schemaClassName = entryUser.SchemaClassName;
 
-						if (schemaClassName == "User")
+						if (schemaClassName == "User" && (string.IsNullOrEmpty(searchParms.AccountName) ||
+							entryUser.Name.StartsWith(searchParms.AccountName.Replace("*", ""), StringComparison.OrdinalIgnoreCase)))
 						{
 							if (logger.IsDebugEnabled)
 							{
