@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Specialized;
-using System.Data;
 using System.Web;
 using Neo.Core;
 using Neo.Core.Util;
@@ -32,12 +31,10 @@ namespace cyviRix.Framework.Security {
                         if (gotIt is Guid) {
                             //Load Access Control
                             LoadAccessControl lac = new LoadAccessControl();
-                            using (DataSet acl = lac.LoadAccessControlServer(dbCtx, (Guid)gotIt, true, true).LoadIntoNewDataSet()) {
-                                // the logon is granted as the audit says: where the user's logon permission is View
-                                DataRow[] logon = acl.Tables[0].Select("ObjectName = 'logon'");
-                                result = logon.Length > 0 && (SecurityMaskValues)logon[0]["permission"] == SecurityMaskValues.View;
-                            }
+                            lac.LoadAccessControlServer(dbCtx, (Guid)gotIt, true, true);
                             userCred.SID = ((Guid)gotIt).ToString();
+                            // the logon is granted as the audit says: where the user's logon permission allows it
+                            result = lac.LogonAllowed;
                             if (String.Compare(gotIt.ToString(), "03318404-0BE0-4963-92E9-6C673EA541EB", true) == 0) {
                                 //It's the anonymous user.  We must audit anonymous logins.
                                 anonymousLoginRequestGranted(occ, userCred.UserName, userCred.Password, userCred.Hostname, userCred.HostIPAddress);

@@ -21,6 +21,9 @@ namespace cyviRix.Framework.Security
         #region members
         
         protected static ILog logger = Logging.MyLogger;
+
+        /// <summary>Whether the last load for a login found the user's logon permission (View), as its audit entry says.</summary>
+        public bool LogonAllowed { get; private set; }
         #endregion
        #region constructors
 
@@ -71,6 +74,7 @@ namespace cyviRix.Framework.Security
                         }
                         
                         
+                        LogonAllowed = checkLogon;
                         if (forLogin)
                         {
                             // Audit both the successful, unsuccessful login attemps
