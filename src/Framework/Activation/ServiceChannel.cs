@@ -474,27 +474,7 @@ namespace Framework.Activation
             }
             catch
             {
-                if (dependentLibraries != null)
-                {
-                    for (int i = 0; i < dependentLibraries.Length; i++)
-                    {
-                        if (dependentLibraries[i] != IntPtr.Zero)
-                        {
-                            FreeLibrary(dependentLibraries[i]);
-                        }
-                    }
-                }
-
-                if (comLibraries != null)
-                {
-                    for (int i = 0; i < comLibraries.Length; i++)
-                    {
-                        if (comLibraries[i] != IntPtr.Zero)
-                        {
-                            FreeLibrary(comLibraries[i]);
-                        }
-                    }
-                }
+                FreeLibraries();
                 throw;
             }
         }
@@ -516,17 +496,31 @@ namespace Framework.Activation
             }
             finally
             {
-                if (dependentLibraries != null)
+                FreeLibraries();
+            }
+        }
+
+        /// <summary>
+        /// Frees the libraries loaded so far; a registration that failed part way leaves the rest unloaded (zero).
+        /// </summary>
+        private void FreeLibraries()
+        {
+            if (dependentLibraries != null)
+            {
+                for (int i = 0; i < dependentLibraries.Length; i++)
                 {
-                    for (int i = 0; i < dependentLibraries.Length; i++)
+                    if (dependentLibraries[i] != IntPtr.Zero)
                     {
                         FreeLibrary(dependentLibraries[i]);
                     }
                 }
+            }
 
-                if (comLibraries != null)
+            if (comLibraries != null)
+            {
+                for (int i = 0; i < comLibraries.Length; i++)
                 {
-                    for (int i = 0; i < comLibraries.Length; i++)
+                    if (comLibraries[i] != IntPtr.Zero)
                     {
                         FreeLibrary(comLibraries[i]);
                     }
